@@ -1,0 +1,758 @@
+using System.Runtime.InteropServices;
+using System.Threading;
+using System;
+
+namespace Cyravia
+{
+	public partial class Pod {
+		/// <summary>
+		/// Controls one pulse generator: a worker thread activates it, polls its state every 500
+		/// ms, and deactivates it when stopping.
+		/// </summary>
+		private IPodEvents eventHandler_;
+
+		private PodClient client_;
+
+		private ILogger logger_;
+
+		private FTDIDevInfo lastDevice_;
+
+		private bool initialized_;
+
+		/// <summary>
+		/// These flags are volatile because the worker thread and the caller's thread read and
+		/// write them without a lock.
+		/// </summary>
+		private volatile bool running_;
+
+		private volatile bool podGenerating_;
+
+		private volatile bool usbConnectionLost_;
+
+		private uint podNumber_;
+
+		private Thread worker_;
+
+		private byte[] usbBuffer_;
+
+		private uint usbBufferLen_;
+
+		public enum RunMode
+		{
+            NORMAL,
+			INF,
+			REPEAT_FOR,
+			REPEAT_TRIGGER,
+		}
+
+		/// <summary>
+		/// Lowercase digits; AsHexString uppercases the finished string.
+		/// </summary>
+		private static char[] hexval = new char[]
+		{
+			'0','1','2','3','4',
+			'5','6','7','8','9',
+			'a','b','c','d','e',
+			'f'
+		};
+
+
+		/**
+		 * Constructor of the class Pod. 
+		 * @param eventHandler Receives the parameter eventHandler.
+		 * @param myLogger Receives the parameter myLogger.
+		 */
+		public Pod(IPodEvents eventHandler, ILogger myLogger)
+		{
+			eventHandler_ = eventHandler;
+			client_ = null;
+			logger_ = myLogger;
+			lastDevice_ = null;
+			initialized_ = false;
+			running_ = false;
+			podGenerating_ = false;
+			usbConnectionLost_ = false;
+			podNumber_ = 0;
+			worker_ = null;
+			usbBuffer_ = null;
+			usbBufferLen_ = 0;
+		}
+
+		/**
+		 * Constructor of the class Pod. 
+		 * @param eventHandler Receives the parameter eventHandler.
+		 */
+		public Pod(IPodEvents eventHandler)
+		{
+			eventHandler_ = eventHandler;
+			client_ = null;
+			logger_ = null;
+			lastDevice_ = null;
+			initialized_ = false;
+			running_ = false;
+			podGenerating_ = false;
+			usbConnectionLost_ = false;
+			podNumber_ = 0;
+			worker_ = null;
+			usbBuffer_ = null;
+			usbBufferLen_ = 0;
+		}
+
+
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool UninitializeMx()
+		{
+
+			Stop();
+			podGenerating_ = false;
+			starting_ = false;
+			running_ = false;
+			Thread tmp_worker = worker_;
+			if (tmp_worker != null)
+			{
+				tmp_worker.Join();
+			}
+			worker_ = null;
+
+			try
+			{
+				// The lock is released by hand on both the success and the exception path; any new
+				// early return inside must release it too.
+				Monitor.Enter(mutex_);
+				{
+					int returnStatus = 0;
+					if (Module1.j != null)
+					{
+						returnStatus = (int)Module1.FT_Close(Module1.j);
+						Module1.j = null;
+					}
+					Monitor.Exit(mutex_);
+					if (returnStatus != 0)
+					{
+						return false;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Monitor.Exit(mutex_);
+				throw ex;
+			}
+
+			return true;
+		}
+
+
+		/**
+		 * Sets the pod's client.
+		 * @param client The pod’s client
+		 */
+		public void SetClient(PodClient client)
+		{
+			this.client_ = client;
+		}
+
+		/**
+		 * Sets the pod's logger.
+		 * @param logger The pod’s logger
+		 */
+		public void SetLogger(ILogger logger)
+		{
+			this.logger_ = logger;
+		}
+
+		/**
+		 * To know if the worker thread is alive.
+		 * @return Returns true if the worker thread is alive or false in the opposite case.
+		 */
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool isWorkerAlive()
+		{
+			Thread tmp_worker = worker_;
+			if ((tmp_worker != null) && tmp_worker.IsAlive)
+			{
+				return true;
+			}
+			return false;
+		}
+
+
+		/// <summary>
+		/// These fields are static, so every Pod instance shares them.
+		/// </summary>
+		static bool podPollerStarted_ = false;
+		static bool starting_ = false;
+
+		/// <summary>
+		/// The same interned-literal lock as in Crc: every Pod and any code locking "mutex" share
+		/// one lock.
+		/// </summary>
+		static string mutex_ = "mutex";
+
+
+		/// <summary>
+		/// Asks the worker to finish by clearing running_ but does not join it. While a start is
+		/// still in progress it first waits in 100 ms steps until DoGenerate clears starting_.
+		/// </summary>
+		public void Stop()
+		{
+			while (starting_ && running_)
+			{
+				try
+				{
+					logMsg("WAITING starting_");
+					Thread.Sleep(100);
+				}
+				catch (Exception ex)
+				{
+					if (ex != null)
+					{
+						string msgx = ex.Message;
+						if (logger_ != null)
+						{
+							logger_.Append(msgx);
+						}
+					}
+				}
+			}
+
+			string msg = "Stop";
+
+			if (logger_ != null)
+			{
+				logger_.Append(msg);
+			}
+			if (worker_ == null)
+			{
+				if (logger_ != null)
+				{
+					logger_.Append("Stop worker_ == NULL");
+				}
+				return;
+			}
+
+			try
+			{
+				if (worker_.IsAlive)
+				{
+					logMsg("");
+					logMsg("Stopping generation thread running_ -> false");
+					running_ = false;
+				}
+				else
+				{
+					running_ = false;
+					logMsg("");
+					logMsg("Generation thread already stopped");
+				}
+			}
+			catch (FTDIException ex)
+			{
+				string errMsg = ex.Message();
+				if (logger_ != null)
+				{
+					logger_.Append(errMsg);
+				}
+				running_ = false;
+				throw ex;
+			}
+			catch (Exception ex)
+			{
+				running_ = false;
+				if (ex != null)
+				{
+					string msgx = ex.Message;
+					if (logger_ != null)
+					{
+						logger_.Append(msgx);
+					}
+				}
+			}
+		}
+
+
+		/**
+		 * To activate the pod to fire the pulses. 
+		 */
+		public void Generate([MarshalAsAttribute(UnmanagedType.U1)] bool podPollerStarted, [MarshalAsAttribute(UnmanagedType.U1)]  bool bAllowRunningWorkerThread)
+		{
+			podPollerStarted_ = podPollerStarted;
+
+			if (logger_ != null)
+			{
+				logger_.Append("");
+			}
+
+			if (logger_ != null)
+			{
+				logger_.Append("Generate");
+			}
+
+			if (bAllowRunningWorkerThread)
+			{
+				if (!podPollerStarted)
+				{
+					Stop();
+				}
+
+				if (!podPollerStarted_)
+				{
+					// Setting starting_ makes Stop wait until the new worker has finished
+					// activating the unit.
+					starting_ = true;
+				}
+			}
+
+			Thread tmp_worker = worker_;
+			if ((tmp_worker != null) && tmp_worker.IsAlive)
+			{
+				//allready running handle this 
+
+				do
+				{
+					//All is already in progress.
+					if (podPollerStarted)
+					{
+						return;
+					}
+
+					//else well shoot it. This will stop execution for the current mode
+					Stop();
+
+					//Sleep for 1 second before
+					if (worker_.IsAlive)
+					{
+						if (logger_ != null)
+						{
+							logger_.Append("worker_ Is Alive");
+						}
+						Thread.Sleep(1000);
+					}
+					else
+					{
+						if (logger_ != null)
+						{
+							logger_.Append("worker_ Died");
+						}
+						break;
+					}
+
+				}
+				while (worker_.IsAlive);
+			}
+
+			if (bAllowRunningWorkerThread)
+			{
+				Thread rhythm = new Thread(new ThreadStart(DoGenerate));
+				worker_ = rhythm;
+				FTDIDevInfo tmp = lastDevice_;
+				if (tmp != null)
+				{
+					worker_.Name = "PodControl poller thread for " + tmp.ToString();
+				}
+				else
+				{
+					rhythm.Name = "PodControl poller thread";
+				}
+				// running_ is set before Start so the worker's polling loop does not exit straight
+				// away.
+				running_ = true;
+				worker_.Start();
+			}
+		}
+
+
+
+
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool usbConnectionLostEventExceptionFilter(FTDIException ex)
+		{
+			if (ex != null)
+			{
+				switch (ex.Error())
+				{
+					//thrown by Byte related pod functions
+					case 0: break; //FT_OK
+					case 1: break; //FT_INVALID_HANDLE
+
+					//thrown by ftWrap functions
+					case 2: break; //FT_DEVICE_NOT_FOUND
+					case 3: break; //FT_DEVICE_NOT_OPENED
+					default:
+						usbConnectionLost_ = true;
+						break;
+				}
+			}
+			return usbConnectionLost_;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool isUsbConnectionLost()
+		{
+			return usbConnectionLost_;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool reConnectAndReInitializeMx()
+		{
+			bool result = false;
+			try
+			{
+				result = false;
+
+				Monitor.Enter(mutex_);
+				{
+					if ((lastDevice_ != null) && usbConnectionLost_)
+					{
+						UninitializeMx();
+						result = InitializeMx(podNumber_, lastDevice_);
+					}
+					Monitor.Exit(mutex_);
+				}
+
+				return result;
+			}
+			catch (Exception)
+			{
+				Monitor.Exit(mutex_);
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Returns a copy so callers cannot change the stored device info; returns null when no
+		/// device has been used yet.
+		/// </summary>
+		public FTDIDevInfo getLastDevice()
+		{
+			FTDIDevInfo info = null;
+			try
+			{
+				Monitor.Enter(mutex_);
+				info = null;
+				FTDIDevInfo tmp = lastDevice_;
+				if (tmp != null)
+				{
+					info = new FTDIDevInfo(tmp);
+				}
+				Monitor.Exit(mutex_);
+				return info;
+			}
+			catch (Exception)
+			{
+				Monitor.Exit(mutex_);
+			}
+			return null;
+		}
+
+		public void invokeUsbConnectionLostEvent([MarshalAsAttribute(UnmanagedType.U1)] bool bConnectionLost, FTDIException ex)
+		{
+			if (bConnectionLost)
+			{
+				IPodEvents tmp = this.eventHandler_;
+				if (tmp != null)
+				{
+					tmp.podUsbConnectionLostEvent(ex);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gives two uppercase hex digits per byte, with a space after each pair, e.g. {0x5A, 0x01}
+		/// becomes "5A 01 ". The loop inserts from the end toward the front so earlier offsets stay
+		/// valid.
+		/// </summary>
+		private string AsHexString(byte[] buffer, uint len)
+		{
+			char[] str = new char[2 * len]; //2 chars per byte
+			for (uint i = 0; i < len; ++i)
+			{
+				uint h = (uint)(buffer[i] >> 4 & 0xF);
+				uint l = (uint)(buffer[i] & 0xF);
+				int idx = ((int)i) * 2;
+				str[idx] = hexval[h];
+				str[idx + 1] = hexval[l];
+			}
+
+
+			string result = new string(str);
+			int count = result.Length;
+			if (count > 0)
+			{
+				do
+				{
+					result = result.Insert(count, " ");
+					count -= 2;
+				}
+				while (count > 0);
+			}
+			return result.ToUpper();
+		}
+
+		/// <summary>
+		/// Layout: 0x5A, type, length low, length high, payload, 0xA5, CRC low, CRC high, which is
+		/// 7 bytes beyond the payload. A payload longer than 65535 bytes silently loses its
+		/// length's upper bits.
+		/// </summary>
+		private unsafe byte[] PackPacket(byte[] dataBuffer, byte packetType, uint* dwBytesToWrite)
+		{
+			int dataSize = dataBuffer.Length;
+			int bufsize = dataSize + 7;
+			*dwBytesToWrite = (uint)(bufsize);
+			byte[] buffer = new byte[bufsize];
+
+			uint index = 0;
+
+			buffer[index++] = 0x5A; //Sync
+			buffer[index++] = packetType;
+			buffer[index++] = (byte)(dataSize); //lower 8 bits of payload length
+			buffer[index++] = (byte)(dataSize >> 8); //upper 8 bits of payload length
+
+			for (int i = 0; i < dataBuffer.Length; i++)
+			{
+				buffer[index++] = dataBuffer[i];
+			}
+			buffer[index] = 0xa5;
+			// The CRC covers every byte from the sync byte through the 0xA5 end marker and leaves
+			// out only its own two bytes.
+			uint crc = Crc.GetCrc().calculate_crc(buffer, 0, ((int)bufsize - 2));
+			index++;
+			buffer[index] = (byte)(crc); //CRC lower 8 bits
+			buffer[index + 1] = (byte)(crc >> 8); //CRC uper 8 bits
+
+			return buffer;
+		}
+
+		/**
+		 * Implements the start of execution of the worker thread.
+		 */
+		private void DoGenerate()
+		{
+			podGenerating_ = false;
+			// 0xFE stays as the result only if the first state read throws.
+			int hr = 0xFE;
+			//activate the device
+			try
+			{
+				//---------------------------------------------------------------
+				int state = (int)GetPodStateMx();
+				switch (state)
+				{
+					case 12: //Generating2 //PodPacket::POD_GENERATING2 = 12
+					case 13: //Generating3 //PodPacket::POD_GENERATING3 = 13
+						{
+							podGenerating_ = true;
+							hr = 99; //default
+							break;
+						}
+					default:
+						{
+							if (!podPollerStarted_)
+							{
+								hr = EnterActiveMx();
+							}
+							else
+							{
+								hr = 99; //default
+							}
+							break;
+						}
+				}
+				//---------------------------------------------------------------
+				starting_ = false;
+				if (hr == 99)
+				{
+					podGenerating_ = true;
+					try
+					{
+						uint podState = 11; // PodPacket::POD_STOP = 11;
+						// Gives the unit time to enter a generating state before the first poll,
+						// so a start that is still settling is not taken for the unit stopping
+						// itself.
+						Thread.Sleep(500);
+						while (running_)
+						{
+							try
+							{
+								podState = GetPodStateMx();
+								if (podState == 12 || //Generating2 //PodPacket::POD_GENERATING2 = 12
+									podState == 13)   //Generating3 //PodPacket::POD_GENERATING3 = 13
+								{
+									//pod is generating
+									Thread.Sleep(500);
+								}
+								else
+								{
+									podGenerating_ = false;
+									running_ = false;
+									logMsg("POD Stopped itself");
+									break;
+								}
+							}
+							catch (FTDIException ex)
+							{
+								FTDIException errorCode = ex;
+								// An FTDI error ends the polling loop because running_ is cleared;
+								// the unit is then shut down, if possible, by the block after the
+								// outer try.
+								bool bConnectionLost = usbConnectionLostEventExceptionFilter(errorCode);
+								running_ = false;
+								starting_ = false;
+								podGenerating_ = false;
+								string pfx = "USB Error";
+								string msg = errorCode.Message();
+								logMsg(pfx + msg);
+								invokeUsbConnectionLostEvent(bConnectionLost, errorCode);
+							}
+						}
+					}
+					catch (ThreadAbortException ex)
+					{
+						running_ = false;
+						starting_ = false;
+						try
+						{
+							if (podGenerating_)
+							{
+								int state_ta = (int)GetPodStateMx();
+								if (state_ta == 12 || //Generating2 //PodPacket::POD_GENERATING2 = 12
+									state_ta == 13)   //Generating3 //PodPacket::POD_GENERATING3 = 13
+								{
+									ExitActiveMx();
+									podGenerating_ = false;
+									logMsg("Generation stopped by user");
+								}
+							}
+						}
+						catch (FTDIException exx)
+						{
+							bool bConnectionLost = usbConnectionLostEventExceptionFilter(exx);
+							podGenerating_ = false;
+							string pfx_ta = "USB Error";
+							string msg_ta = exx.Message();
+							logMsg(pfx_ta + msg_ta);
+							invokeUsbConnectionLostEvent(bConnectionLost, exx);
+						}
+						string pfx1 = "ThreadAbortException";
+						string msg1 = ex.Message;
+						logMsg(pfx1 + msg1);
+						//send update if we stopped.
+						if (client_ != null)
+						{
+							client_(0);
+						}
+						return;
+					}
+				}
+				else
+				{
+					if (hr == 101) //PodPacket::POD_COOLING_DOWN = 101;
+					{
+						logMsg("Pod is cooling down");
+					}
+					else
+					{
+						string msg = "DoGenerate failed, state response: ";
+						int bytesRead = hr;
+						string msg1 = bytesRead.ToString();
+						logMsg(msg + msg1);
+					}
+				}
+			}
+			catch (FTDIException ex)
+			{
+				bool bConnectionLost = usbConnectionLostEventExceptionFilter(ex);
+				running_ = false;
+				starting_ = false;
+				podGenerating_ = false;
+				string pfx = "USB Error";
+				string msg = ex.Message();
+				if (logger_ != null)
+				{
+					logger_.Append(pfx + msg);
+				}
+
+				//invoke USB_CRITICAL EVENT
+				//if is NOT generating the pod is already idle,
+				//nothing needs to be done
+				if (bConnectionLost)
+				{
+					IPodEvents tmp = this.eventHandler_;
+					if (tmp != null)
+					{
+						tmp.podUsbConnectionLostEvent(ex);
+					}
+				}
+			}
+
+			// Deactivates the unit only if it still reports a generating state, so a unit that
+			// already stopped by itself gets no exit command.
+			try
+			{
+				if (podGenerating_)
+				{
+					int state = (int)GetPodStateMx();
+					if (state == 12 || //Generating2 //PodPacket::POD_GENERATING2 = 12
+						state == 13)   //Generating3 //PodPacket::POD_GENERATING3 = 13
+					{
+						ExitActiveMx();
+						podGenerating_ = false;
+						logMsg("Pod Stopped");
+					}
+				}
+			}
+			catch (FTDIException ex)
+			{
+				bool bConnectionLost = usbConnectionLostEventExceptionFilter(ex);
+				podGenerating_ = false;
+				string pfx = "USB Error";
+				string msg = ex.Message();
+				if (logger_ != null)
+				{
+					logger_.Append(pfx + msg);
+				}
+				//invoke USB_CRITICAL EVENT
+				//if is NOT generating the pod is already idle,
+				//nothing needs to be done
+				if (bConnectionLost)
+				{
+					IPodEvents tmp = this.eventHandler_;
+					if (tmp != null)
+					{
+						tmp.podUsbConnectionLostEvent(ex);
+					}
+				}
+			}
+
+			if (client_ != null)
+			{
+				client_(hr);
+			}
+
+			if (logger_ != null)
+			{
+				logger_.Append("Exit DoGenerate Thread");
+			}
+		}
+
+		private void logMsg(string label, string msg)
+		{
+			if (logger_ != null)
+			{
+				logger_.Append(label, msg);
+			}
+		}
+
+		private void logMsg(string msg)
+		{
+			if (logger_ != null)
+			{
+				logger_.Append(msg);
+			}
+		}
+
+
+	}
+}
