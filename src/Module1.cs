@@ -3,11 +3,82 @@ using System.Runtime.InteropServices;
 using System.Security;
 
 /// <summary>
+/// Opaque native module handle of the WinMain signature; only pointers to it are passed.
+/// </summary>
+internal struct HINSTANCE__
+{
+}
+
+/// <summary>
 /// Native entry points for the D2XX library and C runtime helpers. Every FT_ call returns a status
 /// code, and callers must check it themselves.
 /// </summary>
 internal class Module1
 {
+    /// <summary>
+    /// The open D2XX handle of the control unit, or null while none is open.
+    /// </summary>
+    unsafe internal static void* j;
+
+    // Results of arming and loading that the remote interface reports (buttonSet_Click,
+    // RemoteLoadFileWithDelegate).
+    internal const int GUI_SET_START = 100;
+    internal const int GUI_PRIMING_ERROR = 101;
+    internal const int GUI_PULSE_DUTY_CYCLE = 102;
+    internal const int GUI_CONTINUOUS_DUTY_CYCLE = 103;
+    internal const int GUI_REPEAT_DUTY_CYCLE = 104;
+    internal const int GUI_CHANNEL_INVALID = 105;
+    internal const int GUI_PRIME_BUFFER_LENGTH_ERROR = 106;
+    internal const int GUI_PRIME_BUFFER_SIZE_ERROR = 107;
+    internal const int GUI_SHUTDOWN_ERROR = 108;
+
+    internal const uint DEFAULT_COOLING_TIME_SECONDS = 10;
+    internal const uint MAX_COOLING_TIME_SECONDS = 60;
+    // Cap of the cooling countdown, and the countdown used when there is no generator.
+    internal const uint fb = MAX_COOLING_TIME_SECONDS;
+    internal const uint fc = DEFAULT_COOLING_TIME_SECONDS;
+
+    // Device settings buffer: 18 header bytes, the channel data, then the flags byte.
+    internal const uint SIZE_OF_ONE_CHANNL = Cyravia.Util.bytesToSend_;
+    internal const uint PER_CHANNEL_OFFSET = 18 + SIZE_OF_ONE_CHANNL + 1;
+
+    // Characters kept in the frequency label, and decimals and characters kept in the time label.
+    internal const uint ea = 9;
+    internal const uint eb = 8;
+    // Pixel height of one pulse row.
+    internal const uint ee = 22;
+    // Design size of groupBoxGenControls at 100 % scale.
+    internal const double dz = 240;
+    internal const double dy = 84;
+
+    // Pulse editing defaults: camera = cooling channel, LED = laser channel; MIN = state 0, MAX = state 1.
+    internal const double INCREMENT_CAM_MIN = Cyravia.Util.coolingOffIncrement_;
+    internal const int DECIMALS_CAM_MIN = Cyravia.Util.coolingOffDecimals_;
+    internal const double MIN_CAM_MIN = Cyravia.Util.coolingOffMinimum_;
+    internal const double MAX_CAM_MIN = Cyravia.Util.coolingOffMaximum_;
+    internal const double INCREMENT_CAM_MAX = Cyravia.Util.coolingOnIncrement_;
+    internal const int DECIMALS_CAM_MAX = Cyravia.Util.coolingOnDecimals_;
+    internal const double MIN_CAM_MAX = Cyravia.Util.coolingOnMinimum_;
+    internal const double MAX_CAM_MAX = Cyravia.Util.coolingOnMaximum_;
+    internal const double INCREMENT_LED_MIN = Cyravia.Util.laserOffIncrement_;
+    internal const int DECIMALS_LED_MIN = Cyravia.Util.laserOffDecimals_;
+    internal const double MIN_LED_MIN = Cyravia.Util.laserOffMinimum_;
+    internal const double MAX_LED_MIN = Cyravia.Util.laserOffMaximum_;
+    internal const double INCREMENT_LED_MAX = Cyravia.Util.laserOnIncrement_;
+    internal const int DECIMALS_LED_MAX = Cyravia.Util.laserOnDecimals_;
+    internal const double MIN_LED_MAX = Cyravia.Util.laserOnMinimum_;
+    internal const double MAX_LED_MAX = Cyravia.Util.laserOnMaximum_;
+
+    /// <summary>
+    /// Runs WinMain. [STAThread] marks this thread STA, which Windows Forms controls and COM-based
+    /// dialogs need; Mono refuses to change the apartment of a running thread.
+    /// </summary>
+    [STAThread]
+    unsafe internal static int Main()
+    {
+        return WinMain(null, null, null, 1);
+    }
+
     /// generated from: FT_Read
     [DllImport("FTD2XX.dll", EntryPoint = "FT_Read")]
     unsafe public static extern uint FT_Read(void* ftHandle, void* lpBuffer, uint nBufferSize, UInt32* lpBytesReturned);
@@ -69,8 +140,6 @@ internal class Module1
         {
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-            // Marks this thread STA, which Windows Forms controls and COM-based dialogs need.
-            System.Threading.Thread.CurrentThread.ApartmentState = System.Threading.ApartmentState.STA;
 
             // Runs until the main form closes. Visual style settings must be applied before this
             // call.

@@ -19,17 +19,10 @@ namespace Cyravia
     // -----------------------------------------------------------------------------
     // Static messages and state
     // -----------------------------------------------------------------------------
-    private static string MSG_PULSES_DISABLED_EXT_TRIG_TITTLE = "Pulses fall outside permitted external trigger delay range";
-    private static string MSG_PULSES_DISABLED_EXT_TRIG =
-        "Occurs when external trigger is enabled, but user defined pulse at 0 time or user defined pulses\n" +
-        "combined with front delay produce pulses outside 0..45mS range which can trigger pulse\n" +
-        "generation. Affected channels were forced to be disabled.\n\n" +
-        "PULSES FORCED TO BE DISABLED ON CHANNEL(S): {0}";
-
     private static bool lastTwoDisabled = false;    // Keeps track of a two channel pair disabled message buildup
     private static volatile bool coolingDown_ = false;
-    private static string monitor_ = "";
-    private static string monitorGenerateClick_ = "";
+    private static object monitor_ = new object();
+    private static object monitorGenerateClick_ = new object();
 
     private bool podIdOk = false; // Pod ID verified or not
 
@@ -61,12 +54,6 @@ namespace Cyravia
     private PodUsbConnectionLostEvent podUsbLostDelegate_;
     private int podUsbLostHandlerCallCounter_ = 0;    // For testing only, counts calls
     private ReStartAfterUsbConnectionLost reStartDelegate_;
-
-    // -----------------------------------------------------------------------------
-    // Manuals
-    // -----------------------------------------------------------------------------
-    private static string MANUAL_CAVILUX_SMART = "CAVILUX_Smart_Software_Manual.pdf";
-    private static string MANUAL_CAVILUX_HF = "CAVILUX_HF_Software_Manual.pdf";
 
 
     // -----------------------------------------------------------------------------
@@ -101,21 +88,10 @@ namespace Cyravia
     private System.Windows.Forms.MenuItem menuItemShowMultipliers;
     private System.Windows.Forms.MenuItem menuItemSetNumberOfRows;
 
-    private static string SOFTWARE_VERSION_STR = "FW Ver. v1.1.2, App Ver. v1.1.1";
-
     // Row used to collapse/enbale/disable selected trigger mode parameter controls
     // as in some modes control need not be available.
     // Need index as a row can be added by developers, but these indeces MUST remain
     // unchanged for this layout code to work.
-    private static int TRIG_TBL_ROW_DESC              = 0;
-    private static int TRIG_TBL_ROW_EDGE_SELECT       = 1;
-    private static int TRIG_TBL_ROW_REPEAT_SELECT     = 2;
-    private static int TRIG_TBL_ROW_TRIGGER_DELAY     = 3;
-    private static int TRIG_TBL_ROW_FREQ_INTERNAL_SET = 4;
-    private static int TRIG_TBL_ROW_FREQ_HIGH_SPEED   = 5;
-    private static int TRIG_TBL_ROW_STOP_AFTER        = 6;
-    private static int TRIG_TBL_ROW_STOP_AFTER_EXT    = 7;
-    private static int TRIG_TBL_ROW_HIGH_SPEED_REPEAT_FOR = 8;
     private float[] tableLayoutTrigSyncRowStyles_;
     private bool[] smartLaserPresentByChannel_;
     private bool atLeastOneSmartChannelFound_ = false;
@@ -211,8 +187,6 @@ namespace Cyravia
 
     private static bool disposed_ = false;
 
-    private static string XML_VERSION = "1.0"; // XML file version - for later expansion - state files used
-
     private bool formsEventsDisabled_ = false;
     private bool generateClickEventsDisabled_ = false;
 
@@ -222,16 +196,6 @@ namespace Cyravia
     private int currentNumChanels_;
     private int pulsePatternPanelWidth_;
     private int layoutStyle_;
-
-    // Button main text and colors
-    private static string buttonStartText_ = "Start";
-    private static string buttonStopText_ = "Stop";
-    private static string buttonSetText_ = "Set";
-    private static string buttonChangeText_ = "Change";
-    private static Color buttonStartFgColor_ = Color.White;
-    private static Color buttonStartBgColor_ = Color.SteelBlue;
-    private static Color buttonStopFgColor_ = Color.Black;
-    private static Color buttonStopBgColor_ = Color.DarkOrange;
 
     private string currentFile_;
     private string currentDir_;
@@ -438,33 +402,33 @@ namespace Cyravia
     {
       // Only Active and Pulsing are handled as running states; every other response, failures
       // included, falls to the idle branch.
-      POD_RESPONSE podResponse = pod_.GetPodStateMx();
+      POD_RESPONSE podResponse = (POD_RESPONSE)pod_.GetPodStateMx();
       if (podResponse == POD_RESPONSE.State_Response_Active)
       {
         DebugForm.AppendText("POD in State_Response_Active");
         // Active and Pulsing replies both put the UI into Pulsing_.
-        state_ = ApplicationState.Pulsing_;
+        state_ = ApplicationState.Running;
       }
       else if (podResponse == POD_RESPONSE.State_Response_Pulsing)
       {
         DebugForm.AppendText("POD in State_Response_Pulsing");
-        state_ = ApplicationState.Pulsing_;
+        state_ = ApplicationState.Running;
       }
       else
       {
         DebugForm.AppendText("POD in idle state");
         // If the device is idle, Editing_ and Idle_ are kept so edits in progress are not lost;
         // any other UI state falls back to Idle_.
-        if (ApplicationState.Editing_ == state_ || ApplicationState.Idle_ == state_)
+        if (ApplicationState.Idle == state_ || ApplicationState.Idle == state_)
         {
           // Nothing
         }
         else
-          state_ = ApplicationState.Idle_;
+          state_ = ApplicationState.Idle;
       }
 
       // This also runs when the UI was already in Pulsing_, whatever reply the device gave.
-      if (ApplicationState.Pulsing_ == state_)
+      if (ApplicationState.Running == state_)
       {
         // The pulsing state is passed to the device's generation call before the controls are
         // disabled, so the screen only locks once that call has returned.

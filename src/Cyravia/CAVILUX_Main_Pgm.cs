@@ -461,7 +461,7 @@ namespace Cyravia
                                    MessageBoxIcon.Exclamation );
 
                 }
-                else if ( signalGenerator_.GetSpeedMode() == SpeedMode.High &&
+                else if ( signalGenerator_.GetSpeedMode() == SpeedMode.HIGH &&
                      !pod_.isUsbConnectionLost() &&
                      coolingDownThreadRunAllowed_
                      ) {
@@ -1052,7 +1052,7 @@ namespace Cyravia
 
             switch ( err ) {
 
-              case BufferConstraintException.ErrorCode.BUFFER_LENGTH_ZERO:
+              case BufferConstraintException.ErrorCode.BUFFER_EMPTY:
 
                 caption = "Empty signal buffer.";
                 msg = "The signal cannot be generated, since the buffer length is zero.\n" +

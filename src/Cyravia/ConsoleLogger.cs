@@ -8,7 +8,7 @@ namespace Cyravia
     /// <summary>
     /// Lock object for both Append overloads, so concurrent callers don't interleave lines.
     /// </summary>
-    private string mutex_;
+    private object mutex_ = new object();
 
     public override void Append(string msg)
     {

@@ -195,8 +195,8 @@ namespace Cyravia
                     // In high speed, the high-speed frequency is disabled only for external
                     // triggering without a repeat window. Every other trigger combination enables
                     // it.
-                    if((trigMode == TriggerMode.EXT) && 
-                        (extMode != ExtTriggerMode.WITH_REPEAT_WINDOW))
+                    if((trigMode == TriggerMode.EXTERNAL) && 
+                        (extMode != ExtTriggerMode.INTERNAL_SETTINGS))
                     {
                         signalGenerator_.SetFrequencyHighSpeedEnabled(false);
                     }

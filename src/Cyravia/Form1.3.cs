@@ -9,6 +9,22 @@ using System.Threading;
 
 namespace Cyravia
 {
+	// Bytes of the remote TCP protocol (DoListen): the three enums share no value, so an answer
+	// byte tells which kind it is. STATE_OK equals RemoteError.OK.
+	public enum RemotePacket : byte { PACKET_START = 0x20, RISE_START = 0x21, PACKET_OPEN_FILE = 0x22 }
+
+	public enum RemoteObjectStates : byte
+	{
+		STATE_OK = 0x00, STATE_REJECTED = 0x10, STATE_BUSY = 0x11, STATE_NOT_FOUND = 0x12,
+		STATE_INVALID_CONTENT = 0x13, STATE_INVALID_PACKET = 0x14
+	}
+
+	public enum RemoteError : byte
+	{
+		OK = 0x00, SOFTWARE = 0x01, TMTC = 0x02, TTM = 0x03, DC = 0x04,
+		HW_BUG_LASER_0_DOES_NOT_SUPPORT_20NS = 0x05, RBSIZE = 0x06, EMPTY = 0x07
+	}
+
 	/// <summary>
 	/// Summary description for Form1.
 	/// </summary>
@@ -246,17 +262,17 @@ namespace Cyravia
 			{
 				switch (this.state_)
 				{
-					case ApplicationState.GENERATING:
+					case ApplicationState.Running:
 						checkBoxRemoteMode.Checked = false;
 						this.remoteModeEnabled_ = false;
 						break;
-					case ApplicationState.TRIGGERED:
+					case ApplicationState.Primed:
 						checkBoxRemoteMode.Checked = false;
 						this.remoteModeEnabled_ = false;
 						break;
-					case ApplicationState.READY:
+					case ApplicationState.Idle:
 						this.buttonSet_Click(this, null);
-						if (this.state_ == ApplicationState.TRIGGERED)
+						if (this.state_ == ApplicationState.Primed)
 						{
 							this.buttonSet.Enabled = false;
 							this.buttonGenerate.Enabled = false;
@@ -274,13 +290,13 @@ namespace Cyravia
 			}
 			else
 			{
-				if (this.state_ == ApplicationState.GENERATING)
+				if (this.state_ == ApplicationState.Running)
 				{
 					this.buttonGenerate_Click(this, null);
 				}
-				if (this.state_ == ApplicationState.TRIGGERED)
+				if (this.state_ == ApplicationState.Primed)
 				{
-					this.RemoteChangeState(ApplicationState.READY);
+					this.RemoteChangeState(ApplicationState.Idle);
 					this.buttonSet.Enabled = true;
 					this.buttonGenerate.Enabled = false;
 				}
@@ -393,12 +409,12 @@ namespace Cyravia
 							int answer = (int)RemoteObjectStates.STATE_OK;
 							switch (this.state_)
 							{
-								case ApplicationState.GENERATING:
+								case ApplicationState.Running:
 									break;
-								case ApplicationState.TRIGGERED:
+								case ApplicationState.Primed:
                                     answer = RemoteStartWithDelegate(true);
 									break;
-								case ApplicationState.READY:
+								case ApplicationState.Idle:
 									this.networkStream_.WriteByte((byte) RemoteObjectStates.STATE_REJECTED);
 									continue;
 							}
@@ -418,7 +434,7 @@ namespace Cyravia
                                 i = i + 1;
                             }
 
-                            if (this.state_ == ApplicationState.GENERATING)
+                            if (this.state_ == ApplicationState.Running)
                                 answer = RemoteStartWithDelegate(false);
                             this.networkStream_.WriteByte((byte)answer);
                         }
@@ -460,7 +476,7 @@ namespace Cyravia
 									j++;
 								}
 								fileName = new string(chars);
-								if (this.state_ == ApplicationState.GENERATING)
+								if (this.state_ == ApplicationState.Running)
 								{
 									this.networkStream_.WriteByte((byte) RemoteObjectStates.STATE_BUSY);
 									continue;
@@ -470,9 +486,9 @@ namespace Cyravia
 							        this.networkStream_.WriteByte((byte) RemoteObjectStates.STATE_NOT_FOUND);
 							        continue;
 							    }
-								if (this.state_ == ApplicationState.TRIGGERED)
+								if (this.state_ == ApplicationState.Primed)
 								{
-                                    RemoteChangeStateWithDelegate(ApplicationState.READY);
+                                    RemoteChangeStateWithDelegate(ApplicationState.Idle);
 								}
 								int res = RemoteLoadFileWithDelegate(fileName);
 								if (res == AppConfig.APP_CFG_ERROR_NOT_FOUND)
@@ -485,7 +501,7 @@ namespace Cyravia
 									this.networkStream_.WriteByte((byte) RemoteObjectStates.STATE_INVALID_CONTENT);
 									continue;
 								}
-								res = RemoteChangeStateWithDelegate(ApplicationState.TRIGGERED);
+								res = RemoteChangeStateWithDelegate(ApplicationState.Primed);
 								this.networkStream_.WriteByte(Convert.ToByte(res));
 								continue;
 							}
@@ -737,7 +753,7 @@ namespace Cyravia
 		            else
 		                going = newValue < oldValue ? PulseGenerator.Going.DOWN : going;
 		            int res = signalGenerator_.ValidateRepeatFreq(newValue, oldValue, going);
-		            signalGenerator_.SetInternalRepeatFreq(res);
+		            signalGenerator_.SetInternalRepeatFreq((double)res);
 		            decimal _tmp = res;
 		            frequency.Value = _tmp;
 		        }
@@ -800,12 +816,12 @@ namespace Cyravia
             this.Update();
             switch (state_)
             {
-                case ApplicationState.GENERATING:
+                case ApplicationState.Running:
                     pod_.Generate(true, true);
                     DisableControlsForGeneration();
                     break;
 
-                case ApplicationState.TRIGGERED:
+                case ApplicationState.Primed:
                     DisableControlsForGeneration();
                     break;
             }

@@ -62,27 +62,11 @@ namespace Cyravia
 
 		private const string MSG_PULSES_DISABLED_EXT_TRIG = "Last two rows (one \"0\" and one \"1\" state) have been disabled. First six rows are available.";
 
-		private static bool lastTwoDisabled;
-
-		private static bool coolingDown_;
-
-		private static Form1.MyTestDelegate monitor_;
-
-		private static Form1.ButtonGenerateClickDelegate monitorGenerateClick_;
-
 		private const string MANUAL_CAVILUX_SMART = "Smart_Manual.pdf";
 
 		private const string MANUAL_CAVILUX_HF = "HF_Manual.pdf";
 
 		private const string SOFTWARE_VERSION_STR = "5.1.0006";
-
-		private static bool uiRunning_ = true;
-
-		private static bool coolingDownThreadRunAllowed_ = true;
-
-		private static bool podPollerRunAllowed_ = true;
-
-		private static bool disposed_;
 
 		private const string XML_VERSION = "1.1";
 
@@ -186,7 +170,7 @@ namespace Cyravia
 				// The re-run needs three things: automatic re-run is allowed, the app is still in
 				// the Working state, and the pending check passes.
 				flag = this.CanDoReRunAfterCooling();
-				if (!this.doNotRestartAfterCooling_ && this.state_ == ApplicationState.ApplicationStateWorking && flag)
+				if (!this.doNotRestartAfterCooling_ && this.state_ == ApplicationState.Running && flag)
 				{
 					this.DoButtonGenerateClick();
 				}
@@ -239,17 +223,17 @@ namespace Cyravia
 			int num = Module1.rand() % 256;
 			switch (stateCont.State)
 			{
-				case ApplicationState.ApplicationStateReady:
+				case ApplicationState.Idle:
 				{
 					num = num + 74;
 					break;
 				}
-				case ApplicationState.ApplicationStateWorking:
+				case ApplicationState.Running:
 				{
 					num = num + 33;
 					break;
 				}
-				case ApplicationState.ApplicationStateWorkingRemote:
+				case ApplicationState.Primed:
 				{
 					num = num + 11;
 					MessageBox.Show(string.Concat("MyTestDelegateImpl generated value ", num), "Delegate Debug");
@@ -272,7 +256,7 @@ namespace Cyravia
 			if (this.buttonGenerate.InvokeRequired)
 			{
 				object[] objArray = new object[1];
-				item = new Form1.AppStateCont(ApplicationState.ApplicationStateWorkingRemote);
+				item = new Form1.AppStateCont(ApplicationState.Primed);
 				objArray[0] = item;
 				int num = (int)this.buttonGenerate.Invoke(this.myTestDelegate_, objArray);
 				string str = string.Concat("MyTestDelegateCaller rval= ", num);
@@ -462,7 +446,7 @@ namespace Cyravia
 				{
 					// Without a device the app falls back to Ready, and the controls are synced
 					// with the current pattern again.
-					this.state_ = ApplicationState.ApplicationStateReady;
+					this.state_ = ApplicationState.Idle;
 					PulsePattern pulsePattern1 = this.pulsePattern_;
 					if (pulsePattern1 != null)
 					{
@@ -483,25 +467,25 @@ namespace Cyravia
 			// case the generator is already set and only the panel layout is refreshed.
 			if (sender != null)
 			{
-				this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeSignal);
-				this.signalGenerator_.SetTriggerMode(TriggerMode.TriggerModeNoExtTrigger);
+				this.signalGenerator_.SetExtTriggerType(ExtTriggerType.NONE);
+				this.signalGenerator_.SetTriggerMode(TriggerMode.INTERNAL);
 				// The high-speed frequency option follows the speed mode, since the internal sync
 				// modes support both speeds.
-				byte num = (byte)(speedMode == SpeedMode.SpeedModeHigh ? 1 : 0);
+				byte num = (byte)(speedMode == SpeedMode.HIGH ? 1 : 0);
 				this.signalGenerator_.SetFrequencyHighSpeedEnabled(num != 0);
 				if (!this.radioButtonRepeatContinuous.Checked)
 				{
-					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.IntTriggerModeSingle);
+					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.REPEAT);
 				}
 				else
 				{
-					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.IntTriggerModeContinuously);
+					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.INFINITE);
 				}
 				this.SwitchPulsePattern(this.pulsePattern_, true);
 				this.UpdateAllChannelTimesAndFrequencies();
 				this.UpdateGenerationControls();
 			}
-			if (speedMode != SpeedMode.SpeedModeHigh)
+			if (speedMode != SpeedMode.HIGH)
 			{
 				this.uiShowNormalModeInternalSyncPanel();
 			}
@@ -522,32 +506,32 @@ namespace Cyravia
 			// clicked.
 			if (sender != null)
 			{
-				this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.ExtTriggerModeIntSync);
-				byte num = (byte)(speedMode == SpeedMode.SpeedModeHigh ? 1 : 0);
+				this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.INTERNAL_SETTINGS);
+				byte num = (byte)(speedMode == SpeedMode.HIGH ? 1 : 0);
 				this.signalGenerator_.SetFrequencyHighSpeedEnabled(num != 0);
 				if (!this.radioButtonEdgeRising.Checked)
 				{
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeFalling);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.FALLING_EDGE);
 				}
 				else
 				{
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeRising);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.RISING_EDGE);
 				}
 				if (!this.radioButtonRepeatContinuous.Checked)
 				{
-					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.IntTriggerModeSingle);
+					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.REPEAT);
 				}
 				else
 				{
-					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.IntTriggerModeContinuously);
+					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.INFINITE);
 				}
 				// The trigger mode is set last, after the edge and repeat settings are in place.
-				this.signalGenerator_.SetTriggerMode(TriggerMode.TriggerModeExtTrigger);
+				this.signalGenerator_.SetTriggerMode(TriggerMode.EXTERNAL);
 				this.SwitchPulsePattern(this.pulsePattern_, true);
 				this.UpdateAllChannelTimesAndFrequencies();
 				this.UpdateGenerationControls();
 			}
-			if (speedMode != SpeedMode.SpeedModeHigh)
+			if (speedMode != SpeedMode.HIGH)
 			{
 				this.uiShowNormalModeInternalSyncExtTriggerPanel();
 			}
@@ -566,33 +550,33 @@ namespace Cyravia
 			SpeedMode speedMode = this.signalGenerator_.GetSpeedMode();
 			if (sender != null)
 			{
-				this.signalGenerator_.SetTriggerMode(TriggerMode.TriggerModeExtTrigger);
+				this.signalGenerator_.SetTriggerMode(TriggerMode.EXTERNAL);
 				// In high-speed mode only StartNewCycle is used. In normal mode the repeat radio
 				// button chooses between StopAfter and StartNewCycle.
-				if (speedMode != SpeedMode.SpeedModeHigh)
+				if (speedMode != SpeedMode.HIGH)
 				{
 					if (!this.radioButtonRepeatContinuous.Checked)
 					{
-						this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.ExtTriggerModeStopAfter);
+						this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.REPEAT);
 					}
 					else
 					{
-						this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.ExtTriggerModeStartNewCycle);
+						this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.INFINITE);
 					}
 				}
 				else
 				{
-					this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.ExtTriggerModeStartNewCycle);
+					this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.INFINITE);
 				}
 				if (!this.radioButtonEdgeRising.Checked)
 				{
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeFalling);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.FALLING_EDGE);
 				}
 				else
 				{
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeRising);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.RISING_EDGE);
 				}
-				this.signalGenerator_.SetTriggerMode(TriggerMode.TriggerModeExtTrigger);
+				this.signalGenerator_.SetTriggerMode(TriggerMode.EXTERNAL);
 				// External sync never uses the high-speed frequency option, whatever the speed
 				// mode is.
 				this.signalGenerator_.SetFrequencyHighSpeedEnabled(false);
@@ -600,7 +584,7 @@ namespace Cyravia
 				this.UpdateAllChannelTimesAndFrequencies();
 				this.UpdateGenerationControls();
 			}
-			if (speedMode != SpeedMode.SpeedModeHigh)
+			if (speedMode != SpeedMode.HIGH)
 			{
 				this.uiShowNormalModeExternalSyncPanel();
 			}
@@ -734,11 +718,11 @@ namespace Cyravia
 				ExtTriggerType extTriggerType = this.signalGenerator_.GetExtTriggerType();
 				if (!this.radioButtonEdgeRising.Checked)
 				{
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeFalling);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.FALLING_EDGE);
 				}
 				else
 				{
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeRising);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.RISING_EDGE);
 				}
 				// The pattern is rebuilt only when the edge type really changed, which avoids
 				// needless work when the event repeats.
@@ -758,7 +742,7 @@ namespace Cyravia
 				{
 					continue;
 				}
-				if (!this.formsEventsDisabled_ && this.signalGenerator_.GetSpeedMode() == SpeedMode.SpeedModeNormal)
+				if (!this.formsEventsDisabled_ && this.signalGenerator_.GetSpeedMode() == SpeedMode.NORMAL)
 				{
 					MenuItem menuItem = menuItemIntSyncNoTrig[i];
 					if (menuItem != this.menuItemIntSyncNoTrig && menuItem != this.menuItemIntSyncExtTrig)
@@ -767,26 +751,26 @@ namespace Cyravia
 						{
 							if (!this.radioButtonRepeatContinuous.Checked)
 							{
-								this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.ExtTriggerModeStopAfter);
+								this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.REPEAT);
 							}
 							else
 							{
-								this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.ExtTriggerModeStartNewCycle);
+								this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.INFINITE);
 							}
 						}
 					}
 					else if (!this.radioButtonRepeatContinuous.Checked)
 					{
-						this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.IntTriggerModeSingle);
+						this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.REPEAT);
 					}
 					else
 					{
-						this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.IntTriggerModeContinuously);
+						this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.INFINITE);
 					}
 				}
 				// PerformClick calls the checked menu handler again with a real sender, which
 				// reapplies all trigger settings and refreshes the panel.
-				if (this.signalGenerator_.GetSpeedMode() == SpeedMode.SpeedModeNormal)
+				if (this.signalGenerator_.GetSpeedMode() == SpeedMode.NORMAL)
 				{
 					menuItemIntSyncNoTrig[i].PerformClick();
 					return;
@@ -804,24 +788,24 @@ namespace Cyravia
 			// Suppresses the CheckedChanged handlers while the radio buttons are set to match the
 			// generator, so they do not write back to it.
 			this.formsEventsDisabled_ = true;
-			if (this.signalGenerator_.GetTriggerMode() != TriggerMode.TriggerModeNoExtTrigger)
+			if (this.signalGenerator_.GetTriggerMode() != TriggerMode.INTERNAL)
 			{
 				ExtTriggerMode extTriggerMode = this.signalGenerator_.GetExtTriggerMode();
 				ExtTriggerType extTriggerType = this.signalGenerator_.GetExtTriggerType();
 				// A Signal trigger type is not valid once an external trigger is in use, so it is
 				// replaced with Rising.
-				if (extTriggerType == ExtTriggerType.ExtTriggerTypeSignal)
+				if (extTriggerType == ExtTriggerType.NONE)
 				{
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeRising);
-					this.signalGenerator_.SetTriggerMode(TriggerMode.TriggerModeExtTrigger);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.RISING_EDGE);
+					this.signalGenerator_.SetTriggerMode(TriggerMode.EXTERNAL);
 					if (!this.radioButtonEdgeRising.Checked)
 					{
 						this.radioButtonEdgeRising.Checked = true;
 					}
 				}
-				else if (extTriggerType != ExtTriggerType.ExtTriggerTypeRising)
+				else if (extTriggerType != ExtTriggerType.RISING_EDGE)
 				{
-					if (extTriggerType == ExtTriggerType.ExtTriggerTypeFalling && !this.radioButtonEdgeFalling.Checked)
+					if (extTriggerType == ExtTriggerType.FALLING_EDGE && !this.radioButtonEdgeFalling.Checked)
 					{
 						this.radioButtonEdgeFalling.Checked = true;
 					}
@@ -830,9 +814,9 @@ namespace Cyravia
 				{
 					this.radioButtonEdgeRising.Checked = true;
 				}
-				if (extTriggerMode == ExtTriggerMode.ExtTriggerModeIntSync)
+				if (extTriggerMode == ExtTriggerMode.INTERNAL_SETTINGS)
 				{
-					if (this.signalGenerator_.GetIntTriggerMode() != IntTriggerMode.IntTriggerModeSingle)
+					if (this.signalGenerator_.GetIntTriggerMode() != IntTriggerMode.REPEAT)
 					{
 						if (!this.radioButtonRepeatContinuous.Checked)
 						{
@@ -843,7 +827,7 @@ namespace Cyravia
 					{
 						this.radioButtonStopAfter.Checked = true;
 					}
-					num = (this.signalGenerator_.GetSpeedMode() == SpeedMode.SpeedModeHigh ? 1 : 0);
+					num = (this.signalGenerator_.GetSpeedMode() == SpeedMode.HIGH ? 1 : 0);
 					this.signalGenerator_.SetFrequencyHighSpeedEnabled((byte)num != 0);
 					// Passing a null sender refreshes the layout only and does not reapply the
 					// device settings just read.
@@ -851,7 +835,7 @@ namespace Cyravia
 				}
 				else
 				{
-					if (extTriggerMode == ExtTriggerMode.ExtTriggerModeStartNewCycle)
+					if (extTriggerMode == ExtTriggerMode.INFINITE)
 					{
 						if (!this.radioButtonRepeatContinuous.Checked)
 						{
@@ -868,7 +852,7 @@ namespace Cyravia
 			}
 			else
 			{
-				if (this.signalGenerator_.GetIntTriggerMode() != IntTriggerMode.IntTriggerModeSingle)
+				if (this.signalGenerator_.GetIntTriggerMode() != IntTriggerMode.REPEAT)
 				{
 					if (!this.radioButtonRepeatContinuous.Checked)
 					{
@@ -879,11 +863,11 @@ namespace Cyravia
 				{
 					this.radioButtonStopAfter.Checked = true;
 				}
-				if (this.signalGenerator_.GetExtTriggerType() != ExtTriggerType.ExtTriggerTypeSignal)
+				if (this.signalGenerator_.GetExtTriggerType() != ExtTriggerType.NONE)
 				{
 					// Without an external trigger, the trigger type is forced to Signal so it
 					// stays consistent with the no-trigger mode.
-					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.ExtTriggerTypeSignal);
+					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.NONE);
 				}
 				this.menuItemIntSyncNoTrig_Click(null, null);
 			}

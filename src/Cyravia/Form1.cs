@@ -7,19 +7,10 @@ using System.Threading;
 
 namespace Cyravia
 {
-	public enum ApplicationState
-	{
-		Quitted, // No pod, or USB lost, generating is disabled.
-		ReadyToGenerate,
-		Generating
-	}
-
 	public partial class Form1 : System.Windows.Forms.Form, IPodEvents
 	{
 		// Remote Control
 		// **************
-
-		delegate int RemoteStartDelegate([MarshalAs(UnmanagedType.U1)] bool start);
 
 		/// <summary>
 		/// Moves between Quitted and ReadyToGenerate for remote control and returns a RemoteError
@@ -31,11 +22,11 @@ namespace Cyravia
 			remoteState_ = (int)RemoteError.OK;
 			this.Cursor = Cursors.WaitCursor;
 
-			if (state == ApplicationState.Quitted)
+			if (state == ApplicationState.Idle)
 			{
 				// Leaving only happens from ReadyToGenerate; a request to quit while Generating or
 				// already Quitted does nothing.
-				if (state_ == ApplicationState.ReadyToGenerate)
+				if (state_ == ApplicationState.Primed)
 				{
                     try
                     {
@@ -52,7 +43,7 @@ namespace Cyravia
                             remoteState_ = (int)RemoteError.OK;
                         }
                     }
-                    catch (ci.tuwien.D3A_com.com.FTDIException ftdiE)
+                    catch (FTDIException ftdiE)
                     {
                         // Handle FTDIException.
                         bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(ftdiE);
@@ -74,10 +65,10 @@ namespace Cyravia
                         remoteState_ = (int)RemoteError.SOFTWARE;
                     }
                     // state_ becomes Quitted even when the pod call failed or threw.
-                    state_ = ApplicationState.Quitted;
+                    state_ = ApplicationState.Idle;
                 }
             }
-			else if (state == ApplicationState.ReadyToGenerate && state_ == ApplicationState.Quitted)
+			else if (state == ApplicationState.Primed && state_ == ApplicationState.Idle)
 			{
                 try
                 {
@@ -90,14 +81,14 @@ namespace Cyravia
 					}
 					else
 					{
-						state_ = ApplicationState.ReadyToGenerate;
+						state_ = ApplicationState.Primed;
 						remoteState_ = (int)RemoteError.OK;
 						// Waits a second after a successful prepare before returning to the remote
 						// caller; this blocks the UI thread.
 						System.Threading.Thread.Sleep(1000);
 					}
 				}
-				catch (ci.tuwien.D3A_com.com.FTDIException ftdiE)
+				catch (FTDIException ftdiE)
 				{
                     // Handle FTDIException.
                     bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(ftdiE);
@@ -228,7 +219,7 @@ namespace Cyravia
 								+ "Try decreasing the number of repeats.";
 							remoteState_ = (int)RemoteError.RBSIZE;
 							break;
-						case BufferConstraintException.ErrorCode.EMPTY_SIGNAL:
+						case BufferConstraintException.ErrorCode.BUFFER_EMPTY:
 							caption = "Empty signal buffer.";
 							message = "The signal cannot be generated, since the buffer length is zero.\n"
 								+ "Try adding some pulse patterns to channels.";
@@ -251,7 +242,7 @@ namespace Cyravia
 
 		private void buttonGenerate_Click(object sender, System.EventArgs e)
 		{
-			ci.tuwien.D3A_com.com.FTDIException exception = null;
+			FTDIException exception = null;
 
 			if (podIdOk && podPollerThread_ != null)
 			{
@@ -282,11 +273,11 @@ namespace Cyravia
 
 					// Changing state.
 					// ---------------
-					if (state_ == ApplicationState.Generating)
+					if (state_ == ApplicationState.Running)
 					{
 						// state_ is switched before Stop is sent so other code sees the stop at
 						// once; on a USB failure it is set back to Generating.
-						state_ = ApplicationState.ReadyToGenerate; // Fast switch.
+						state_ = ApplicationState.Primed; // Fast switch.
 
 						try
 						{
@@ -307,7 +298,7 @@ namespace Cyravia
 								break;
 							}
 						}
-						catch (ci.tuwien.D3A_com.com.FTDIException ftdiE)
+						catch (FTDIException ftdiE)
 						{
 							exception = ftdiE;
 
@@ -326,7 +317,7 @@ namespace Cyravia
 									MessageBox.Show(this, message, captionUSB, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 							}
 
-							state_ = ApplicationState.Generating;
+							state_ = ApplicationState.Running;
 							updateButtons();
 						}
 					}
@@ -351,13 +342,13 @@ namespace Cyravia
 							// set before Generate so it already reads Generating while the call
 							// runs.
 							doNotRestartAfterCooling_ = false;
-							state_ = ApplicationState.Generating;
+							state_ = ApplicationState.Running;
 
 							try
 							{
 								pod_.Generate(false, true);
 							}
-							catch (ci.tuwien.D3A_com.com.FTDIException ftdiE)
+							catch (FTDIException ftdiE)
 							{
 								exception = ftdiE;
 
@@ -378,7 +369,7 @@ namespace Cyravia
 
 								// A failed Generate leaves the program ready, not generating, but
 								// the log entry below is still written.
-								state_ = ApplicationState.ReadyToGenerate;
+								state_ = ApplicationState.Primed;
 							}
 
 							// Log file.
@@ -444,25 +435,25 @@ namespace Cyravia
 		/// </summary>
 		int RemoteStart([MarshalAs(UnmanagedType.U1)] bool start)
 		{
-			ci.tuwien.D3A_com.com.FTDIException exception = null;
+			FTDIException exception = null;
 
 			Monitor.Enter(monitor_); // !!! Important
 
 			switch (state_)
 			{
-				case ApplicationState.Generating:
+				case ApplicationState.Running:
 					{
 						if (!start)
 						{
 							// Unlike the button path, no wait for the pod to finish stopping is
 							// done here and doNotRestartAfterCooling_ is not set.
-							state_ = ApplicationState.ReadyToGenerate;
+							state_ = ApplicationState.Primed;
 
 							try
 							{
 								pod_.Stop();
 							}
-							catch (ci.tuwien.D3A_com.com.FTDIException ftdiE)
+							catch (FTDIException ftdiE)
 							{
 								exception = ftdiE;
 
@@ -473,7 +464,7 @@ namespace Cyravia
 
 								this.Cursor = Cursors.Default; // Normal cursor.
 
-								state_ = ApplicationState.Generating;
+								state_ = ApplicationState.Running;
 								// The early return must release monitor_ itself, since the normal
 								// exit below is skipped.
 								Monitor.Exit(monitor_); // !!! Important
@@ -483,24 +474,24 @@ namespace Cyravia
 						}
 						break;
 					}
-				case ApplicationState.ReadyToGenerate:
+				case ApplicationState.Primed:
 					{
 						if (start)
 						{
-							state_ = ApplicationState.Generating;
+							state_ = ApplicationState.Running;
 
 							try
 							{
 								pod_.Generate(false, true);
 							}
-							catch (ci.tuwien.D3A_com.com.FTDIException ftdiE)
+							catch (FTDIException ftdiE)
 							{
 								exception = ftdiE;
 
 								// Handle FTDIException.
 								bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(exception);
 
-								state_ = ApplicationState.ReadyToGenerate;
+								state_ = ApplicationState.Primed;
 								Monitor.Exit(monitor_); // !!! Important
 
 								return (int)RemoteError.SOFTWARE;

@@ -21,6 +21,12 @@ namespace Cyravia
   {
     setDefaults(pulseState, bIsCamera);
   }
+  public Pulse(int pulseState, double time, int multiplier) : this()
+  {
+    state_ = pulseState;
+    time_ = time;
+    multiplier_ = multiplier;
+  }
   public Pulse()
   {
     state_ = 0;
@@ -39,6 +45,13 @@ namespace Cyravia
  {
     return MemberwiseClone() as Pulse;
   }
+
+  public int GetState() { return state_; }
+  public void SetState(int state) { state_ = state; }
+  public double GetTime() { return time_; }
+  public void SetTime(double time) { time_ = time; }
+  public int GetMultiplier() { return multiplier_; }
+  public void SetMultiplier(int multiplier) { multiplier_ = multiplier; }
 
   public double GetTimeInMicroSeconds()
     {

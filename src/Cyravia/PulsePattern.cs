@@ -7,6 +7,11 @@ using System.Xml;
 namespace Cyravia
 {
     /// <summary>
+    /// Kind of a timing channel: even channels drive cooling (camera), odd ones a laser.
+    /// </summary>
+    public enum ChannelType { Cooling, Laser }
+
+    /// <summary>
     /// Contains and serves the data -- timing and polarity for each timing channel.
     /// </summary>
     public class PulsePattern
@@ -1473,7 +1478,7 @@ namespace Cyravia
             double max;
 
             // check if high speed mode is enabled
-            if (speedMode == SpeedMode.HighSpeed)
+            if (speedMode == SpeedMode.HIGH)
             {
                 max = maxHSDcTimes_[channelIndex];
             }
@@ -1491,7 +1496,7 @@ namespace Cyravia
             if ((upTime != 0.0) && (channelTime != 0.0) && (max > 0.0))
             {
                 // f is larger than specified DC
-                if ((upTime / channelTime) > ((speedMode == SpeedMode.HighSpeed)
+                if ((upTime / channelTime) > ((speedMode == SpeedMode.HIGH)
                                                   ? maxHSDcTimes_[channelIndex]
                                                   : maxDcTimes_[channelIndex]))
                 {
@@ -1517,7 +1522,7 @@ namespace Cyravia
             double max;
 
             // check if high speed mode is enabled
-           if (speedMode == SpeedMode.HighSpeed)
+           if (speedMode == SpeedMode.HIGH)
            {
               max = maxHSDcTimes_[channelIndex];
            }
@@ -1533,7 +1538,7 @@ namespace Cyravia
             if ((upTime != 0.0) && (tTotUs != 0.0) && (max > 0.0))
             {
                 // f is larger than specified DC
-                if ((upTime / tTotUs) > ((speedMode == SpeedMode.HighSpeed) 
+                if ((upTime / tTotUs) > ((speedMode == SpeedMode.HIGH) 
                                                 ? maxHSDcTimes_[channelIndex] 
                                                 : maxDcTimes_[channelIndex]))
                 {
