@@ -4,6 +4,15 @@ using System;
 
 namespace Cyravia
 {
+	/// <summary>
+	/// Unit state codes while it generates (GetPodStateMx).
+	/// </summary>
+	public enum POD_RESPONSE : uint
+	{
+		State_Response_Active = 12,
+		State_Response_Pulsing = 13
+	}
+
 	public partial class Pod {
 		/// <summary>
 		/// Controls one pulse generator: a worker thread activates it, polls its state every 500
@@ -751,6 +760,193 @@ namespace Cyravia
 			{
 				logger_.Append(msg);
 			}
+		}
+
+		// USB layer: every request is one frame to the unit (PackPacket) and one frame back in the
+		// same layout, carrying the same packet type. All handle access holds mutex_.
+
+		private const byte PACKET_GET_STATE = 0x01;
+		private const byte PACKET_ENTER_ACTIVE = 0x02;
+		private const byte PACKET_EXIT_ACTIVE = 0x03;
+		private const byte PACKET_WRITE_SETTINGS = 0x04;
+		private const byte PACKET_READ_SETTINGS = 0x05;
+
+		private const uint FT_LIST_NUMBER_ONLY = 0x80000000;
+		private const uint FT_LIST_BY_INDEX = 0x40000000;
+		private const uint FT_OPEN_BY_SERIAL_NUMBER = 1;
+		private const uint FT_OPEN_BY_DESCRIPTION = 2;
+
+		private static void CheckStatus(uint status)
+		{
+			if (status != 0)
+			{
+				throw new FTDIException((int)status);
+			}
+		}
+
+		/// <summary>
+		/// Lists the attached D2XX devices by index, serial number and description.
+		/// </summary>
+		public static unsafe FTDIDevInfo[] ListDevicesMx()
+		{
+			System.Collections.Generic.List<FTDIDevInfo> devices = new System.Collections.Generic.List<FTDIDevInfo>();
+			uint count = 0;
+			sbyte* serial = stackalloc sbyte[64];
+			sbyte* description = stackalloc sbyte[64];
+			Monitor.Enter(mutex_);
+			try
+			{
+				CheckStatus(Module1.FT_ListDevices(&count, null, FT_LIST_NUMBER_ONLY));
+				for (uint i = 0; i < count; i++)
+				{
+					CheckStatus(Module1.FT_ListDevices(i, serial, FT_LIST_BY_INDEX | FT_OPEN_BY_SERIAL_NUMBER));
+					CheckStatus(Module1.FT_ListDevices(i, description, FT_LIST_BY_INDEX | FT_OPEN_BY_DESCRIPTION));
+					devices.Add(new FTDIDevInfo(i, new string(description), new string(serial)));
+				}
+			}
+			catch (FTDIException)
+			{
+			}
+			finally
+			{
+				Monitor.Exit(mutex_);
+			}
+			return devices.ToArray();
+		}
+
+		/// <summary>
+		/// Opens the unit by its serial number and sets up the link. Returns false when the unit
+		/// cannot be opened.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool InitializeMx(uint podNumber, FTDIDevInfo device)
+		{
+			Monitor.Enter(mutex_);
+			try
+			{
+				void* handle = null;
+				byte[] serial = System.Text.Encoding.ASCII.GetBytes(device.getSerialNumber() + "\0");
+				fixed (byte* pSerial = serial)
+				{
+					CheckStatus(Module1.FT_OpenEx(pSerial, FT_OPEN_BY_SERIAL_NUMBER, &handle));
+				}
+				Module1.j = handle;
+				CheckStatus(Module1.FT_SetBaudRate(handle, 115200));
+				CheckStatus(Module1.FT_SetDataCharacteristics(handle, 8, 0, 0));
+				CheckStatus(Module1.FT_SetTimeouts(handle, 1000, 1000));
+				lastDevice_ = new FTDIDevInfo(device);
+				podNumber_ = podNumber;
+				usbConnectionLost_ = false;
+				initialized_ = true;
+				return true;
+			}
+			catch (FTDIException ex)
+			{
+				logMsg("USB Error", ex.Message());
+				return false;
+			}
+			finally
+			{
+				Monitor.Exit(mutex_);
+			}
+		}
+
+		/// <summary>
+		/// The unit's state code: 11 stopped, 12 generating and waiting for triggers, 13 pulsing.
+		/// </summary>
+		public uint GetPodStateMx()
+		{
+			return TransactMx(PACKET_GET_STATE, new byte[0])[0];
+		}
+
+		public int EnterActiveMx()
+		{
+			return TransactMx(PACKET_ENTER_ACTIVE, new byte[0])[0];
+		}
+
+		public int ExitActiveMx()
+		{
+			return TransactMx(PACKET_EXIT_ACTIVE, new byte[0])[0];
+		}
+
+		/// <summary>
+		/// Stores the settings buffer in the unit; returns its answer, 99 when armed.
+		/// </summary>
+		public int WriteSettingsMx(byte[] settings)
+		{
+			return TransactMx(PACKET_WRITE_SETTINGS, settings)[0];
+		}
+
+		/// <summary>
+		/// Reads back the settings buffer the unit runs with.
+		/// </summary>
+		public byte[] ReadSettingsMx()
+		{
+			return TransactMx(PACKET_READ_SETTINGS, new byte[0]);
+		}
+
+		/// <summary>
+		/// Sends one request and returns the payload of the answer. An answer without the sync and
+		/// end bytes, of another type or with a wrong CRC throws FT_OTHER_ERROR (18); no answer
+		/// within the read timeout throws FT_IO_ERROR (4).
+		/// </summary>
+		private unsafe byte[] TransactMx(byte packetType, byte[] payload)
+		{
+			Monitor.Enter(mutex_);
+			try
+			{
+				if (Module1.j == null)
+				{
+					throw new FTDIException(3); // FT_DEVICE_NOT_OPENED
+				}
+				uint toWrite;
+				uint written;
+				byte[] request = PackPacket(payload, packetType, &toWrite);
+				logMsg("USB >", AsHexString(request, toWrite));
+				fixed (byte* pRequest = request)
+				{
+					CheckStatus(Module1.FT_Write(Module1.j, pRequest, toWrite, &written));
+				}
+				byte[] header = ReadMx(4);
+				int len = header[2] | (header[3] << 8);
+				byte[] answer = new byte[len + 7];
+				header.CopyTo(answer, 0);
+				ReadMx((uint)len + 3).CopyTo(answer, 4);
+				logMsg("USB <", AsHexString(answer, (uint)answer.Length));
+				uint crc = (uint)(answer[len + 5] | (answer[len + 6] << 8));
+				if (header[0] != 0x5A || header[1] != packetType || answer[len + 4] != 0xA5 ||
+					crc != Crc.GetCrc().calculate_crc(answer, 0, len + 5))
+				{
+					throw new FTDIException(18); // FT_OTHER_ERROR
+				}
+				byte[] data = new byte[len];
+				Array.Copy(answer, 4, data, 0, len);
+				return data;
+			}
+			finally
+			{
+				Monitor.Exit(mutex_);
+			}
+		}
+
+		private unsafe byte[] ReadMx(uint count)
+		{
+			byte[] buffer = new byte[count];
+			uint got = 0;
+			uint read;
+			fixed (byte* pBuffer = buffer)
+			{
+				while (got < count)
+				{
+					CheckStatus(Module1.FT_Read(Module1.j, pBuffer + got, count - got, &read));
+					if (read == 0)
+					{
+						throw new FTDIException(4); // FT_IO_ERROR
+					}
+					got += read;
+				}
+			}
+			return buffer;
 		}
 
 

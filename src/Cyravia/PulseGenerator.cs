@@ -2,6 +2,30 @@ using System;
 using System.Xml;
 
 namespace Cyravia {
+    // The setting enums below index the text arrays of WriteSettings, which fixes their order.
+    public enum SpeedMode { NORMAL, HIGH }
+
+    public enum TriggerMode { INTERNAL, EXTERNAL }
+
+    public enum IntTriggerMode { INFINITE, REPEAT }
+
+    public enum ExtTriggerMode { INFINITE, REPEAT, INTERNAL_SETTINGS }
+
+    public enum ExtTriggerType { NONE, RISING_EDGE, FALLING_EDGE }
+
+    /// <summary>
+    /// Trigger mode byte at the start of the device settings buffer.
+    /// </summary>
+    public enum USBTrigger_Mode : byte
+    {
+        NO_TRIGGER = 0x00,
+        INTERNAL_INF = 0x01,
+        INTERNAL_REPEAT = 0x02,
+        EXTERNAL_INF = 0x03,
+        EXTERNAL_NO_REPEAT = 0x04,
+        EXTERNAL_INTERNAL_SETTINGS = 0x05
+    }
+
     /// <summary>
     /// Holds the pulse generator settings for one device and converts them to and from XML and
     /// device buffers. It also derives cooling times from them. Several setters change related
@@ -797,6 +821,111 @@ namespace Cyravia {
         }
 
         /// <summary>
+        /// Checks the pattern on every enabled channel against the limits that are configured,
+        /// sends it with the settings to the unit and returns the unit's answer (99 = armed). A
+        /// pattern the unit must not run throws ChannelConstraintException or
+        /// BufferConstraintException. Also sets the optimal cooling time for the run.
+        /// </summary>
+        public unsafe int PrepareGeneration(PulsePattern pattern)
+        {
+            CheckChannelConstraints(pattern);
+
+            double patternTimeUs = 0;
+            for (int chnIdx = 0; chnIdx < pattern.GetChannelCount(); chnIdx++)
+            {
+                if (PulsePattern.GetChannelEnabled(chnIdx))
+                    patternTimeUs += pattern.GetChannelTimeInMicroSeconds(chnIdx);
+            }
+            if (patternTimeUs == 0)
+                throw new BufferConstraintException(BufferConstraintException.ErrorCode.BUFFER_EMPTY);
+
+            // Sequences in one high-speed run.
+            uint hsRepeats = (uint)Math.Round(repeatForHighSpeedSeconds_ * freqHighSpeed_);
+            double optimalCoolingTime = -1;
+
+            for (int chnIdx = 0; chnIdx < pattern.GetChannelCount(); chnIdx++)
+            {
+                if (!PulsePattern.GetChannelEnabled(chnIdx))
+                    continue;
+
+                uint chn = (uint)chnIdx;
+                int errPulse = 0;
+                double errTime = 0;
+                bool wraps = false;
+                if (!pattern.TmCheck(chnIdx, &errPulse, &errTime, &wraps))
+                    throw new ChannelConstraintException(wraps ? ChannelConstraintException.ErrorCode.ACTIVE_TIME_EXC_CONT
+                                                               : ChannelConstraintException.ErrorCode.ACTIVE_TIME_EXC, chn);
+
+                if (speedMode_ == SpeedMode.NORMAL)
+                {
+                    double dcFreq = pattern.GetChannelDCFrequency(chnIdx, SpeedMode.NORMAL);
+                    if (PulsePattern.GetMaxDcTime(chnIdx) > 0 && intRepeatFreq_ > dcFreq)
+                        throw new ChannelConstraintException(ChannelConstraintException.ErrorCode.DC, chn, dcFreq);
+                }
+                else if (frequencyHighSpeedEnabled_)
+                {
+                    double totalTm = PulsePattern.GetTotalTmTime(chnIdx);
+                    if (totalTm > 0 && !pattern.DoTotalTmCheck(chn, hsRepeats))
+                        throw new ChannelConstraintException(ChannelConstraintException.ErrorCode.HS_ACTIVE_TIME_EXC, chn, totalTm);
+
+                    double hsDcFreq = pattern.GetChannelDCFrequency(chnIdx, SpeedMode.HIGH);
+                    if (PulsePattern.GetMaxHSDcTime(chnIdx) > 0 && freqHighSpeed_ > hsDcFreq)
+                        throw new ChannelConstraintException(ChannelConstraintException.ErrorCode.HS_DC, chn, hsDcFreq);
+
+                    double sequenceFreq = pattern.GetChannelFrequency(chnIdx);
+                    if (freqHighSpeed_ > sequenceFreq)
+                        throw new ChannelConstraintException(ChannelConstraintException.ErrorCode.HS_FREQ, chn, sequenceFreq);
+
+                    double periodUs = 1000000.0 / freqHighSpeed_;
+                    if (pattern.GetChannelTimeInMicroSeconds(chnIdx) > periodUs - 0.05)
+                        throw new ChannelConstraintException(ChannelConstraintException.ErrorCode.HW_BUG_50NS, chn, periodUs);
+                }
+
+                bool computed = false;
+                double coolingTime = ComputeOptimalCoolingTime(chn, pattern, &computed);
+                if (computed && coolingTime > optimalCoolingTime)
+                    optimalCoolingTime = coolingTime;
+            }
+            optimalCoolingTime_ = optimalCoolingTime;
+
+            // The buffer ImportPulsePattern reads.
+            USBTrigger_Mode trigMode;
+            uint repeats;
+            if (triggerMode_ == TriggerMode.INTERNAL)
+            {
+                trigMode = (intTriggerMode_ == IntTriggerMode.INFINITE) ? USBTrigger_Mode.NO_TRIGGER : USBTrigger_Mode.INTERNAL_REPEAT;
+                repeats = intRepeatStopAfter_;
+            }
+            else if (extTriggerMode_ == ExtTriggerMode.INTERNAL_SETTINGS)
+            {
+                trigMode = USBTrigger_Mode.EXTERNAL_INTERNAL_SETTINGS;
+                repeats = (intTriggerMode_ == IntTriggerMode.INFINITE) ? 0 : intRepeatStopAfter_;
+            }
+            else
+            {
+                trigMode = (extTriggerMode_ == ExtTriggerMode.REPEAT) ? USBTrigger_Mode.EXTERNAL_INF : USBTrigger_Mode.EXTERNAL_NO_REPEAT;
+                repeats = extContStopAfter_;
+            }
+            if (speedMode_ == SpeedMode.HIGH)
+                repeats = hsRepeats;
+
+            byte[] buffer = new byte[Module1.PER_CHANNEL_OFFSET];
+            buffer[0] = (byte)trigMode;
+            for (int i = 0; i < 4; i++)
+                buffer[1 + i] = (byte)PulsePattern.GetVoltage(i);
+            buffer[5] = (byte)((extTriggerType_ == ExtTriggerType.FALLING_EDGE) ? 0 : 1);
+            double frequency = (speedMode_ == SpeedMode.HIGH) ? freqHighSpeed_ : intRepeatFreq_;
+            BitConverter.GetBytes((uint)Math.Round(frequency)).CopyTo(buffer, 6);
+            BitConverter.GetBytes(repeats).CopyTo(buffer, 10);
+            BitConverter.GetBytes((uint)Math.Round(triggerDelayUs_ * 1000.0)).CopyTo(buffer, 14);
+            pattern.ConstructBuffer(0, 0).CopyTo(buffer, 18);
+            // FLAG_HIGH_SPEED == 1, FLAG_HIGH_SPEED_FREQ_ENABLED == 2
+            buffer[Module1.PER_CHANNEL_OFFSET - 1] = (byte)(((speedMode_ == SpeedMode.HIGH) ? 1 : 0) | (frequencyHighSpeedEnabled_ ? 2 : 0));
+
+            return pod_.WriteSettingsMx(buffer);
+        }
+
+        /// <summary>
         /// Builds a one-line summary. The high-speed parameters appear only in High speed mode.
         /// </summary>
         public string GetStateInformationString() {
@@ -1074,7 +1203,7 @@ namespace Cyravia {
                 return coolingTime_ > 0 ? (double)coolingTime_ : (double) Module1.DEFAULT_COOLING_TIME_SECONDS;
 
             if (!PulsePattern.GetChannelEnabled((int)chnIdx) ||
-                PulsePattern.GetChannelType((int)chnIdx) != ChannelType.LASER) {
+                PulsePattern.GetChannelType((int)chnIdx) != ChannelType.Laser) {
                 // Unit: seconds
                 return coolingTime_ > 0 ? (double)coolingTime_ : (double)Module1.DEFAULT_COOLING_TIME_SECONDS;
             }
