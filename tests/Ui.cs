@@ -17,7 +17,7 @@ namespace Cyravia.Tests
 	/// </summary>
 	public sealed class Ui : IDisposable
 	{
-		public static readonly string Unplug = Path.Combine(Path.GetTempPath(), "cyravia-test.unplug");
+		public static readonly string Unplug = Path.Combine(Path.GetTempPath(), "cyravia-test-" + System.Diagnostics.Process.GetCurrentProcess().Id + ".unplug");
 		public readonly Form1 Form;
 		public readonly List<string> Boxes = new List<string>();
 		private readonly System.Windows.Forms.Timer boxCloser = new System.Windows.Forms.Timer();
