@@ -151,7 +151,8 @@ namespace Cyravia
 				{
 					try
 					{
-						if (state_ != ApplicationState.Running)
+						// Generating without this program's worker: a unit left running.
+						if (state_ != ApplicationState.Running && !pod_.isWorkerAlive())
 						{
 							uint podState = pod_.GetPodStateMx();
 							if (podState == 12 || podState == 13)
