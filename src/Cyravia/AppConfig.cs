@@ -6,9 +6,9 @@ using System.Xml;
 namespace Cyravia
 {
 	/// <summary>
-	/// Program settings kept in AppConfig.xml beside the executable. The file is read once on the
-	/// first GetAppConfig(); a missing or unreadable file, or a missing or malformed entry, leaves
-	/// the value at its default. Every setter stores the value and writes the whole file again.
+	/// Program settings kept in AppConfig.xml beside the executable, read once on the first
+	/// GetAppConfig(). A missing or unreadable file, or a missing or malformed entry, gives that
+	/// value's default. Every setter stores the value and saves the file.
 	/// </summary>
 	public class AppConfig
 	{
@@ -16,63 +16,26 @@ namespace Cyravia
 		public const int APP_CFG_ERROR_NOT_FOUND = 1;
 		public const int APP_CFG_ERROR_INVALID = 2;
 
-		private const int channelCount = 8;
-		private const int voltageCount = 4;
-
 		private static readonly object instanceLock = new object();
 		private static AppConfig instance = null;
 
-		private readonly object fileLock = new object();
 		private readonly string filePath;
-
-		private string defaultFile = "";
-		private string userLogFile = "";
-		private string defaultLogFile = "";
-		private uint remotePort = 5025;
-		private int coolingTimeSeconds = 10;
-		private double maxHighSpeedRepeatTimeSeconds = 10;
-		private bool showMessages = true;
-		private bool rowDurationMultipliers = false;
-		private bool rerunAfterCooling = false;
-
-		private bool[] channelEnabled = new bool[channelCount];
-		private int[] channelVisibleRows = new int[channelCount];
-		private bool[] channelSmartLaser = new bool[channelCount];
-		private double[] channelMaxDc = new double[channelCount];
-		private double[] channelMaxHSDc = new double[channelCount];
-		private double[] channelTc = new double[channelCount];
-		private double[] channelTm = new double[channelCount];
-		private double[] channelTotalTm = new double[channelCount];
-		private double[] channelCoolingTimeEqDc = new double[channelCount];
-
-		private bool[] voltageEnabled = new bool[voltageCount];
-		private double[] voltageMin = new double[voltageCount];
-		private double[] voltageMax = new double[voltageCount];
-		private double[] voltageMinVoltage = new double[voltageCount];
+		private readonly XmlDocument doc = new XmlDocument();
 
 		private AppConfig(string filePath)
 		{
 			this.filePath = filePath;
-
-			for (int i = 0; i < channelCount; i++)
+			try
 			{
-				channelEnabled[i] = true;
-				channelVisibleRows[i] = 8;
-				channelSmartLaser[i] = false;
-				channelMaxDc[i] = -1;
-				channelMaxHSDc[i] = -1;
-				channelTc[i] = -1;
-				channelTm[i] = -1;
-				channelTotalTm[i] = -1;
-				channelCoolingTimeEqDc[i] = -1;
+				doc.Load(filePath);
 			}
-
-			for (int i = 0; i < voltageCount; i++)
+			catch (Exception)
 			{
-				voltageEnabled[i] = false;
-				voltageMin[i] = 1;
-				voltageMax[i] = 100;
-				voltageMinVoltage[i] = 0;
+				doc.RemoveAll();
+			}
+			if (doc.DocumentElement == null)
+			{
+				doc.AppendChild(doc.CreateElement("AppConfig"));
 			}
 		}
 
@@ -82,17 +45,8 @@ namespace Cyravia
 			{
 				if (instance == null)
 				{
-					string dir = null;
-					try
-					{
-						dir = Path.GetDirectoryName(typeof(AppConfig).Assembly.Location);
-					}
-					catch (Exception)
-					{
-					}
-					AppConfig cfg = new AppConfig(Path.Combine(dir ?? "", "AppConfig.xml"));
-					cfg.Load();
-					instance = cfg;
+					string dir = Path.GetDirectoryName(typeof(AppConfig).Assembly.Location);
+					instance = new AppConfig(Path.Combine(dir, "AppConfig.xml"));
 				}
 				return instance;
 			}
@@ -106,423 +60,138 @@ namespace Cyravia
 			return (int)Math.Round(value, MidpointRounding.AwayFromZero);
 		}
 
-		#region Getters and setters
-
+		/// <summary>
+		/// One minimum voltage per laser channel (voltage index 0..3).
+		/// </summary>
 		public double[] GetChannelMinVoltages()
 		{
-			lock (fileLock)
+			double[] voltages = new double[4];
+			for (int i = 0; i < voltages.Length; i++)
 			{
-				return (double[])voltageMinVoltage.Clone();
+				voltages[i] = ReadDouble("Voltage", i, "minVoltage", 0);
 			}
-		}
-
-		public string GetDefaultFilePath()
-		{
-			lock (fileLock)
-			{
-				return NullIfEmpty(defaultFile);
-			}
-		}
-
-		public void SetDefaultFilePath(string path)
-		{
-			lock (fileLock)
-			{
-				defaultFile = path ?? "";
-				Save();
-			}
-		}
-
-		public string GetUserLogFilePath()
-		{
-			lock (fileLock)
-			{
-				return NullIfEmpty(userLogFile);
-			}
-		}
-
-		public void SetUserLogFilePath(string path)
-		{
-			lock (fileLock)
-			{
-				userLogFile = path ?? "";
-				Save();
-			}
-		}
-
-		public string GetDefaultLogFilePath()
-		{
-			lock (fileLock)
-			{
-				return NullIfEmpty(defaultLogFile);
-			}
-		}
-
-		public uint GetRemotePort()
-		{
-			lock (fileLock)
-			{
-				return remotePort;
-			}
-		}
-
-		public bool GetVoltageEnabled(uint index)
-		{
-			lock (fileLock)
-			{
-				return voltageEnabled[index];
-			}
-		}
-
-		public double GetVoltageLimit(uint index, bool max)
-		{
-			lock (fileLock)
-			{
-				return max ? voltageMax[index] : voltageMin[index];
-			}
-		}
-
-		public int GetCoolingTimeSeconds()
-		{
-			lock (fileLock)
-			{
-				return coolingTimeSeconds;
-			}
-		}
-
-		public double GetMaxHighSpeedRepeatTimeSeconds()
-		{
-			lock (fileLock)
-			{
-				return maxHighSpeedRepeatTimeSeconds;
-			}
-		}
-
-		public bool isLaserChannelSmartLaser(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelSmartLaser[channel];
-			}
-		}
-
-		public bool GetShowMessages()
-		{
-			lock (fileLock)
-			{
-				return showMessages;
-			}
-		}
-
-		public void SetShowMessages(bool show)
-		{
-			lock (fileLock)
-			{
-				showMessages = show;
-				Save();
-			}
-		}
-
-		public bool GetRowDurationMultipliersChecked()
-		{
-			lock (fileLock)
-			{
-				return rowDurationMultipliers;
-			}
-		}
-
-		public void SetRowDurationMultipliersChecked(bool isChecked)
-		{
-			lock (fileLock)
-			{
-				rowDurationMultipliers = isChecked;
-				Save();
-			}
-		}
-
-		public int GetChannelsNumberOfVisibleRows(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelVisibleRows[channel];
-			}
-		}
-
-		public void SetChannelsNumberOfVisibleRows(int channel, int rows)
-		{
-			lock (fileLock)
-			{
-				channelVisibleRows[channel] = rows;
-				Save();
-			}
-		}
-
-		public bool GetRerunAfterCoolingBoxChecked()
-		{
-			lock (fileLock)
-			{
-				return rerunAfterCooling;
-			}
-		}
-
-		public void SetRerunAfterCoolingBoxChecked(bool isChecked)
-		{
-			lock (fileLock)
-			{
-				rerunAfterCooling = isChecked;
-				Save();
-			}
-		}
-
-		public bool GetChannelEnabled(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelEnabled[channel];
-			}
-		}
-
-		public double GetMaxDcTime(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelMaxDc[channel];
-			}
-		}
-
-		public double GetMaxHSDcTime(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelMaxHSDc[channel];
-			}
-		}
-
-		public double GetTcTime(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelTc[channel];
-			}
-		}
-
-		public double GetTmTime(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelTm[channel];
-			}
-		}
-
-		public double GetTotalTmTime(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelTotalTm[channel];
-			}
-		}
-
-		public double GetCoolingTimeEqDc(int channel)
-		{
-			lock (fileLock)
-			{
-				return channelCoolingTimeEqDc[channel];
-			}
-		}
-
-		#endregion
-
-		#region File
-
-		private static string NullIfEmpty(string s)
-		{
-			return string.IsNullOrEmpty(s) ? null : s;
+			return voltages;
 		}
 
 		/// <summary>
-		/// Reads the file. Anything that cannot be read keeps its default.
+		/// The settings file opened at start; null when none is set.
 		/// </summary>
-		private void Load()
-		{
-			XmlDocument doc = new XmlDocument();
-			try
-			{
-				doc.Load(filePath);
-			}
-			catch (Exception)
-			{
-				// Missing file or not XML: all defaults.
-				return;
-			}
+		public string GetDefaultFilePath() { return ReadPath("DefaultFile"); }
+		public void SetDefaultFilePath(string path) { Write("DefaultFile", -1, null, path); }
+		public string GetUserLogFilePath() { return ReadPath("UserLogFile"); }
+		public void SetUserLogFilePath(string path) { Write("UserLogFile", -1, null, path); }
+		public string GetDefaultLogFilePath() { return ReadPath("DefaultLogFile"); }
 
-			XmlElement root = doc.DocumentElement;
-			if (root == null)
-			{
-				return;
-			}
+		public uint GetRemotePort() { return (uint)ReadDouble("RemotePort", -1, null, 5025); }
+		public int GetCoolingTimeSeconds() { return (int)ReadDouble("CoolingTimeSeconds", -1, null, 10); }
+		public double GetMaxHighSpeedRepeatTimeSeconds() { return ReadDouble("MaxHighSpeedRepeatTimeSeconds", -1, null, 10); }
 
-			defaultFile = ReadString(root, "DefaultFile", defaultFile);
-			userLogFile = ReadString(root, "UserLogFile", userLogFile);
-			defaultLogFile = ReadString(root, "DefaultLogFile", defaultLogFile);
-			remotePort = ReadUInt(ElementText(root, "RemotePort"), remotePort);
-			coolingTimeSeconds = ReadInt(ElementText(root, "CoolingTimeSeconds"), coolingTimeSeconds);
-			maxHighSpeedRepeatTimeSeconds = ReadDouble(ElementText(root, "MaxHighSpeedRepeatTimeSeconds"), maxHighSpeedRepeatTimeSeconds);
-			showMessages = ReadBool(ElementText(root, "ShowMessages"), showMessages);
-			rowDurationMultipliers = ReadBool(ElementText(root, "RowDurationMultipliers"), rowDurationMultipliers);
-			rerunAfterCooling = ReadBool(ElementText(root, "RerunAfterCooling"), rerunAfterCooling);
+		public bool GetShowMessages() { return ReadBool("ShowMessages", -1, null, true); }
+		public void SetShowMessages(bool show) { Write("ShowMessages", -1, null, BoolText(show)); }
+		public bool GetRowDurationMultipliersChecked() { return ReadBool("RowDurationMultipliers", -1, null, false); }
+		public void SetRowDurationMultipliersChecked(bool isChecked) { Write("RowDurationMultipliers", -1, null, BoolText(isChecked)); }
+		public bool GetRerunAfterCoolingBoxChecked() { return ReadBool("RerunAfterCooling", -1, null, false); }
+		public void SetRerunAfterCoolingBoxChecked(bool isChecked) { Write("RerunAfterCooling", -1, null, BoolText(isChecked)); }
 
-			foreach (XmlNode node in root.SelectNodes("Channel"))
-			{
-				XmlElement e = (XmlElement)node;
-				int i = ReadInt(AttributeText(e, "index"), -1);
-				if (i < 0 || i >= channelCount)
-				{
-					continue;
-				}
-				channelEnabled[i] = ReadBool(AttributeText(e, "enabled"), channelEnabled[i]);
-				channelVisibleRows[i] = ReadInt(AttributeText(e, "visibleRows"), channelVisibleRows[i]);
-				channelSmartLaser[i] = ReadBool(AttributeText(e, "smartLaser"), channelSmartLaser[i]);
-				channelMaxDc[i] = ReadDouble(AttributeText(e, "maxDc"), channelMaxDc[i]);
-				channelMaxHSDc[i] = ReadDouble(AttributeText(e, "maxHSDc"), channelMaxHSDc[i]);
-				channelTc[i] = ReadDouble(AttributeText(e, "tc"), channelTc[i]);
-				channelTm[i] = ReadDouble(AttributeText(e, "tm"), channelTm[i]);
-				channelTotalTm[i] = ReadDouble(AttributeText(e, "totalTm"), channelTotalTm[i]);
-				channelCoolingTimeEqDc[i] = ReadDouble(AttributeText(e, "coolingTimeEqDc"), channelCoolingTimeEqDc[i]);
-			}
+		// Voltage index 0..3: laser power, in percent.
+		public bool GetVoltageEnabled(uint index) { return ReadBool("Voltage", (int)index, "enabled", false); }
+		public double GetVoltageLimit(uint index, bool max) { return ReadDouble("Voltage", (int)index, max ? "max" : "min", max ? 100 : 1); }
 
-			foreach (XmlNode node in root.SelectNodes("Voltage"))
-			{
-				XmlElement e = (XmlElement)node;
-				int i = ReadInt(AttributeText(e, "index"), -1);
-				if (i < 0 || i >= voltageCount)
-				{
-					continue;
-				}
-				voltageEnabled[i] = ReadBool(AttributeText(e, "enabled"), voltageEnabled[i]);
-				voltageMin[i] = ReadDouble(AttributeText(e, "min"), voltageMin[i]);
-				voltageMax[i] = ReadDouble(AttributeText(e, "max"), voltageMax[i]);
-				voltageMinVoltage[i] = ReadDouble(AttributeText(e, "minVoltage"), voltageMinVoltage[i]);
-			}
-		}
+		// Channel 0..7. Limits: duty cycles as on-time ratios, tc, tm and total tm in
+		// microseconds; -1 means not configured.
+		public bool GetChannelEnabled(int channel) { return ReadBool("Channel", channel, "enabled", true); }
+		public bool isLaserChannelSmartLaser(int channel) { return ReadBool("Channel", channel, "smartLaser", false); }
+		public int GetChannelsNumberOfVisibleRows(int channel) { return (int)ReadDouble("Channel", channel, "visibleRows", 8); }
+		public void SetChannelsNumberOfVisibleRows(int channel, int rows) { Write("Channel", channel, "visibleRows", rows.ToString(CultureInfo.InvariantCulture)); }
+		public double GetMaxDcTime(int channel) { return ReadDouble("Channel", channel, "maxDc", -1); }
+		public double GetMaxHSDcTime(int channel) { return ReadDouble("Channel", channel, "maxHSDc", -1); }
+		public double GetTcTime(int channel) { return ReadDouble("Channel", channel, "tc", -1); }
+		public double GetTmTime(int channel) { return ReadDouble("Channel", channel, "tm", -1); }
+		public double GetTotalTmTime(int channel) { return ReadDouble("Channel", channel, "totalTm", -1); }
+		public double GetCoolingTimeEqDc(int channel) { return ReadDouble("Channel", channel, "coolingTimeEqDc", -1); }
 
 		/// <summary>
-		/// Writes every value to the file. Called with fileLock held. A file that cannot be
-		/// written (read-only folder, for example) is ignored; the values stay in memory.
+		/// The element named so (index below 0), or the one of that name with the given index
+		/// attribute; made when missing and create is set.
 		/// </summary>
-		private void Save()
+		private XmlElement Find(string element, int index, bool create)
 		{
-			XmlDocument doc = new XmlDocument();
-			doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
-			XmlElement root = doc.CreateElement("AppConfig");
-			doc.AppendChild(root);
-
-			AddElement(root, "DefaultFile", defaultFile);
-			AddElement(root, "UserLogFile", userLogFile);
-			AddElement(root, "DefaultLogFile", defaultLogFile);
-			AddElement(root, "RemotePort", remotePort.ToString(CultureInfo.InvariantCulture));
-			AddElement(root, "CoolingTimeSeconds", coolingTimeSeconds.ToString(CultureInfo.InvariantCulture));
-			AddElement(root, "MaxHighSpeedRepeatTimeSeconds", DoubleText(maxHighSpeedRepeatTimeSeconds));
-			AddElement(root, "ShowMessages", BoolText(showMessages));
-			AddElement(root, "RowDurationMultipliers", BoolText(rowDurationMultipliers));
-			AddElement(root, "RerunAfterCooling", BoolText(rerunAfterCooling));
-
-			for (int i = 0; i < channelCount; i++)
+			string path = (index < 0) ? element : element + "[@index='" + index + "']";
+			XmlElement e = doc.DocumentElement.SelectSingleNode(path) as XmlElement;
+			if (e == null && create)
 			{
-				XmlElement e = AddElement(root, "Channel", null);
-				e.SetAttribute("index", i.ToString(CultureInfo.InvariantCulture));
-				e.SetAttribute("enabled", BoolText(channelEnabled[i]));
-				e.SetAttribute("visibleRows", channelVisibleRows[i].ToString(CultureInfo.InvariantCulture));
-				e.SetAttribute("smartLaser", BoolText(channelSmartLaser[i]));
-				e.SetAttribute("maxDc", DoubleText(channelMaxDc[i]));
-				e.SetAttribute("maxHSDc", DoubleText(channelMaxHSDc[i]));
-				e.SetAttribute("tc", DoubleText(channelTc[i]));
-				e.SetAttribute("tm", DoubleText(channelTm[i]));
-				e.SetAttribute("totalTm", DoubleText(channelTotalTm[i]));
-				e.SetAttribute("coolingTimeEqDc", DoubleText(channelCoolingTimeEqDc[i]));
+				e = doc.CreateElement(element);
+				if (index >= 0)
+				{
+					e.SetAttribute("index", index.ToString(CultureInfo.InvariantCulture));
+				}
+				doc.DocumentElement.AppendChild(e);
 			}
-
-			for (int i = 0; i < voltageCount; i++)
-			{
-				XmlElement e = AddElement(root, "Voltage", null);
-				e.SetAttribute("index", i.ToString(CultureInfo.InvariantCulture));
-				e.SetAttribute("enabled", BoolText(voltageEnabled[i]));
-				e.SetAttribute("min", DoubleText(voltageMin[i]));
-				e.SetAttribute("max", DoubleText(voltageMax[i]));
-				e.SetAttribute("minVoltage", DoubleText(voltageMinVoltage[i]));
-			}
-
-			try
-			{
-				doc.Save(filePath);
-			}
-			catch (Exception)
-			{
-			}
-		}
-
-		private static XmlElement AddElement(XmlElement parent, string name, string text)
-		{
-			XmlElement e = parent.OwnerDocument.CreateElement(name);
-			if (!string.IsNullOrEmpty(text))
-			{
-				e.InnerText = text;
-			}
-			parent.AppendChild(e);
 			return e;
 		}
 
-		private static string ElementText(XmlElement root, string name)
+		/// <summary>
+		/// The element's text (attribute null) or the attribute's value; null when missing.
+		/// </summary>
+		private string Read(string element, int index, string attribute)
 		{
-			XmlNode node = root.SelectSingleNode(name);
-			return node == null ? null : node.InnerText;
-		}
-
-		private static string AttributeText(XmlElement e, string name)
-		{
-			return e.HasAttribute(name) ? e.GetAttribute(name) : null;
-		}
-
-		private static string ReadString(XmlElement root, string name, string defaultValue)
-		{
-			string text = ElementText(root, name);
-			return text == null ? defaultValue : text.Trim();
-		}
-
-		private static bool ReadBool(string text, bool defaultValue)
-		{
-			bool value;
-			if (text != null && bool.TryParse(text.Trim(), out value))
+			lock (doc)
 			{
-				return value;
+				XmlElement e = Find(element, index, false);
+				if (e == null || (attribute != null && !e.HasAttribute(attribute)))
+				{
+					return null;
+				}
+				return (attribute == null) ? e.InnerText.Trim() : e.GetAttribute(attribute).Trim();
 			}
-			return defaultValue;
 		}
 
-		private static int ReadInt(string text, int defaultValue)
+		private void Write(string element, int index, string attribute, string value)
 		{
-			int value;
-			if (text != null && int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
+			lock (doc)
 			{
-				return value;
+				XmlElement e = Find(element, index, true);
+				if (attribute == null)
+				{
+					e.InnerText = value ?? "";
+				}
+				else
+				{
+					e.SetAttribute(attribute, value);
+				}
+				try
+				{
+					doc.Save(filePath);
+				}
+				catch (Exception)
+				{
+					// A folder that cannot be written keeps the value for this run only.
+				}
 			}
-			return defaultValue;
 		}
 
-		private static uint ReadUInt(string text, uint defaultValue)
+		private string ReadPath(string element)
 		{
-			uint value;
-			if (text != null && uint.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
-			{
-				return value;
-			}
-			return defaultValue;
+			string path = Read(element, -1, null);
+			return string.IsNullOrEmpty(path) ? null : path;
 		}
 
-		private static double ReadDouble(string text, double defaultValue)
+		private double ReadDouble(string element, int index, string attribute, double defaultValue)
 		{
 			double value;
-			if (text != null && double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value)
-				&& !double.IsNaN(value) && !double.IsInfinity(value))
+			string text = Read(element, index, attribute);
+			if (text != null && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+			{
+				return value;
+			}
+			return defaultValue;
+		}
+
+		private bool ReadBool(string element, int index, string attribute, bool defaultValue)
+		{
+			bool value;
+			string text = Read(element, index, attribute);
+			if (text != null && bool.TryParse(text, out value))
 			{
 				return value;
 			}
@@ -533,12 +202,5 @@ namespace Cyravia
 		{
 			return value ? "true" : "false";
 		}
-
-		private static string DoubleText(double value)
-		{
-			return value.ToString("R", CultureInfo.InvariantCulture);
-		}
-
-		#endregion
 	}
 }
