@@ -621,6 +621,7 @@ namespace Cyravia {
             this.numericUpDownStopAfter.TextAlign = HorizontalAlignment.Right;
             this.numericUpDownStopAfter.Value = new decimal(new int[] { 1, 0, 0, 0 });
             this.numericUpDownStopAfter.Click += new EventHandler(this.upDownInternalStopAfter_changed);
+            this.numericUpDownStopAfter.Leave += new EventHandler(this.upDownInternalStopAfter_changed);
             // 
             // numericUpDownInternalFrequencyHz
             // 
@@ -707,6 +708,7 @@ namespace Cyravia {
             this.numericUpDownTriggerExtStopAfter.TextAlign = HorizontalAlignment.Right;
             this.numericUpDownTriggerExtStopAfter.Value = new decimal(new int[] { 1, 0, 0, 0 });
             this.numericUpDownTriggerExtStopAfter.Click += new EventHandler(this.upDownExternalStopAfter_changed);
+            this.numericUpDownTriggerExtStopAfter.Leave += new EventHandler(this.upDownExternalStopAfter_changed);
             // 
             // labelTriggerExternalStopAfterReps
             // 
