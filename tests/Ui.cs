@@ -21,6 +21,7 @@ namespace Cyravia.Tests
 		public readonly Form1 Form;
 		public readonly List<string> Boxes = new List<string>();
 		private readonly System.Windows.Forms.Timer boxCloser = new System.Windows.Forms.Timer();
+		private readonly HashSet<Form> closing = new HashSet<Form>();
 
 		static Ui()
 		{
@@ -53,11 +54,16 @@ namespace Cyravia.Tests
 		{
 			foreach (Form f in new List<Form>(Application.OpenForms.Cast()))
 			{
-				if (f != Form && f.Modal)
+				if (f != Form && f.Modal && closing.Add(f))
 				{
 					Boxes.Add(f.Text + ": " + AllText(f));
-					f.DialogResult = DialogResult.Cancel;
-					f.Close();
+					Form box = f;
+					MethodInvoker close = delegate { box.DialogResult = DialogResult.Cancel; box.Close(); };
+					// A box of another thread (the remote listener's) is closed on that thread.
+					if (box.InvokeRequired)
+						box.BeginInvoke(close);
+					else
+						close();
 				}
 			}
 		}
