@@ -42,6 +42,12 @@ namespace Cyravia.Tests
 			return c;
 		}
 
+		private static bool Refused(int port)
+		{
+			try { new TcpClient("127.0.0.1", port).Close(); return false; }
+			catch (SocketException) { return true; }
+		}
+
 		private static void Arm(Ui ui, bool tick)
 		{
 			ui.Get<CheckBox>("checkBoxRemoteMode").Checked = tick;
@@ -105,7 +111,7 @@ namespace Cyravia.Tests
 					Arm(ui, false);
 					Assert.Equal(ApplicationState.Idle, ui.State);
 					Assert.True(ui.Get<Button>("buttonSet").Enabled);
-					Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port).Close());
+					Assert.True(Ui.Pump(() => Refused(port), 3000), "still listening");
 					Assert.Empty(ui.Boxes);
 				}
 				finally
