@@ -406,7 +406,7 @@ namespace Cyravia
       if (podResponse == POD_RESPONSE.State_Response_Active)
       {
         DebugForm.AppendText("POD in State_Response_Active");
-        // Active and Pulsing replies both put the UI into Pulsing_.
+        // Active and Pulsing replies both put the UI into Running.
         state_ = ApplicationState.Running;
       }
       else if (podResponse == POD_RESPONSE.State_Response_Pulsing)
@@ -417,9 +417,9 @@ namespace Cyravia
       else
       {
         DebugForm.AppendText("POD in idle state");
-        // If the device is idle, Editing_ and Idle_ are kept so edits in progress are not lost;
-        // any other UI state falls back to Idle_.
-        if (ApplicationState.Idle == state_ || ApplicationState.Idle == state_)
+        // If the device is idle, Idle is kept so edits in progress are not lost; any other UI
+        // state falls back to Idle.
+        if (ApplicationState.Idle == state_)
         {
           // Nothing
         }
@@ -427,7 +427,7 @@ namespace Cyravia
           state_ = ApplicationState.Idle;
       }
 
-      // This also runs when the UI was already in Pulsing_, whatever reply the device gave.
+      // This also runs when the UI was already Running, whatever reply the device gave.
       if (ApplicationState.Running == state_)
       {
         // The pulsing state is passed to the device's generation call before the controls are

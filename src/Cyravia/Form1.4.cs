@@ -168,7 +168,7 @@ namespace Cyravia
 			{
 				this.SetLaserCoolingTimeMessage(0, 100);
 				// The re-run needs three things: automatic re-run is allowed, the app is still in
-				// the Working state, and the pending check passes.
+				// the Running state, and the pending check passes.
 				flag = this.CanDoReRunAfterCooling();
 				if (!this.doNotRestartAfterCooling_ && this.state_ == ApplicationState.Running && flag)
 				{
@@ -551,8 +551,8 @@ namespace Cyravia
 			if (sender != null)
 			{
 				this.signalGenerator_.SetTriggerMode(TriggerMode.EXTERNAL);
-				// In high-speed mode only StartNewCycle is used. In normal mode the repeat radio
-				// button chooses between StopAfter and StartNewCycle.
+				// In high-speed mode only INFINITE is used. In normal mode the repeat radio button
+				// chooses between REPEAT (stop after) and INFINITE.
 				if (speedMode != SpeedMode.HIGH)
 				{
 					if (!this.radioButtonRepeatContinuous.Checked)
@@ -792,7 +792,7 @@ namespace Cyravia
 			{
 				ExtTriggerMode extTriggerMode = this.signalGenerator_.GetExtTriggerMode();
 				ExtTriggerType extTriggerType = this.signalGenerator_.GetExtTriggerType();
-				// A Signal trigger type is not valid once an external trigger is in use, so it is
+				// A NONE trigger type is not valid once an external trigger is in use, so it is
 				// replaced with Rising.
 				if (extTriggerType == ExtTriggerType.NONE)
 				{
@@ -865,7 +865,7 @@ namespace Cyravia
 				}
 				if (this.signalGenerator_.GetExtTriggerType() != ExtTriggerType.NONE)
 				{
-					// Without an external trigger, the trigger type is forced to Signal so it
+					// Without an external trigger, the trigger type is forced to NONE so it
 					// stays consistent with the no-trigger mode.
 					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.NONE);
 				}

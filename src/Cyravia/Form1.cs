@@ -13,7 +13,7 @@ namespace Cyravia
 		// **************
 
 		/// <summary>
-		/// Moves between Quitted and ReadyToGenerate for remote control and returns a RemoteError
+		/// Moves between Idle and Primed for remote control and returns a RemoteError
 		/// code; any other pair of requested and current state leaves state_ as it is and returns
 		/// OK.
 		/// </summary>
@@ -24,8 +24,8 @@ namespace Cyravia
 
 			if (state == ApplicationState.Idle)
 			{
-				// Leaving only happens from ReadyToGenerate; a request to quit while Generating or
-				// already Quitted does nothing.
+				// Leaving only happens from Primed; a request to go Idle while Running or already
+				// Idle does nothing.
 				if (state_ == ApplicationState.Primed)
 				{
                     try
@@ -64,7 +64,7 @@ namespace Cyravia
 
                         remoteState_ = (int)RemoteError.SOFTWARE;
                     }
-                    // state_ becomes Quitted even when the pod call failed or threw.
+                    // state_ becomes Idle even when the pod call failed or threw.
                     state_ = ApplicationState.Idle;
                 }
             }
@@ -276,7 +276,7 @@ namespace Cyravia
 					if (state_ == ApplicationState.Running)
 					{
 						// state_ is switched before Stop is sent so other code sees the stop at
-						// once; on a USB failure it is set back to Generating.
+						// once; on a USB failure it is set back to Running.
 						state_ = ApplicationState.Primed; // Fast switch.
 
 						try
@@ -339,7 +339,7 @@ namespace Cyravia
 						else
 						{
 							// Cleared so a later cooldown may restart generation, then state_ is
-							// set before Generate so it already reads Generating while the call
+							// set before Generate so it already reads Running while the call
 							// runs.
 							doNotRestartAfterCooling_ = false;
 							state_ = ApplicationState.Running;
@@ -429,8 +429,8 @@ namespace Cyravia
 		}
 
 		/// <summary>
-		/// Remote start/stop: start=true from ReadyToGenerate begins generation and start=false
-		/// from Generating stops it; every other case changes nothing and returns OK, so Quitted is
+		/// Remote start/stop: start=true from Primed begins generation and start=false
+		/// from Running stops it; every other case changes nothing and returns OK, so Idle is
 		/// never left here.
 		/// </summary>
 		int RemoteStart([MarshalAs(UnmanagedType.U1)] bool start)
