@@ -67,26 +67,12 @@ namespace Cyravia.Tests
 
 	public class ConfigTests
 	{
-		// Clicks the menu item and lets answer handle the dialog it opens (the harness' closer paused).
+		// Clicks the menu item and lets answer handle the dialog it opens.
 		private static void Answer(Ui ui, string menuItem, Action<Form> answer)
 		{
-			Timer boxCloser = (Timer)typeof(Ui).GetField("boxCloser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui);
-			Timer t = new Timer { Interval = 10 };
-			t.Tick += delegate
-			{
-				foreach (Form f in Application.OpenForms)
-					if (f != ui.Form && f.Modal)
-					{
-						t.Stop();
-						answer(f);
-						return;
-					}
-			};
-			boxCloser.Stop();
-			t.Start();
+			ui.Answer = answer;
 			ui.Click(menuItem);
-			t.Dispose();
-			boxCloser.Start();
+			ui.Answer = null;
 		}
 
 		private static T Find<T>(Form f, string name) where T : Control

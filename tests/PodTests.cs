@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -235,26 +234,14 @@ namespace Cyravia.Tests
 		{
 			using (Ui ui = new Ui())
 			{
-				System.Windows.Forms.Timer uiCloser = (System.Windows.Forms.Timer)typeof(Ui)
-					.GetField("boxCloser", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui);
-				System.Windows.Forms.Timer retry = new System.Windows.Forms.Timer();
 				int retries = 0;
-				retry.Interval = 50;
-				retry.Tick += delegate
+				ui.Answer = dialog =>
 				{
-					Form dialog = null;
-					foreach (Form f in Application.OpenForms)
-						if (f is UsbReConnectForm)
-							dialog = f;
-					if (dialog != null)
-					{
-						retries++;
-						File.Delete(Ui.Unplug);
-						dialog.DialogResult = DialogResult.Retry;
-					}
+					Assert.IsType<UsbReConnectForm>(dialog);
+					retries++;
+					File.Delete(Ui.Unplug);
+					dialog.DialogResult = DialogResult.Retry;
 				};
-				uiCloser.Stop();
-				retry.Start();
 				try
 				{
 					Pod pod = ui.Get<Pod>("pod_");
@@ -272,9 +259,7 @@ namespace Cyravia.Tests
 				}
 				finally
 				{
-					retry.Stop();
-					retry.Dispose();
-					uiCloser.Start();
+					ui.Answer = null;
 				}
 			}
 		}

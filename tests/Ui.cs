@@ -23,6 +23,9 @@ namespace Cyravia.Tests
 		private readonly System.Windows.Forms.Timer boxCloser = new System.Windows.Forms.Timer();
 		private readonly HashSet<Form> closing = new HashSet<Form>();
 
+		/// <summary>When set, modal windows are handed to it instead of being closed with Cancel.</summary>
+		public Action<Form> Answer;
+
 		static Ui()
 		{
 			Environment.SetEnvironmentVariable("FTD2XX_STUB_UNPLUG", Unplug);
@@ -54,7 +57,9 @@ namespace Cyravia.Tests
 		{
 			foreach (Form f in new List<Form>(Application.OpenForms.Cast()))
 			{
-				if (f != Form && f.Modal && closing.Add(f))
+				if (f != Form && f.Modal && Answer != null)
+					Answer(f);
+				else if (f != Form && f.Modal && closing.Add(f))
 				{
 					Boxes.Add(f.Text + ": " + AllText(f));
 					Form box = f;
