@@ -37,11 +37,15 @@ namespace Cyravia.Tests
 		[Fact]
 		public void SetArmsTheUnitAndChangeDisarmsIt()
 		{
+			// A fresh start (no default file): the voltages as the program starts with them.
+			PulsePattern.SetVoltage(0, 0);
 			using (Ui ui = new Ui())
 			{
 				ui.Call("SwitchPulsePattern", Pattern(1, 10, 1), false);
 				ui.Click("buttonSet");
 				Assert.Equal(ApplicationState.Primed, ui.State);
+				// The smart laser's voltage byte holds the configured minimum.
+				Assert.Equal(1, ui.Get<Pod>("pod_").ReadSettingsMx()[1]);
 				Assert.Equal("Change", ui.Get<Button>("buttonSet").Text);
 				Assert.True(ui.Get<Button>("buttonGenerate").Enabled);
 				Assert.Empty(ui.Boxes);

@@ -110,6 +110,8 @@ namespace Cyravia
 			LoadFile(defaultFile_);
 			if (pulsePattern_ == null)
 			{
+				// New patterns start at the configured minimum channel voltages, as in File > New.
+				PulsePattern.SetLaserVoltages(cfg.GetChannelMinVoltages());
 				pulsePattern_ = PulsePattern.CreateDefault(initialNumChannels_);
 			}
 		}
