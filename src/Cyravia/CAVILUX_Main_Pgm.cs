@@ -482,9 +482,11 @@ namespace Cyravia
 
                 }
 
-                // Generation has ended, so the state drops back to Primed, not Idle, and the
-                // device stays armed.
-                state_ = ApplicationState.Primed;
+                // Generation has ended, so a Running window drops back to Primed, not Idle, and
+                // the device stays armed; a window already stopped or disarmed keeps its state.
+                if ( state_ == ApplicationState.Running ) {
+                  state_ = ApplicationState.Primed;
+                }
                 FinishSignalGeneration();
 
               } catch ( Exception ) {
