@@ -542,6 +542,9 @@ namespace Cyravia
 				    }
 				}
 			}
+			// The loop also ends by itself once remote mode is left, and StopListen then skips the
+			// listener: free the port here as well.
+			this.tcpListener_.Stop();
 			running_ = false;
 		}
 
