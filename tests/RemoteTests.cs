@@ -106,12 +106,23 @@ namespace Cyravia.Tests
 						Assert.Equal(ApplicationState.Primed, ui.State);
 						Assert.Equal(50.0, gen.GetInternalRepeatFrequency());
 						Assert.Equal(2.0, gen.ImportPulsePattern(pod.ReadSettingsMx()).GetPulseTime(1, 1));
+
+						Assert.Equal(0x00, Ask(s, Start));
+						Assert.True(Ui.Pump(() => pod.GetPodStateMx() == 13, 3000), "unit not pulsing");
+						// Remote mode left while the run generates, in the order the listener may see it:
+						// its client gone and its loop ended before StopListen runs.
+						ui.Set("remoteModeEnabled_", false);
 					}
+					Assert.True(Ui.Pump(() => !ui.Get<System.Threading.Thread>("remoteWorker_").IsAlive, 3000), "listener still running");
 
 					Arm(ui, false);
+					Assert.True(Refused(port), "still listening");
+					Assert.True(Ui.Pump(() => !pod.isWorkerAlive(), 3000), "run did not end");
+					// The run's end, reported after the untick, leaves the window Idle.
+					ui.Call("podControl_Done", 0);
 					Assert.Equal(ApplicationState.Idle, ui.State);
 					Assert.True(ui.Get<Button>("buttonSet").Enabled);
-					Assert.True(Ui.Pump(() => Refused(port), 3000), "still listening");
+					Assert.Equal(11u, pod.GetPodStateMx());
 					Assert.Empty(ui.Boxes);
 				}
 				finally
