@@ -97,7 +97,11 @@ namespace Cyravia.Tests
 						Assert.Equal(0x11, Ask(s, Open(file)));
 
 						Assert.Equal(0x00, Ask(s, Stop));
-						Assert.True(Ui.Pump(() => !pod.isWorkerAlive(), 3000), "stop did not complete");
+						// The stop answers once the run has ended, so a start sent at once can begin a new run.
+						Assert.False(pod.isWorkerAlive(), "stop answered before the run ended");
+						Assert.Equal(0x00, Ask(s, Start));
+						Assert.Equal(ApplicationState.Running, ui.State);
+						Assert.Equal(0x00, Ask(s, Stop));
 						Ui.Pump(() => false, 1200);
 						Assert.Equal(ApplicationState.Primed, ui.State);
 						Assert.Equal(11u, pod.GetPodStateMx());

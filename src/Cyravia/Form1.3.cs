@@ -435,7 +435,13 @@ namespace Cyravia
                             }
 
                             if (this.state_ == ApplicationState.Running)
+                            {
                                 answer = RemoteStartWithDelegate(false);
+                                // Answer once the run has ended, so a start sent at once finds no
+                                // old worker for Pod.Generate to wait on while it holds monitor_.
+                                while (answer == (int)RemoteError.OK && pod_.isWorkerAlive())
+                                    Thread.Sleep(10);
+                            }
                             this.networkStream_.WriteByte((byte)answer);
                         }
                         else
