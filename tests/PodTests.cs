@@ -161,9 +161,9 @@ namespace Cyravia.Tests
 					Assert.Equal("Generating...", status.Text);
 					Assert.True(Ui.Pump(() => pod.GetPodStateMx() == 13, 2000));
 					ui.Click("buttonGenerate");
-					Assert.True(Ui.Pump(() => !pod.isWorkerAlive(), 3000));
+					// The button text comes back in the update the ended run posts to the UI thread.
+					Assert.True(Ui.Pump(() => !pod.isWorkerAlive() && start.Text == "Start", 3000));
 					Assert.Equal(ApplicationState.Primed, ui.State);
-					Assert.Equal("Start", start.Text);
 					Assert.Equal(11u, pod.GetPodStateMx());
 
 					ui.Click("buttonSet");
