@@ -157,6 +157,8 @@ namespace Cyravia.Tests
 						Assert.Equal(ApplicationState.Idle, ui.State);
 						Assert.Equal(0x10, Ask(s, Start));
 						Assert.Equal(0x13, Ask(s, Open(text)));
+						File.WriteAllText(text, WindowTests.Unreadable);
+						Assert.Equal(0x13, Ask(s, Open(text)));
 						Assert.Equal(0x14, Ask(s, new byte[] { 0x7F }));
 						Assert.Contains(ui.Boxes, b => b.StartsWith("Unknown packet type"));
 					}

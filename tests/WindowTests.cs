@@ -55,6 +55,9 @@ namespace Cyravia.Tests
 			return path;
 		}
 
+		// A settings file whose pulse pattern cannot be read.
+		internal const string Unreadable = "<CaviluxSettings><PulsePattern><![CDATA[\nx\n]]></PulsePattern></CaviluxSettings>";
+
 		[Fact]
 		public void FileNewOpenSaveRoundTrip()
 		{
@@ -80,6 +83,8 @@ namespace Cyravia.Tests
 
 				Assert.Equal(AppConfig.APP_CFG_ERROR_NOT_FOUND, ui.Call("LoadFile", TempFile(null)));
 				Assert.Equal(AppConfig.APP_CFG_ERROR_INVALID, ui.Call("LoadFile", TempFile("not a settings file")));
+				Assert.Equal(AppConfig.APP_CFG_ERROR_INVALID, ui.Call("LoadFile", TempFile("<Other />")));
+				Assert.Equal(AppConfig.APP_CFG_ERROR_INVALID, ui.Call("LoadFile", TempFile(Unreadable)));
 				Assert.Equal(5, ui.Get<PulsePattern>("pulsePattern_").GetPulseTime(0, 1));
 
 				ui.Click("menuItemFileExit");

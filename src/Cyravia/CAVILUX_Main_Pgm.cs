@@ -81,7 +81,7 @@ namespace Cyravia
                return(AppConfig.APP_CFG_ERROR_NOT_FOUND);
             }
 
-            retVal = AppConfig.APP_CFG_ERROR_NONE;
+            retVal = AppConfig.APP_CFG_ERROR_INVALID;
             pp = null;
 
             xDoc = new XmlDocument();
@@ -92,6 +92,9 @@ namespace Cyravia
                 xDoc.Load(filePath);
 
                 appRootNode = xDoc.SelectSingleNode("//CaviluxSettings");
+                if (appRootNode == null) {
+                    return(AppConfig.APP_CFG_ERROR_INVALID);
+                }
                 appSettingVersion = (XmlElement) appRootNode;
                 versionStr = appSettingVersion.GetAttribute("version");
 
@@ -104,8 +107,8 @@ namespace Cyravia
                 pp = PulsePattern.Internalize(
                   appRootNode.SelectSingleNode("//PulsePattern") );
 
-                // If Internalize returns null, nothing is changed and the method still returns
-                // ERROR_NONE.
+                // If Internalize returns null, nothing is changed and the file is reported
+                // invalid.
                 if ( pp != null ) {
                   // Load laser generation control settings.
                   signalGenerator_.ReadSettings(
@@ -176,7 +179,7 @@ namespace Cyravia
       XmlNode appRootNode;
       Exception caughtException;
 
-      retVal = AppConfig.APP_CFG_ERROR_NONE;
+      retVal = AppConfig.APP_CFG_ERROR_INVALID;
       pp = null;
 
       xDoc = new XmlDocument();
