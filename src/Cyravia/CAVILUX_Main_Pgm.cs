@@ -281,9 +281,7 @@ namespace Cyravia
                   }
                   else {
 
-                    // The directory is taken from the process current directory, not from the
-                    // chosen file's path.
-                    currentDir_ = Directory.GetCurrentDirectory();
+                    currentDir_ = Path.GetDirectoryName(openFileDialog.FileName);
                     currentFile_ = openFileDialog.FileName;
                   }
               }
@@ -365,7 +363,7 @@ namespace Cyravia
             if ( saveFileDialog.ShowDialog() == DialogResult.OK )
             {
               if ( saveFileDialog.FileName != "" ) {
-                currentDir_ = Directory.GetCurrentDirectory();
+                currentDir_ = Path.GetDirectoryName(saveFileDialog.FileName);
                 string filePath = saveFileDialog.FileName;
 
                 currentFile_ = filePath;
