@@ -166,6 +166,13 @@ namespace Cyravia.Tests
 						"External/@Mode External/@TriggerDelay Internal/@StopAfter External/@StopAfter").Split(' '))
 					saved += doc.SelectSingleNode("//" + a).Value + " ";
 				Assert.Equal("300300 0.25 Repeat 300300 FallingEdge Repeat 12.5 5 7 ", saved);
+
+				// Opened in internal sync, the file's external sync reaches the generator.
+				ui.Click("menuItemFileNew");
+				ui.Call("LoadFile", path);
+				PulseGenerator gen = ui.Get<PulseGenerator>("signalGenerator_");
+				Assert.Equal(ExtTriggerType.FALLING_EDGE, gen.GetExtTriggerType());
+				Assert.Equal(ExtTriggerMode.REPEAT, gen.GetExtTriggerMode());
 			}
 		}
 

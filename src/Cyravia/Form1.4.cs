@@ -769,8 +769,9 @@ namespace Cyravia
 					}
 				}
 				// PerformClick calls the checked menu handler again with a real sender, which
-				// reapplies all trigger settings and refreshes the panel.
-				if (this.signalGenerator_.GetSpeedMode() == SpeedMode.NORMAL)
+				// reapplies all trigger settings and refreshes the panel; not while the settings
+				// are synced from the generator, whose menu item may not be checked yet.
+				if (!this.formsEventsDisabled_ && this.signalGenerator_.GetSpeedMode() == SpeedMode.NORMAL)
 				{
 					menuItemIntSyncNoTrig[i].PerformClick();
 					return;
