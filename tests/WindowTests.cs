@@ -67,6 +67,7 @@ namespace Cyravia.Tests
 				ui.Get<PulsePattern>("pulsePattern_").SetPulseTime(0, 1, 5m);
 				ui.Get<PulseGenerator>("signalGenerator_").SetSpeedMode(SpeedMode.HIGH);
 				PulsePattern.SetVoltage(0, 40);
+				ui.Get<PulseGenerator>("signalGenerator_").SetInternalRepeatFreq(1234.5);
 				ui.Set("currentFile_", path);
 				ui.Click("menuItemFileSave");
 
@@ -80,6 +81,7 @@ namespace Cyravia.Tests
 				Assert.Equal(5m, TimeBox(ui, 0, 1).Value);
 				Assert.True(ui.Get<RadioButton>("radioButtonSpeedHigh").Checked);
 				Assert.Equal(40m, ui.Get<NumericUpDown>("numericUpDownVoltage1").Value);
+				Assert.Equal(1234.5, ui.Get<PulseGenerator>("signalGenerator_").GetInternalRepeatFrequency());
 
 				Assert.Equal(AppConfig.APP_CFG_ERROR_NOT_FOUND, ui.Call("LoadFile", TempFile(null)));
 				Assert.Equal(AppConfig.APP_CFG_ERROR_INVALID, ui.Call("LoadFile", TempFile("not a settings file")));

@@ -235,9 +235,9 @@ namespace Cyravia {
 
                     if (freqStr != null)
                     {
-                        // Parsed as a whole unsigned number, so text with a fraction or a sign
-                        // throws. The result is then clamped to 1..1000000 Hz.
-                        uint newFreqValue = Convert.ToUInt32(freqStr);
+                        // Parsed as written by WriteSettings, fraction included. The result is
+                        // then clamped to 1..1000000 Hz.
+                        double newFreqValue = Convert.ToDouble(freqStr);
                         double returnedFrequency = newFreqValue;
 
                         if (newFreqValue > 1000000)
