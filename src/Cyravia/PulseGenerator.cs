@@ -188,7 +188,7 @@ namespace Cyravia {
 
                     // Comma-separated channel indices, e.g. "2,5" sets flags 2 and 5. An empty
                     // string splits into one empty entry, which is skipped. A list with more than
-                    // eight entries is ignored entirely, and only indices 1 to 7 set a flag.
+                    // eight entries is ignored entirely, and only indices 0 to 7 set a flag.
                     if (runOnceStr != null)
                     {
                         string delim = ",";
@@ -209,7 +209,7 @@ namespace Cyravia {
                                         // all defaults.
                                         chanIdx = Convert.ToUInt32(runOnceArray[i]);
 
-                                        if (chanIdx > 0 && chanIdx < 8)
+                                        if (chanIdx < 8)
                                             runOnceFlags_[chanIdx] = true;
                                     }
                                 }
@@ -995,7 +995,7 @@ namespace Cyravia {
                             }
                         default:
                             {
-                                str = "";
+                                str += "Trigger: External ";
                                 break;
                             }
                     }
