@@ -217,6 +217,15 @@ namespace Cyravia.Tests
 				Assert.Equal("Stop", ui.Get<Button>("buttonGenerate").Text);
 				Assert.False(ui.Get<GroupBox>("groupBoxTrigSync").Enabled);
 
+				// Remote Mode is refused while the unit runs, and the run goes on.
+				CheckBox remote = ui.Get<CheckBox>("checkBoxRemoteMode");
+				Assert.True(remote.Enabled);
+				remote.Checked = true;
+				Application.DoEvents();
+				Assert.False(remote.Checked);
+				Assert.Equal(ApplicationState.Running, ui.State);
+				Assert.Equal(13u, ui.Get<Pod>("pod_").GetPodStateMx());
+
 				ui.Click("buttonGenerate");
 				Assert.True(Ui.Pump(() => ui.State != ApplicationState.Running, 5000));
 				Assert.Equal(11u, ui.Get<Pod>("pod_").GetPodStateMx());

@@ -257,17 +257,24 @@ namespace Cyravia
 
         private void checkBoxRemoteMode_CheckedChanged(object sender, System.EventArgs e)
 		{
+			// Set while a refused tick is taken back, which must not run the untick branch.
+			if (formsEventsDisabled_)
+				return;
 			this.Cursor = Cursors.WaitCursor;
 			if (checkBoxRemoteMode.Checked == true)
 			{
 				switch (this.state_)
 				{
 					case ApplicationState.Running:
+						formsEventsDisabled_ = true;
 						checkBoxRemoteMode.Checked = false;
+						formsEventsDisabled_ = false;
 						this.remoteModeEnabled_ = false;
 						break;
 					case ApplicationState.Primed:
+						formsEventsDisabled_ = true;
 						checkBoxRemoteMode.Checked = false;
+						formsEventsDisabled_ = false;
 						this.remoteModeEnabled_ = false;
 						break;
 					case ApplicationState.Idle:
