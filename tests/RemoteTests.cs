@@ -143,10 +143,24 @@ namespace Cyravia.Tests
 			string missing = Path.Combine(Path.GetTempPath(), "cyravia-missing-" + Guid.NewGuid().ToString("N") + ".csf");
 			string text = Path.Combine(Path.GetTempPath(), "cyravia-text-" + Guid.NewGuid().ToString("N") + ".csf");
 			File.WriteAllText(text, "this is not a settings file\n");
+			string hw = Path.Combine(Path.GetTempPath(), "cyravia-hw-" + Guid.NewGuid().ToString("N") + ".csf");
 			using (Ui ui = NewUiWithPattern())
 			{
 				try
 				{
+					PulsePattern pattern = ui.Get<PulsePattern>("pulsePattern_");
+					PulseGenerator gen = ui.Get<PulseGenerator>("signalGenerator_");
+					pattern.SetPulseTime(0, 0, 10m);
+					pattern.SetPulseTime(0, 1, 9.98m);
+					gen.SetSpeedMode(SpeedMode.HIGH);
+					gen.SetFrequencyHighSpeedEnabled(true);
+					gen.SetFrequencyHighSpeed(50000);
+					gen.SetRepeatForHighSpeedSeconds(0.001m);
+					ui.Call("SaveFile", hw);
+					gen.RestoreDefaultSettings();
+					pattern.SetPulseTime(0, 0, 0m);
+					pattern.SetPulseTime(0, 1, 0m);
+					ui.Call("SwitchPulsePattern", pattern, false);
 					Arm(ui, true);
 					Assert.Equal(ApplicationState.Primed, ui.State);
 					using (TcpClient client = Connect((int)ui.Get<uint>("port_")))
@@ -159,6 +173,9 @@ namespace Cyravia.Tests
 						Assert.Equal(0x13, Ask(s, Open(text)));
 						File.WriteAllText(text, WindowTests.Unreadable);
 						Assert.Equal(0x13, Ask(s, Open(text)));
+						// T of 19.98 µs is not 50 ns shorter than the 20 µs period: the load is not armed.
+						Assert.Equal(0x04, Ask(s, Open(hw)));
+						Assert.Equal(ApplicationState.Idle, ui.State);
 						Assert.Equal(0x14, Ask(s, new byte[] { 0x7F }));
 						Assert.Contains(ui.Boxes, b => b.StartsWith("Unknown packet type"));
 					}
@@ -167,6 +184,7 @@ namespace Cyravia.Tests
 				{
 					Arm(ui, false);
 					File.Delete(text);
+					File.Delete(hw);
 				}
 			}
 		}

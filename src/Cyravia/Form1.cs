@@ -163,9 +163,13 @@ namespace Cyravia
 							channelControlPanelHighlight = highlightPulseControls(channelIndex, Color.Orange);
 							remoteState_ = (int)RemoteError.DC;
 							break;
-						// This code gets no caption or message, so an empty warning box is shown
-						// outside remote mode and remoteState_ stays OK.
 						case ChannelConstraintException.ErrorCode.HW_BUG_50NS:
+							caption = "Safety check failed";
+							message = String.Format("T of channel \"" + channelLabel + "\" is too long. T should be at least 50ns shorter than "
+								+ "T of repeat frequency (T={0}us).", ccE.Limit());
+
+							channelControlPanelHighlight = highlightPulseControls(channelIndex, Color.Orange);
+							remoteState_ = (int)RemoteError.DC;
 							break;
 						case ChannelConstraintException.ErrorCode.HW_BUG_LASER_1_DOES_NOT_SUPPORT_20NS:
 							caption = channelLabel + " pulse pattern check failed";
