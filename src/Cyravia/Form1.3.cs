@@ -413,6 +413,8 @@ namespace Cyravia
 								}
 								i = i + 1;
 							}
+							if (connectionBroken)
+								break;
 							int answer = (int)RemoteObjectStates.STATE_OK;
 							switch (this.state_)
 							{
@@ -440,6 +442,8 @@ namespace Cyravia
                                 }
                                 i = i + 1;
                             }
+                            if (connectionBroken)
+                                break;
 
                             if (this.state_ == ApplicationState.Running)
                             {
@@ -471,6 +475,8 @@ namespace Cyravia
 									headerBytes = (uint) (headerBytes | w);
 									i = i + 1;
 								}
+								if (connectionBroken)
+									break;
 								int toRead = (int) headerBytes;
 								fileName = "";
 								uint j = 0;
@@ -488,6 +494,8 @@ namespace Cyravia
 									chars[(int) j] = Convert.ToChar(w);
 									j++;
 								}
+								if (connectionBroken)
+									break;
 								fileName = new string(chars);
 								if (this.state_ == ApplicationState.Running)
 								{
