@@ -177,7 +177,7 @@ namespace Cyravia.Tests
 						Assert.Equal(0x04, Ask(s, Open(hw)));
 						Assert.Equal(ApplicationState.Idle, ui.State);
 						Assert.Equal(0x14, Ask(s, new byte[] { 0x7F }));
-						Assert.Contains(ui.Boxes, b => b.StartsWith("Unknown packet type"));
+						Assert.True(Ui.Pump(() => ui.Boxes.Exists(b => b.StartsWith("Unknown packet type")), 2000));
 					}
 				}
 				finally

@@ -526,7 +526,8 @@ namespace Cyravia
 								this.networkStream_.WriteByte(Convert.ToByte(res));
 								continue;
 							}
-						    MessageBox.Show(null, Convert.ToString(n), "Unknown packet type", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						    // Shown from the UI thread, so the listener answers and goes on meanwhile.
+						    BeginInvoke((MethodInvoker)delegate { MessageBox.Show(null, Convert.ToString(n), "Unknown packet type", MessageBoxButtons.OK, MessageBoxIcon.Exclamation); });
 						    this.networkStream_.WriteByte((byte) RemoteObjectStates.STATE_INVALID_PACKET);
                             continue;
                         }
