@@ -616,7 +616,8 @@ namespace Cyravia
                 double volt = 0;
                 if (fromPod)
                 {
-                    volt = (tmpVValue - percentsMin) / percentsDif * 99.0 + 1.0;
+                    // A zero span (min equal to max) shows the bottom of the box.
+                    volt = percentsDif > 0 ? (tmpVValue - percentsMin) / percentsDif * 99.0 + 1.0 : 1.0;
                     if (volt < 1.0)
                         volt = 1.0;
                     else if (volt > 100.0)
