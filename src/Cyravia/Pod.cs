@@ -188,9 +188,10 @@ namespace Cyravia
 
 
 		/// <summary>
-		/// These fields are static, so every Pod instance shares them.
+		/// podPollerStarted_ is read by this pod's worker; starting_ is static, so every Pod
+		/// instance shares it.
 		/// </summary>
-		static bool podPollerStarted_ = false;
+		bool podPollerStarted_ = false;
 		static bool starting_ = false;
 
 		/// <summary>
@@ -604,12 +605,12 @@ namespace Cyravia
 							{
 								FTDIException errorCode = ex;
 								// An FTDI error ends the polling loop because running_ is cleared;
-								// the unit is then shut down, if possible, by the block after the
-								// outer try.
+								// unless the link is lost, the unit is then shut down by the block
+								// after the outer try.
 								bool bConnectionLost = usbConnectionLostEventExceptionFilter(errorCode);
 								running_ = false;
 								starting_ = false;
-								podGenerating_ = false;
+								podGenerating_ = !bConnectionLost;
 								string pfx = "USB Error";
 								string msg = errorCode.Message();
 								logMsg(pfx + msg);
