@@ -1277,9 +1277,10 @@ namespace Cyravia
                         time = pulse.multiplier_ * pulse.time_;
                     }
                     // Converts microseconds to nanoseconds after rounding to two decimals, e.g.
-                    // 12.345 us becomes 12.35 and then 12350; negative or overflowing values are
-                    // not guarded by the cast.
-                    uint byteEntry = (uint)(Math.Round(time, 2) * 1000);
+                    // 12.345 us becomes 12.35 and then 12350, rounded again so that a product
+                    // just below the integer is not cut; negative or overflowing values are not
+                    // guarded by the cast.
+                    uint byteEntry = (uint)Math.Round(Math.Round(time, 2) * 1000);
 
                     // Writes the value little-endian, lowest byte first, four bytes per pulse
                     // slot; ImportBuffer reads the same order back.
