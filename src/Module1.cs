@@ -130,8 +130,8 @@ internal class Module1
     internal static extern /*pinvoke*/void Sleep(uint p0);
 
     /// <summary>
-    /// Process entry point. It returns 0 on every path, including when an exception escapes the
-    /// form loop.
+    /// Process entry point. It returns 0 when the form closes, and 1 after printing an exception
+    /// that escapes the form loop.
     /// </summary>
     [STAThread]
     unsafe internal static int WinMain(HINSTANCE__* hInstance, HINSTANCE__* hPrevInstance, sbyte* lpCmdLine, int nCmdShow)
@@ -146,9 +146,10 @@ internal class Module1
             System.Windows.Forms.Application.Run(new Cyravia.Form1());;
             return 0;
         }
-        catch (System.Exception)
+        catch (System.Exception ex)
         {
+            Console.Error.WriteLine(ex);
         }
-        return 0;
+        return 1;
     }
 }
