@@ -671,6 +671,7 @@ namespace Cyravia
             loc.Y = lbLocY;
             lb.Location = loc;
             panel.Controls.Add(lb);
+            pulseControls_[channelIndex].Insert(t, lb);
             decimal val_time = Convert.ToDecimal( pulse.time_ );
             newBox = CreateTimeBox( val_time );
             tLocX = lb.Width + lbLocX;
@@ -680,8 +681,8 @@ namespace Cyravia
             loc2.Y = tLocY;
             newBox.Location = loc2;
             panel.Controls.Add(newBox);
-            // timeControls_ and multiplierControls_ get the new box at t. pulseControls_ is not
-            // given an entry here, so the later loops index it only up to its own Count.
+            // timeControls_ and multiplierControls_ get the new box at t too, so the three lists
+            // stay parallel.
             timeControls_[channelIndex].Insert(t, newBox);
             tBox2 = CreateMultiplierBox(1);
             mbLocX = lb.Width + (lbLocX + newBox.Width);
