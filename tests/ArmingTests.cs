@@ -10,7 +10,7 @@ namespace Cyravia.Tests
 {
 	public class ArmingTests
 	{
-		private static PulsePattern Pattern(int channel, params double[] times)
+		internal static PulsePattern Pattern(int channel, params double[] times)
 		{
 			PulsePattern p = PulsePattern.CreateDefault(8);
 			for (int i = 0; i < times.Length; i++)
@@ -26,7 +26,7 @@ namespace Cyravia.Tests
 			return e;
 		}
 
-		private static void HighSpeed(PulseGenerator g, double freq, decimal repeatForSeconds)
+		internal static void HighSpeed(PulseGenerator g, double freq, decimal repeatForSeconds)
 		{
 			g.SetSpeedMode(SpeedMode.HIGH);
 			g.SetFrequencyHighSpeedEnabled(true);

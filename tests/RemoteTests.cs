@@ -150,16 +150,10 @@ namespace Cyravia.Tests
 				{
 					PulsePattern pattern = ui.Get<PulsePattern>("pulsePattern_");
 					PulseGenerator gen = ui.Get<PulseGenerator>("signalGenerator_");
-					pattern.SetPulseTime(0, 0, 10m);
-					pattern.SetPulseTime(0, 1, 9.98m);
-					gen.SetSpeedMode(SpeedMode.HIGH);
-					gen.SetFrequencyHighSpeedEnabled(true);
-					gen.SetFrequencyHighSpeed(50000);
-					gen.SetRepeatForHighSpeedSeconds(0.001m);
+					ui.Call("SwitchPulsePattern", ArmingTests.Pattern(0, 10, 9.98), false);
+					ArmingTests.HighSpeed(gen, 50000, 0.001m);
 					ui.Call("SaveFile", hw);
 					gen.RestoreDefaultSettings();
-					pattern.SetPulseTime(0, 0, 0m);
-					pattern.SetPulseTime(0, 1, 0m);
 					ui.Call("SwitchPulsePattern", pattern, false);
 					Arm(ui, true);
 					Assert.Equal(ApplicationState.Primed, ui.State);
