@@ -18,7 +18,7 @@ internal class Module1
     /// <summary>
     /// The open D2XX handle of the control unit, or null while none is open.
     /// </summary>
-    unsafe internal static void* j;
+    unsafe internal static void* ftHandle;
 
     // Results of arming and loading that the remote interface reports (buttonSet_Click,
     // RemoteLoadFileWithDelegate).
@@ -34,22 +34,19 @@ internal class Module1
 
     internal const uint DEFAULT_COOLING_TIME_SECONDS = 10;
     internal const uint MAX_COOLING_TIME_SECONDS = 60;
-    // Cap of the cooling countdown, and the countdown used when there is no generator.
-    internal const uint fb = MAX_COOLING_TIME_SECONDS;
-    internal const uint fc = DEFAULT_COOLING_TIME_SECONDS;
 
     // Device settings buffer: 18 header bytes, the channel data, then the flags byte.
-    internal const uint SIZE_OF_ONE_CHANNL = Cyravia.Util.bytesToSend_;
-    internal const uint PER_CHANNEL_OFFSET = 18 + SIZE_OF_ONE_CHANNL + 1;
+    internal const uint CHANNEL_DATA_SIZE = Cyravia.Util.bytesToSend_;
+    internal const uint SETTINGS_BUFFER_SIZE = 18 + CHANNEL_DATA_SIZE + 1;
 
     // Characters kept in the frequency label, and decimals and characters kept in the time label.
-    internal const uint ea = 9;
-    internal const uint eb = 8;
+    internal const uint FREQ_LABEL_MAX_CHARS = 9;
+    internal const uint TIME_LABEL_DIGITS = 8;
     // Pixel height of one pulse row.
-    internal const uint ee = 22;
+    internal const uint PULSE_ROW_HEIGHT = 22;
     // Design size of groupBoxGenControls at 100 % scale.
-    internal const double dz = 240;
-    internal const double dy = 84;
+    internal const double GEN_CONTROLS_DESIGN_WIDTH = 240;
+    internal const double GEN_CONTROLS_DESIGN_HEIGHT = 84;
 
     // Pulse editing defaults: camera = cooling channel, LED = laser channel; MIN = state 0, MAX = state 1.
     internal const double INCREMENT_CAM_MIN = Cyravia.Util.coolingOffIncrement_;
@@ -79,37 +76,26 @@ internal class Module1
         return WinMain(null, null, null, 1);
     }
 
-    /// generated from: FT_Read
     [DllImport("FTD2XX.dll", EntryPoint = "FT_Read")]
     unsafe public static extern uint FT_Read(void* ftHandle, void* lpBuffer, uint nBufferSize, UInt32* lpBytesReturned);
-    /// generated from: FT_GetStatus
     [DllImport("FTD2XX.dll", EntryPoint = "FT_GetStatus")]
     unsafe public static extern uint FT_GetStatus(void* ftHandle, UInt32* dwRxBytes, UInt32* dwTxBytes, UInt32* dwEventDWord);
-    /// generated from: FT_Write
     [DllImport("FTD2XX.dll", EntryPoint = "FT_Write")]
     unsafe public static extern uint FT_Write(void* ftHandle, void* lpBuffer, uint nBufferSize, UInt32* lpBytesWritten);
-    /// generated from: FT_Close
     [DllImport("FTD2XX.dll", EntryPoint = "FT_Close")]
     unsafe public static extern uint FT_Close(void* ftHandle);
-    /// generated from: FT_SetDataCharacteristics
     [DllImport("FTD2XX.dll", EntryPoint = "FT_SetDataCharacteristics")]
     unsafe public static extern uint FT_SetDataCharacteristics(void* ftHandle, byte WordLength, byte StopBits, byte Parity);
-    /// generated from: FT_SetBaudRate
     [DllImport("FTD2XX.dll", EntryPoint = "FT_SetBaudRate")]
     unsafe public static extern uint FT_SetBaudRate(void* ftHandle, uint BaudRate);
-    /// generated from: FT_SetTimeouts
     [DllImport("FTD2XX.dll", EntryPoint = "FT_SetTimeouts")]
     unsafe public static extern uint FT_SetTimeouts(void* ftHandle, uint ReadTimeout, uint WriteTimeout);
-    /// generated from: FT_OpenEx
     [DllImport("FTD2XX.dll", EntryPoint = "FT_OpenEx")]
     unsafe public static extern uint FT_OpenEx(void* pArg1, uint Flags, void* *pHandle);
-    /// generated from: FT_Open
     [DllImport("FTD2XX.dll", EntryPoint = "FT_Open")]
     unsafe public static extern uint FT_Open(int deviceNumber, void* *pHandle);
-    /// generated from: FT_ListDevices
     [DllImport("FTD2XX.dll", EntryPoint = "FT_ListDevices")]
     unsafe public static extern uint FT_ListDevices(void* pArg1, void* pArg2, uint Flags);
-    /// generated from: FT_ListDevices
     [DllImport("FTD2XX.dll", EntryPoint = "FT_ListDevices")]
     unsafe public static extern uint FT_ListDevices(uint pvArg1, void* pvArg2, uint dwFlags);
 
@@ -127,7 +113,7 @@ internal class Module1
     /// </summary>
     [DllImportAttribute("kernel32.dll", ExactSpelling = true, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern /*pinvoke*/void Sleep(uint p0);
+    internal static extern void Sleep(uint p0);
 
     /// <summary>
     /// Process entry point. It returns 0 when the form closes, and 1 after printing an exception
@@ -143,7 +129,7 @@ internal class Module1
 
             // Runs until the main form closes. Visual style settings must be applied before this
             // call.
-            System.Windows.Forms.Application.Run(new Cyravia.Form1());;
+            System.Windows.Forms.Application.Run(new Cyravia.Form1());
             return 0;
         }
         catch (System.Exception ex)

@@ -39,8 +39,8 @@ namespace Cyravia.Tests
 		{
 			uint written, rx, tx, ev;
 			fixed (byte* p = frame)
-				Assert.Equal(0u, Module1.FT_Write(Module1.j, p, (uint)frame.Length, &written));
-			Assert.Equal(0u, Module1.FT_GetStatus(Module1.j, &rx, &tx, &ev));
+				Assert.Equal(0u, Module1.FT_Write(Module1.ftHandle, p, (uint)frame.Length, &written));
+			Assert.Equal(0u, Module1.FT_GetStatus(Module1.ftHandle, &rx, &tx, &ev));
 			return rx;
 		}
 

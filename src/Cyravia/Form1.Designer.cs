@@ -31,7 +31,7 @@ namespace Cyravia {
             this.menuHelp = new MenuItem();
             this.menuItemHelpHelp = new MenuItem();
             this.menuItemHelpHighFreq = new MenuItem();
-            this.menuItem1 = new MenuItem();
+            this.menuItemSeparator4 = new MenuItem();
             this.menuItemHelpAbout = new MenuItem();
             this.upDownChannel1Time1 = new NumericUpDown();
             this.contextMenu1 = new ContextMenu();
@@ -252,7 +252,7 @@ namespace Cyravia {
             // menuHelp
             // 
             this.menuHelp.Index = 3;
-            this.menuHelp.MenuItems.AddRange(new MenuItem[] { this.menuItemHelpHelp, this.menuItemHelpHighFreq, this.menuItem1, this.menuItemHelpAbout });
+            this.menuHelp.MenuItems.AddRange(new MenuItem[] { this.menuItemHelpHelp, this.menuItemHelpHighFreq, this.menuItemSeparator4, this.menuItemHelpAbout });
             this.menuHelp.Text = "&Help";
             // 
             // menuItemHelpHelp
@@ -269,10 +269,10 @@ namespace Cyravia {
             this.menuItemHelpHighFreq.Text = "CAVILUX HF Manual";
             this.menuItemHelpHighFreq.Click += new EventHandler(this.menuItemHelpHighFreq_Click);
             // 
-            // menuItem1
+            // menuItemSeparator4
             // 
-            this.menuItem1.Index = 2;
-            this.menuItem1.Text = "-";
+            this.menuItemSeparator4.Index = 2;
+            this.menuItemSeparator4.Text = "-";
             // 
             // menuItemHelpAbout
             // 

@@ -42,7 +42,7 @@ namespace Cyravia
     private RemoteLoadFileDelegate remoteLoadFileDelegate_;
     private RemoteChangeStateDelegate remoteChangeStateDelegate_;
     private MenuItem menuItemHelpHighFreq;
-    private MenuItem menuItem1;
+    private MenuItem menuItemSeparator4;
 
     private DisableControlsForGenerationDelegate disableControlsForGenerationDelegate_;    // Used to sync button and controls in case not started generation
     private SyncUiWithPulsePatternDelegate syncUiWithPulsePatternDelegate_;
@@ -52,7 +52,7 @@ namespace Cyravia
 
     // Pod communciation lost handling
     private PodUsbConnectionLostEvent podUsbLostDelegate_;
-    private int podUsbLostHandlerCallCounter_ = 0;    // For testing only, counts calls
+    private int podUsbLostHandlerBusy_ = 0;    // 1 while a USB-lost handler runs
     private ReStartAfterUsbConnectionLost reStartDelegate_;
 
 
@@ -92,7 +92,7 @@ namespace Cyravia
     // as in some modes control need not be available.
     // Need index as a row can be added by developers, but these indeces MUST remain
     // unchanged for this layout code to work.
-    private float[] tableLayoutTrigSyncRowStyles_;
+    private float[] tableLayoutTrigSyncRowHeights_;
     private bool[] smartLaserPresentByChannel_;
     private bool atLeastOneSmartChannelFound_ = false;
     private System.Windows.Forms.MenuItem menuItemAutoStartAfterCooling;
@@ -233,7 +233,7 @@ namespace Cyravia
 
     // Data received over port
     private uint port_;
-    private bool running_;
+    private bool listening_;
     private bool remoteMgnAllowed_;
     private TcpListener tcpListener_;
     private TcpClient tcpClient_;

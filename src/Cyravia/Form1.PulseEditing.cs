@@ -584,10 +584,10 @@ namespace Cyravia
                 freq = decimal.Round(freq, 0); 
             }
             
-            // Both labels are cut to at most Module1.eb or Module1.ea characters. Substring needs
-            // the length to be clamped to the string first.
-            dcTime = decimal.Round(dcTime, (int)Module1.eb);
-            length = (int)Module1.eb;
+            // Both labels are cut to at most TIME_LABEL_DIGITS or FREQ_LABEL_MAX_CHARS characters.
+            // Substring needs the length to be clamped to the string first.
+            dcTime = decimal.Round(dcTime, (int)Module1.TIME_LABEL_DIGITS);
+            length = (int)Module1.TIME_LABEL_DIGITS;
             if (dcTime.ToString().Length < length)
                 length = dcTime.ToString().Length;
             GetTimeLabel(channelIndex).Text = dcTime.ToString().Substring(0, length);
@@ -598,7 +598,7 @@ namespace Cyravia
 
             else
             { 
-                length = (int)Module1.ea;
+                length = (int)Module1.FREQ_LABEL_MAX_CHARS;
                 if (freq.ToString().Length < length)
                     length = freq.ToString().Length;
                 GetFreqLabel(channelIndex).Text = freq.ToString().Substring(0, length); 
@@ -1121,7 +1121,7 @@ namespace Cyravia
                     if (channelEnabled)
                     {
                         tpw = GetChannelPanel(m).Width + tpw + 2;
-                        int pdc = pulsePattern_.GetPulseCount(m) * (int)Module1.ee;
+                        int pdc = pulsePattern_.GetPulseCount(m) * (int)Module1.PULSE_ROW_HEIGHT;
                         int ch;
                         if (pdc <= maxPdc)
                         {

@@ -101,7 +101,7 @@ namespace Cyravia
             AdjustFormSize();
 			if (!lastTwoDisabled && ENABLED_PULSES_DISABLED && showNotification && menuItemShowMessages.Checked)
 			{
-				MessageBox.Show(this, MSG_PULSES_DISABLED_EXT_TRIG, MSG_PULSES_DISABLED_EXT_TRIG_TITTLE, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(this, MSG_PULSES_DISABLED_EXT_TRIG, MSG_PULSES_DISABLED_EXT_TRIG_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
 			}
 		}
@@ -320,7 +320,7 @@ namespace Cyravia
 
 		private void StopListen()
 		{
-			if (running_ == true)
+			if (listening_ == true)
 			{
                 TcpListener pTcpLstn = tcpListener_;
                 if (pTcpLstn != null)
@@ -337,13 +337,13 @@ namespace Cyravia
 					remoteWorker_.Interrupt();
 					remoteWorker_.Join();
 				}
-				running_ = false;
+				listening_ = false;
 			}
 		}
 
 		private void Listen()
 		{
-			if (running_ == true)
+			if (listening_ == true)
 				StopListen();
             if (this.remoteWorker_ != null)
             {
@@ -355,7 +355,7 @@ namespace Cyravia
                 }
             }
 
-			running_ = true;
+			listening_ = true;
 			remoteWorker_ = new Thread(new ThreadStart(DoListen));
 			remoteWorker_.Name = "Remote TCP/IP listener thread";
 			remoteWorker_.Start();
@@ -567,7 +567,7 @@ namespace Cyravia
 			// The loop also ends by itself once remote mode is left, and StopListen then skips the
 			// listener: free the port here as well.
 			this.tcpListener_.Stop();
-			running_ = false;
+			listening_ = false;
 		}
 
 		private void groupBoxPulsePattern_Enter(object sender, System.EventArgs e)
@@ -922,7 +922,7 @@ namespace Cyravia
             }
         }
 
-        private ValueType CanDoReRunAfterCoolingImpl()
+        private bool CanDoReRunAfterCoolingImpl()
         {
             bool res = false;
             if (menuItemAutoStartAfterCooling.Visible == true)

@@ -63,13 +63,13 @@ namespace Cyravia
 
 			statusMessageOrigFont_ = toolStripStatusMessage.Font;
 			laserCoolingFont_ = new Font(statusMessageOrigFont_, FontStyle.Bold);
-			xDpiScale_ = quessDpiScaleX();
-			yDpiScale_ = quessDpiScaleY();
+			xDpiScale_ = guessDpiScaleX();
+			yDpiScale_ = guessDpiScaleY();
 			groupBoxAbsMinWidth_ = groupBoxGenControls.Width;
-			tableLayoutTrigSyncRowStyles_ = new float[tableLayoutTrigSync.RowStyles.Count];
-			for (int i = 0; i < tableLayoutTrigSyncRowStyles_.Length; i++)
+			tableLayoutTrigSyncRowHeights_ = new float[tableLayoutTrigSync.RowStyles.Count];
+			for (int i = 0; i < tableLayoutTrigSyncRowHeights_.Length; i++)
 			{
-				tableLayoutTrigSyncRowStyles_[i] = tableLayoutTrigSync.RowStyles[i].Height;
+				tableLayoutTrigSyncRowHeights_[i] = tableLayoutTrigSync.RowStyles[i].Height;
 			}
 
 			AppConfig cfg = AppConfig.GetAppConfig();
@@ -198,7 +198,7 @@ namespace Cyravia
 			{
 				return (bool)buttonGenerate.Invoke(canDoReRunAfterCoolingDelegate_);
 			}
-			return (bool)CanDoReRunAfterCoolingImpl();
+			return CanDoReRunAfterCoolingImpl();
 		}
 
 		/// <summary>

@@ -38,7 +38,7 @@ namespace Cyravia
 
 		private delegate void SyncUiWithPulsePatternDelegate(PulsePattern pulsePattern);
 
-		private delegate ValueType CanDoReRunAfterCoolingDelegate();
+		private delegate bool CanDoReRunAfterCoolingDelegate();
 
 		private const int TRIG_TBL_ROW_DESC = 0;
 
@@ -58,7 +58,7 @@ namespace Cyravia
 
 		private const int TRIG_TBL_ROW_HIGH_SPEED_REPEAT_FOR = 8;
 
-		private const string MSG_PULSES_DISABLED_EXT_TRIG_TITTLE = "Notice!";
+		private const string MSG_PULSES_DISABLED_EXT_TRIG_TITLE = "Notice!";
 
 		private const string MSG_PULSES_DISABLED_EXT_TRIG = "Last two rows (one \"0\" and one \"1\" state) have been disabled. First six rows are available.";
 
@@ -107,20 +107,20 @@ namespace Cyravia
 				if (pulseGenerator == null)
 				{
 					// With no generator the configured time is used, and a non-positive setting
-					// falls back to Module1.fc.
+					// falls back to the default cooling time.
 					num4 = AppConfig.GetAppConfig().GetCoolingTimeSeconds();
 					if (num4 <= 0)
 					{
-						num4 = (int)Module1.fc;
+						num4 = (int)Module1.DEFAULT_COOLING_TIME_SECONDS;
 					}
 				}
 				else
 				{
 					num4 = (int)pulseGenerator.GetCurrentCoolingTimeInSeconds();
 				}
-				// Clamps the wait to Module1.fb, so a large value reported by the device cannot
+				// Clamps the wait to the maximum cooling time, so a large value reported by the device cannot
 				// make the countdown longer than that cap.
-				int num5 = (int)Module1.fb;
+				int num5 = (int)Module1.MAX_COOLING_TIME_SECONDS;
 				int num6 = (num4 > num5 ? num5 : num4);
 				num4 = num6;
 				num3 = num4;
@@ -366,7 +366,7 @@ namespace Cyravia
 			// Compares against 1000 but writes 1. The counter only becomes 1 when its value is
 			// 1000, and the dispatch runs only when the value is 0, so this call does not change a
 			// counter of 0.
-			if (Interlocked.CompareExchange(ref this.podUsbLostHandlerCallCounter_, 1, 1000) == 0)
+			if (Interlocked.CompareExchange(ref this.podUsbLostHandlerBusy_, 1, 1000) == 0)
 			{
 				object[] objArray = new object[1];
 				objArray[0] = ex;
@@ -398,7 +398,7 @@ namespace Cyravia
 			bool flag2 = false;
 			// The CompareExchange from 0 to 1 lets only one handler run. Later loss events are
 			// ignored until the counter is reset to 0.
-			if (this.IsHandleCreated && Interlocked.CompareExchange(ref this.podUsbLostHandlerCallCounter_, 1, 0) == 0)
+			if (this.IsHandleCreated && Interlocked.CompareExchange(ref this.podUsbLostHandlerBusy_, 1, 0) == 0)
 			{
 				// Polling is stopped before the device is uninitialized, so the poller does not
 				// use a link that is being torn down.
@@ -433,7 +433,7 @@ namespace Cyravia
 				{
 					// The counter is reset only on success. After a failed reconnect it stays at
 					// 1, so later loss events are not handled.
-					Interlocked.Exchange(ref this.podUsbLostHandlerCallCounter_, 0);
+					Interlocked.Exchange(ref this.podUsbLostHandlerBusy_, 0);
 					if (flag1)
 					{
 						this.toolStripStatusMessage.Text = "USB connection restored!";
@@ -655,7 +655,7 @@ namespace Cyravia
 			int num1 = (!this.radioButtonStopAfter.Checked ? num : -1);
 			num = num1;
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowStyles_, this.tableLayoutTrigSync, num);
+			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, num);
 			this.ResumeLayout(true);
 		}
 
@@ -667,7 +667,7 @@ namespace Cyravia
 			int num1 = (!this.radioButtonStopAfter.Checked ? num : -1);
 			num = num1;
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowStyles_, this.tableLayoutTrigSync, num);
+			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, num);
 			this.ResumeLayout(true);
 		}
 
@@ -680,7 +680,7 @@ namespace Cyravia
 			int num1 = (!this.radioButtonStopAfter.Checked ? num : -1);
 			num = num1;
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowStyles_, this.tableLayoutTrigSync, num);
+			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, num);
 			this.ResumeLayout(true);
 		}
 
@@ -689,7 +689,7 @@ namespace Cyravia
 			this.labelSelectedTrigger.Text = "Internal sync, no external trig";
 			int[] numArray = new int[] { 0, 5, 8 };
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowStyles_, this.tableLayoutTrigSync, -1);
+			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
 			this.ResumeLayout(true);
 		}
 
@@ -698,7 +698,7 @@ namespace Cyravia
 			this.labelSelectedTrigger.Text = "Internal sync, external trig";
 			int[] numArray = new int[] { 0, 1, 3, 5, 8 };
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowStyles_, this.tableLayoutTrigSync, -1);
+			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
 			this.ResumeLayout(true);
 		}
 
@@ -707,7 +707,7 @@ namespace Cyravia
 			this.labelSelectedTrigger.Text = "External sync";
 			int[] numArray = new int[] { 0, 1, 3 };
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowStyles_, this.tableLayoutTrigSync, -1);
+			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
 			this.ResumeLayout(true);
 		}
 
@@ -932,18 +932,18 @@ namespace Cyravia
 			}
 		}
 
-		private double quessDpiScaleX()
+		private double guessDpiScaleX()
 		{
-			double width = Module1.dz;
+			double width = Module1.GEN_CONTROLS_DESIGN_WIDTH;
 			Size size = this.groupBoxGenControls.Size;
 			// Gives the ratio of the control's current size to the Module1 reference width, which
 			// is used as the horizontal DPI scale.
 			return size.Width / width;
 		}
 
-		private double quessDpiScaleY()
+		private double guessDpiScaleY()
 		{
-			double height = Module1.dy;
+			double height = Module1.GEN_CONTROLS_DESIGN_HEIGHT;
 			Size size = this.groupBoxGenControls.Size;
 			return size.Height / height;
 		}

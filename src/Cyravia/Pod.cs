@@ -131,10 +131,10 @@ namespace Cyravia
 				Monitor.Enter(mutex_);
 				{
 					int returnStatus = 0;
-					if (Module1.j != null)
+					if (Module1.ftHandle != null)
 					{
-						returnStatus = (int)Module1.FT_Close(Module1.j);
-						Module1.j = null;
+						returnStatus = (int)Module1.FT_Close(Module1.ftHandle);
+						Module1.ftHandle = null;
 					}
 					Monitor.Exit(mutex_);
 					if (returnStatus != 0)
@@ -831,7 +831,7 @@ namespace Cyravia
 				{
 					CheckStatus(Module1.FT_OpenEx(pSerial, FT_OPEN_BY_SERIAL_NUMBER, &handle));
 				}
-				Module1.j = handle;
+				Module1.ftHandle = handle;
 				CheckStatus(Module1.FT_SetBaudRate(handle, 115200));
 				CheckStatus(Module1.FT_SetDataCharacteristics(handle, 8, 0, 0));
 				CheckStatus(Module1.FT_SetTimeouts(handle, 1000, 1000));
@@ -896,7 +896,7 @@ namespace Cyravia
 			Monitor.Enter(mutex_);
 			try
 			{
-				if (Module1.j == null)
+				if (Module1.ftHandle == null)
 				{
 					throw new FTDIException(3); // FT_DEVICE_NOT_OPENED
 				}
@@ -906,7 +906,7 @@ namespace Cyravia
 				logMsg("USB >", AsHexString(request, toWrite));
 				fixed (byte* pRequest = request)
 				{
-					CheckStatus(Module1.FT_Write(Module1.j, pRequest, toWrite, &written));
+					CheckStatus(Module1.FT_Write(Module1.ftHandle, pRequest, toWrite, &written));
 				}
 				byte[] header = ReadMx(4);
 				int len = header[2] | (header[3] << 8);
@@ -939,7 +939,7 @@ namespace Cyravia
 			{
 				while (got < count)
 				{
-					CheckStatus(Module1.FT_Read(Module1.j, pBuffer + got, count - got, &read));
+					CheckStatus(Module1.FT_Read(Module1.ftHandle, pBuffer + got, count - got, &read));
 					if (read == 0)
 					{
 						throw new FTDIException(4); // FT_IO_ERROR

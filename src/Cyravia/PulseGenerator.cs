@@ -601,7 +601,7 @@ namespace Cyravia {
             // Loads settings and an eight-channel pattern from a device buffer. Layout: byte 0 is
             // the trigger mode, bytes 1-4 the voltages of channels 0-3, byte 5 the external edge,
             // 6-9 the frequency, 10-13 the repeat count and 14-17 the trigger delay. Channel data
-            // starts at byte 18, and the flags sit at PER_CHANNEL_OFFSET - 1. Multi-byte values
+            // starts at byte 18, and the flags sit at SETTINGS_BUFFER_SIZE - 1. Multi-byte values
             // are little-endian. A null buffer returns the default pattern and leaves the settings
             // unchanged.
             PulsePattern pulses = PulsePattern.CreateDefault(8);
@@ -611,7 +611,7 @@ namespace Cyravia {
 
             // The flags are read first. The trigger branches below overwrite the modes that High
             // speed forces, and the INTERNAL_SETTINGS branch reads frequencyHighSpeedEnabled_.
-            byte flags = buffer[(int)Module1.PER_CHANNEL_OFFSET - 1];
+            byte flags = buffer[(int)Module1.SETTINGS_BUFFER_SIZE - 1];
 
             // FLAG_HIGH_SPEED == 1
             if ((flags & 1) != 0)
@@ -797,7 +797,7 @@ namespace Cyravia {
             triggerDelayUs_ = (double)triggerDelayValue / 1000.0;
 
             // pulses
-            byte[] channPulseBuf = new byte[(int)Module1.SIZE_OF_ONE_CHANNL];
+            byte[] channPulseBuf = new byte[(int)Module1.CHANNEL_DATA_SIZE];
         
             for (int chnIdx = 0; chnIdx < channPulseBuf.Length; chnIdx++)
             {
@@ -909,7 +909,7 @@ namespace Cyravia {
             if (speedMode_ == SpeedMode.HIGH)
                 repeats = hsRepeats;
 
-            byte[] buffer = new byte[Module1.PER_CHANNEL_OFFSET];
+            byte[] buffer = new byte[Module1.SETTINGS_BUFFER_SIZE];
             buffer[0] = (byte)trigMode;
             for (int i = 0; i < 4; i++)
                 buffer[1 + i] = (byte)PulsePattern.GetVoltage(i);
@@ -920,7 +920,7 @@ namespace Cyravia {
             BitConverter.GetBytes((uint)Math.Round(triggerDelayUs_ * 1000.0)).CopyTo(buffer, 14);
             pattern.ConstructBuffer(0, 0).CopyTo(buffer, 18);
             // FLAG_HIGH_SPEED == 1, FLAG_HIGH_SPEED_FREQ_ENABLED == 2
-            buffer[Module1.PER_CHANNEL_OFFSET - 1] = (byte)(((speedMode_ == SpeedMode.HIGH) ? 1 : 0) | (frequencyHighSpeedEnabled_ ? 2 : 0));
+            buffer[Module1.SETTINGS_BUFFER_SIZE - 1] = (byte)(((speedMode_ == SpeedMode.HIGH) ? 1 : 0) | (frequencyHighSpeedEnabled_ ? 2 : 0));
 
             return pod_.WriteSettingsMx(buffer);
         }
