@@ -103,10 +103,10 @@ namespace Cyravia
         public static PulsePattern CreateDefault(int nChannels)
         {
             // At most eight channels
-            if (nChannels > 8 || nChannels < 1)
+            if (nChannels > Util.nChannels_ || nChannels < 1)
             {
                 // Out-of-range counts fall back to eight, not to the nearest limit.
-                nChannels = 8;
+                nChannels = Util.nChannels_;
             }
 
             PulsePattern pulsePattern = new PulsePattern();
@@ -331,7 +331,7 @@ namespace Cyravia
                 // Channel type is taken from even/odd position, not from channelsTypes.
                 if ((channel % 2) == 0) // cooling
                 {                
-                    if (pulse.GetState() == 1) // ON
+                    if (pulse.GetState() == Util.stateOn_) // ON
                     {
                         pulse.increment_ = Util.coolingOnIncrement_;
                         pulse.decimals_ = Util.coolingOnDecimals_;
@@ -348,7 +348,7 @@ namespace Cyravia
                 }
                 else // laser
                 {        
-                    if (pulse.GetState() == 1) // ON
+                    if (pulse.GetState() == Util.stateOn_) // ON
                     {
                         pulse.increment_ = Util.laserOnIncrement_;
                         pulse.decimals_ = Util.laserOnDecimals_;
@@ -392,7 +392,7 @@ namespace Cyravia
         public Pulse InsertPulse(int channelIndex, int pulseIndex)
         {
             ArrayList channel = GetChannel(channelIndex);
-            Pulse pulse = new Pulse(0, 0.0, 1);
+            Pulse pulse = new Pulse(Util.stateOff_, 0.0, 1);
             // Throws if pulseIndex is beyond the end of the channel, as ArrayList.Insert does.
             channel.Insert(pulseIndex, pulse);
             // Callers receive a copy; changing it does not alter the stored pulse.
@@ -533,7 +533,7 @@ namespace Cyravia
             // The loop below is written for exactly four cooling/laser pairs.
             Debug.Assert(Util.nChannels_ == 8);
             int nPairs = 0;
-            for (int idx = 0; idx < 8; idx = (idx + 2))  
+            for (int idx = 0; idx < Util.nChannels_; idx = (idx + 2))  
             {                
                 if (channelsEnabled_[idx] || channelsEnabled_[idx + 1])
                 {
@@ -552,9 +552,9 @@ namespace Cyravia
         {
             double timeInMicroSeconds = 0.0;
             ArrayList ch = GetChannel(channelIndex);
-            for (int channel = 0; channel != ch.Count; ++channel)
+            for (int pulseIdx = 0; pulseIdx != ch.Count; ++pulseIdx)
             {
-                Pulse currentPulse = GetPulse(channelIndex, channel);
+                Pulse currentPulse = GetPulse(channelIndex, pulseIdx);
                 timeInMicroSeconds += (currentPulse.GetMultiplier() 
                     * currentPulse.GetTime());
             }
@@ -802,8 +802,7 @@ namespace Cyravia
         /// <returns>The state value bound to the given pulse.</returns>
         public int GetPulseState(int channelIndex, int pulseIndex)
         {
-            Pulse pulse = GetPulse(channelIndex, pulseIndex);
-            return pulse.GetState();
+            return GetPulse(channelIndex, pulseIndex).GetState();
         }
 
         /// <summary>
@@ -813,8 +812,7 @@ namespace Cyravia
         /// <returns>The number of stored pulses per channel.</returns>
         public int GetPulseCount(int channelIndex)
         {
-            ArrayList channel = GetChannel(channelIndex);
-            return channel.Count;
+            return GetChannel(channelIndex).Count;
         }
 
         /// <summary>
@@ -825,8 +823,7 @@ namespace Cyravia
         /// <returns>The increment value of the pulse given by the channel and the pulse index.</returns>
         public double GetPulseIncrement(int channelIndex, int pulseIndex)
         {
-            Pulse pulse = GetPulse(channelIndex, pulseIndex);
-            return pulse.increment_;
+            return GetPulse(channelIndex, pulseIndex).increment_;
         }
 
         /// <summary>
@@ -837,8 +834,7 @@ namespace Cyravia
         /// <returns>The number of decimals of the pulse given by the channel and the pulse index.</returns>
         public int GetPulseDecimals(int channelIndex, int pulseIndex)
         {
-            Pulse pulse = GetPulse(channelIndex, pulseIndex);
-            return pulse.decimals_;
+            return GetPulse(channelIndex, pulseIndex).decimals_;
         }
 
         /// <summary>
@@ -876,8 +872,7 @@ namespace Cyravia
         /// <returns>The minimum allowed pulse time in micro seconds.</returns>
         public double GetPulseMin(int channelIndex, int pulseIndex)
         {
-            Pulse pulse = GetPulse(channelIndex, pulseIndex);            
-            return pulse.min_;          
+            return GetPulse(channelIndex, pulseIndex).min_;
         }
 
         #region GENERAL PULSE PATTERN VALIDATION HELP
@@ -921,7 +916,6 @@ namespace Cyravia
                 return pulse.multiplier_ * pulse.time_;            
             }
 
-            bPulseAvailable = false;
             return 0.0;
         }
 
@@ -967,7 +961,7 @@ namespace Cyravia
         /// A PP is only active if at least two sequences (covering with six transitions) were programmed 
         /// whereas the first has to have zero time. The errPulseIndex starts from 0, so if the second
         /// programmed pulse (1st OFF-State pulse) is unequal zero, it is the first error. If it is zero,
-        /// the next is checked and so on... If no error is detected, errPulseIndex is set to -1L. The caller
+        /// the next is checked and so on... If no error is detected, errPulseIndex is set to -1. The caller
         /// is allowed to re-use the errPulseIndex variable.   
         /// </summary>
         /// <param name="channelIdx">The channel to check.</param>
@@ -1001,7 +995,7 @@ namespace Cyravia
                         return false;
                     }
                     ++oddCounter;
-                    if (errPulseIndex == -1L)
+                    if (errPulseIndex == -1)
                     {
                         errPulseIndex = idx;     
                     }
@@ -1102,33 +1096,33 @@ namespace Cyravia
         /// the total cycle time is calculated in order to reduce the ON portion accordingly.
         /// </summary>
         /// <param name="channelIndex">The channel index being tested</param>
-        /// <param name="e_i">Channel pulse index of which the total duty cycle must be reduced</param>
-        /// <param name="e_d">Time amount in microseconds which must cumulatively be reduced from channel pulses
+        /// <param name="errPulseIndex">Channel pulse index of which the total duty cycle must be reduced</param>
+        /// <param name="errTime">Time amount in microseconds which must cumulatively be reduced from channel pulses
         /// that have given index</param>
-        /// <param name="cont">Flag that is set when on and off pulses must be processed</param>
+        /// <param name="wraps">Flag that is set when on and off pulses must be processed</param>
         /// <returns>true if the check passes the criterion (Tm > Tm max) or false if the check does not pass</returns>
         public unsafe bool TmCheck(
             int  channelIndex,
-            int* e_i,
-            double* e_d,
-            bool* cont)
+            int* errPulseIndex,
+            double* errTime,
+            bool* wraps)
         {
             bool res = true;
             double tc;
 
-            double tmpTimeOverall;
+            double windowUpTime;
         
-            double ptm;
+            double maxTm;
 
             tc = tcTimes_[channelIndex];
-            ptm = tmTimes_[channelIndex];
+            maxTm = tmTimes_[channelIndex];
             // A non-positive Tc or Tm means the limit is disabled; both default to -1, so the
             // check passes until both are set.
-            if (tc > 0.0 && ptm > 0.0) // recognizes if Tc/Tm limit is activated by use of the enable/disable button
+            if (tc > 0.0 && maxTm > 0.0) // recognizes if Tc/Tm limit is activated by use of the enable/disable button
             {
                 double timeAccu = 0.0;
                 
-                double c;
+                double wrappedUpTime;
                 double overall = GetChannelTimeInMicroSeconds(channelIndex);
                 int i = 0;
                 Pulse pulse = GetPulse(channelIndex, i);
@@ -1145,13 +1139,13 @@ namespace Cyravia
                             // Measures the wrapped remainder of the window from the start of the
                             // cycle, so the check treats the pattern as repeating.
                             double back = GetChannelUpTimeInMicroSeconds(channelIndex, 0, (tc - off));
-                            c = back + on;
-                            if (c > ptm) // Tm time exceeds maximum
+                            wrappedUpTime = back + on;
+                            if (wrappedUpTime > maxTm) // Tm time exceeds maximum
                             {                        
-                                *e_d = (c - ptm);
-                                *e_i = i;
+                                *errTime = (wrappedUpTime - maxTm);
+                                *errPulseIndex = i;
                                 res = false;
-                                *cont = true;
+                                *wraps = true;
                             }
                             // After the wrapped window is evaluated no later pulse can start a
                             // window inside this cycle, so the loop stops whether or not it
@@ -1159,15 +1153,15 @@ namespace Cyravia
                             break;
                         }
 
-                        tmpTimeOverall = GetChannelUpTimeInMicroSeconds(
+                        windowUpTime = GetChannelUpTimeInMicroSeconds(
                             channelIndex,
                             i,
                             tc);
-                        if (tmpTimeOverall > ptm) // Tm time exceeds maximum
+                        if (windowUpTime > maxTm) // Tm time exceeds maximum
                         {
-                            *e_d = (tmpTimeOverall - ptm);
-                            *e_i = i;
-                            *cont = false;
+                            *errTime = (windowUpTime - maxTm);
+                            *errPulseIndex = i;
+                            *wraps = false;
                             res = false;
                             break;
                         }
@@ -1185,23 +1179,23 @@ namespace Cyravia
 
         /// <summary>
         /// Checks each ON pulse's Tc window against the Tm limit for a pattern run once; on failure
-        /// e_i and e_d receive the pulse index and the excess in microseconds.
+        /// errPulseIndex and errTime receive the pulse index and the excess in microseconds.
         /// </summary>
         public unsafe bool TmCheckSingleSequence(
          int channelIndex,
-         int* e_i,
-         double* e_d)
+         int* errPulseIndex,
+         double* errTime)
         {
          bool res = true;
          double tc;
 
-         double tmpTimeOverall;
+         double windowUpTime;
 
-         double ptm;
+         double maxTm;
 
          tc = tcTimes_[channelIndex];
-         ptm = tmTimes_[channelIndex];
-         if (tc > 0.0 && ptm > 0.0) // recognizes if Tc/Tm limit is activated by use of the enable/disable button
+         maxTm = tmTimes_[channelIndex];
+         if (tc > 0.0 && maxTm > 0.0) // recognizes if Tc/Tm limit is activated by use of the enable/disable button
          {
             // The result is not used; the call has no effect apart from creating the channel via
             // GetChannel if it is missing.
@@ -1213,10 +1207,10 @@ namespace Cyravia
                // Unlike TmCheck the window never wraps to the start, so only overruns inside a
                // single pass are found.
                if (pulse.GetState() == Util.stateOn_ && 
-               ((tmpTimeOverall = GetChannelUpTimeInMicroSeconds(channelIndex, i, tc)) > ptm))
+               ((windowUpTime = GetChannelUpTimeInMicroSeconds(channelIndex, i, tc)) > maxTm))
                {
-                  *e_d = (tmpTimeOverall - ptm);
-                  *e_i = i;
+                  *errTime = (windowUpTime - maxTm);
+                  *errPulseIndex = i;
                   res = false;
                   break;
                }
@@ -1309,7 +1303,7 @@ namespace Cyravia
             // Always walks eight channels with types fixed by even/odd position, so the buffer
             // must have been packed with the default cooling/laser alternation for offsets to line
             // up.
-            for (int channelIdx = 0; channelIdx != 8; ++channelIdx)
+            for (int channelIdx = 0; channelIdx != Util.nChannels_; ++channelIdx)
             {
                 ChannelType type;
                 if ((channelIdx & 1) == 0)
@@ -1341,10 +1335,10 @@ namespace Cyravia
                     {            
                         Pulse pulse = GetPulse(channelIdx, pulseIdx);
                         uint byteEntry = ((
-                            (+(uint)buffer[posOfConsumedBytes+3])<<8 |
-                            +(uint)buffer[posOfConsumedBytes+2])<<8 |
-                            +(uint)buffer[posOfConsumedBytes+1])<<8 |
-                            +(uint)buffer[posOfConsumedBytes];
+                            ((uint)buffer[posOfConsumedBytes+3])<<8 |
+                            (uint)buffer[posOfConsumedBytes+2])<<8 |
+                            (uint)buffer[posOfConsumedBytes+1])<<8 |
+                            (uint)buffer[posOfConsumedBytes];
                             
                         posOfConsumedBytes += 4;
                         // Restores microseconds from nanoseconds, e.g. 12350 becomes 12.35; the
@@ -1442,7 +1436,7 @@ namespace Cyravia
         }
 
         /// <summary>
-        /// Looks inside the ArrayList _channels for and <see cref="ArrayList"/>
+        /// Looks inside the ArrayList channels_ for and <see cref="ArrayList"/>
         /// containing the pulses relative to the given channel (given by channelIndex).
         /// </summary>
         /// <param name="channelIndex">The channel index which distinguishes the different channels (2*camera+laser).</param>
@@ -1453,7 +1447,7 @@ namespace Cyravia
             ArrayList chan;
             // if no channel with such an index exists (i.e. the number
             // of channels is not sufficiently large), then
-            // create a new one and  and return it                
+            // create a new one and return it                
             if (channels_.Count > channelIndex)
             {
                 chan = channels_[channelIndex] as ArrayList;
@@ -1592,14 +1586,14 @@ namespace Cyravia
             {
                 double totTm;
                 // Converts repeats to double first so the product cannot overflow an integer.
-                double repeatsTimesOn = repeats;
+                double repeatsAsDouble = repeats;
                 do
                 {
                     // Returns the first failing channel in index order; later channels are not
                     // examined.
                     double currTm = GetChannelUpTimeInMicroSeconds(idx);
                     totTm = totalTmTimes_[idx];
-                    currTm = repeatsTimesOn * currTm;
+                    currTm = repeatsAsDouble * currTm;
                     // A channel with no ON time always passes; with the default limit of -1 any
                     // positive ON time fails.
                     if (currTm > 0.0 && currTm > totTm)
@@ -1636,8 +1630,7 @@ namespace Cyravia
         {
             // On an empty channel this asks for index -1, which ArrayList rejects with an
             // exception.
-            int end = GetChannel(channelIndex).Count;
-            return GetPulse(channelIndex, end - 1);
+            return GetPulse(channelIndex, GetChannel(channelIndex).Count - 1);
         }
 
         /// <summary>
@@ -1650,7 +1643,7 @@ namespace Cyravia
         {
             Pulse pulse = null;
             // Even a read creates a channel if missing, so getters can grow channels_.
-            ArrayList channel = GetChannel(channelIndex); // this will create a channel, if it does not exist
+            ArrayList channel = GetChannel(channelIndex);
             // Returns null past the end; TmCheck relies on this to stop its loops.
             if (pulseIndex < channel.Count)
             {
@@ -1673,7 +1666,7 @@ namespace Cyravia
             double sum = 0.0;
             double result = 0.0;
             int i;
-            double pt;
+            double pulseTime;
             Pulse pulse;
           
             // Walks forward from pulseIndex until the accumulated time reaches range or the
@@ -1681,8 +1674,8 @@ namespace Cyravia
             for (i = pulseIndex; (sum < range) && (i != channel.Count); i++)
             {
                 pulse = GetPulse(channelIndex, i);
-                pt = pulse.GetMultiplier() * pulse.GetTime();
-                sum += pt;
+                pulseTime = pulse.GetMultiplier() * pulse.GetTime();
+                sum += pulseTime;
 
                 if (pulse.GetState() == Util.stateOn_)
                 {
@@ -1691,11 +1684,11 @@ namespace Cyravia
                     // = 2.
                     if (sum > range)
                     {
-                        result += pt - (sum - range);
+                        result += pulseTime - (sum - range);
                     }
                     else
                     {
-                        result += pt; 
+                        result += pulseTime; 
                     }
                 }
             }
@@ -1713,9 +1706,9 @@ namespace Cyravia
             ArrayList ch = GetChannel(channelIndex);
             double timeInMicroSeconds = 0.0;
 
-            for (int channel = 0; channel != ch.Count; ++channel)
+            for (int pulseIdx = 0; pulseIdx != ch.Count; ++pulseIdx)
             {
-                Pulse currentPulse = GetPulse(channelIndex, channel);
+                Pulse currentPulse = GetPulse(channelIndex, pulseIdx);
                 if (currentPulse.GetState() == Util.stateOn_)
                 {
                     timeInMicroSeconds += (currentPulse.GetMultiplier() * currentPulse.GetTime());
@@ -1786,7 +1779,7 @@ namespace Cyravia
         {      
             PulsePattern pp;     
             String lineString;           
-            int chLength;
+            int channelIdx;
             int i;
             // Parsed and read...
             bool readable = true;
@@ -1800,26 +1793,24 @@ namespace Cyravia
                 // The first line is a header and is discarded, matching the leading empty line
                 // written by Externalize.
                 lineString = tr.ReadLine();
-                chLength = 0;
+                channelIdx = 0;
                 lineString = tr.ReadLine();
                 while (lineString != null)
                 {
                     // One line per channel; the index is taken from the line count, so more than
                     // eight lines raises an exception and the whole read fails.
-                    bool inc = channelsEnabled_[chLength];
-                    if (inc)
+                    if (channelsEnabled_[channelIdx])
                     {
-                        splitPulseParams = null;
                         splitPulseParams = lineString.Split(token.ToCharArray());
                         for (i = 0; i < splitPulseParams.Length; ++i)
                         {   
-                            if (!pp.AddPulse(chLength, splitPulseParams[i]))                            
+                            if (!pp.AddPulse(channelIdx, splitPulseParams[i]))                            
                             {
                                 readable = false;
                             }
                         }
                     }
-                    else if ((chLength % 2) == 0)
+                    else if ((channelIdx % 2) == 0)
                     {
                         pp.channels_.Add(CreateChannelDefault(ChannelType.Cooling));
                     }
@@ -1827,7 +1818,7 @@ namespace Cyravia
                     {
                         pp.channels_.Add(CreateChannelDefault(ChannelType.Laser));
                     }
-                    ++chLength;
+                    ++channelIdx;
                     lineString = tr.ReadLine();
                 }
             }
@@ -1890,7 +1881,6 @@ namespace Cyravia
             String[] splitPulseParams = null;
             String lineString;
             const String token = "\t";
-            int v;
 
             try
             {
@@ -1899,14 +1889,12 @@ namespace Cyravia
                 lineString = tr.ReadLine();
                 while (lineString != null)
                 {
-                    splitPulseParams = null;
                     splitPulseParams = lineString.Split(token.ToCharArray());
                     for (i = 0; i != splitPulseParams.Length; ++i)
                     {
-                        v = Convert.ToInt32(splitPulseParams[i]);
                         // More than four values on a line throw and end reading, but values before
                         // that point are already stored.
-                        voltages_[i] = v;                         
+                        voltages_[i] = Convert.ToInt32(splitPulseParams[i]);
                     }
                     lineString = tr.ReadLine();
                 }
@@ -2085,8 +2073,7 @@ namespace Cyravia
                     lineString = sr.ReadLine();
                     while (lineString != null)
                     {
-                        String[] splitPulseParams = null;
-                        splitPulseParams = lineString.Split(token.ToCharArray());
+                        String[] splitPulseParams = lineString.Split(token.ToCharArray());
                         for (idx = 0; idx != splitPulseParams.Length; ++idx)
                         {   
                             // Channels are filled in line order with no check on the count or the
@@ -2124,20 +2111,20 @@ namespace Cyravia
         public override string ToString()
         {            
             String s = "";
-            int pulse;
+            int pulseIdx;
             ArrayList channels = channels_;
             if (channels != null)
             {
-                int chSizee = channels.Count;
-                for (int ch = 0; ch < chSizee; ++ch)
+                int channelCount = channels.Count;
+                for (int ch = 0; ch < channelCount; ++ch)
                 {
                     s += "Pulses for Channel " + ch + ":\n";
                     ArrayList channel = GetChannel(ch);
                     int pulses = channel.Count; 
-                    for (pulse = 0; pulse < pulses; ++pulse)
+                    for (pulseIdx = 0; pulseIdx < pulses; ++pulseIdx)
                     {
-                        Pulse currentPulse = channel[pulse] as Pulse;
-                        s += "  Pulse " + pulse + ":\n";
+                        Pulse currentPulse = channel[pulseIdx] as Pulse;
+                        s += "  Pulse " + pulseIdx + ":\n";
                         s += "     " + currentPulse + "\n";
                     }
                     s += "\n";
