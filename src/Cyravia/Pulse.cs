@@ -70,7 +70,7 @@ namespace Cyravia
     {
       // Caps the state at 1. A negative value is kept, takes the high-state limits below, and is
       // neither high nor low.
-      pulseState = Math.Min(1, (pulseState));
+      pulseState = Math.Min(1, pulseState);
       state_ = pulseState;
       // Resets time and multiplier before the limits are loaded, so an old time is never checked
       // against the new range.
@@ -82,14 +82,14 @@ namespace Cyravia
         if(pulseState==0)
           {
             increment_ = INCREMENT_LED_MIN;
-            decimals_ = (int)DECIMALS_LED_MIN;
+            decimals_ = DECIMALS_LED_MIN;
             max_ = MAX_LED_MIN;
             min_ = MIN_LED_MIN;
           }
         else
         {
           increment_ = INCREMENT_LED_MAX;
-          decimals_ = (int)DECIMALS_LED_MAX;
+          decimals_ = DECIMALS_LED_MAX;
           max_ = MAX_LED_MAX;
           min_ = MIN_LED_MAX;
         }
@@ -99,14 +99,14 @@ namespace Cyravia
         if(pulseState==0)
           {
             increment_ = INCREMENT_CAM_MIN;
-            decimals_ = (int)DECIMALS_CAM_MIN;
+            decimals_ = DECIMALS_CAM_MIN;
             max_ = MAX_CAM_MIN;
             min_ = MIN_CAM_MIN;
           }
         else
         {
           increment_ = INCREMENT_CAM_MAX;
-          decimals_ = (int)DECIMALS_CAM_MAX;
+          decimals_ = DECIMALS_CAM_MAX;
           max_ = MAX_CAM_MAX;
           min_ = MIN_CAM_MAX;
         }
@@ -116,13 +116,13 @@ namespace Cyravia
     [return: System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.U1)]
     public bool isStateHigh()
     {
-      return (state_>0?true:false);
+      return state_ > 0;
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.U1)]
     public bool isStateLow()
     {
-      return (state_==0?true:false);
+      return state_ == 0;
     }
 
     public override string ToString()

@@ -113,7 +113,7 @@ namespace Cyravia {
             coolingTime_ = 0;
             optimalCoolingTime_ = -1;
 
-            runOnceFlags_ = new bool[8];
+            runOnceFlags_ = new bool[Util.nChannels_];
 
             for (int i = 0; i < runOnceFlags_.Length; i++)
                 runOnceFlags_[i] = false;
@@ -131,18 +131,18 @@ namespace Cyravia {
             {
                 // The leading // searches the whole owner document, not only below node, and the
                 // first match is taken.
-                XmlElement pulseGen = node.SelectSingleNode("//Speed") as XmlElement;
+                XmlElement elem = node.SelectSingleNode("//Speed") as XmlElement;
 
-                if (pulseGen != null)
+                if (elem != null)
                 {
                     // GetAttribute returns an empty string, never null, for a missing attribute.
                     // An empty numeric value makes the Convert call throw, and the whole read then
                     // falls back to defaults.
-                    string modeStr = pulseGen.GetAttribute("Mode");
-                    string freqStr = pulseGen.GetAttribute("Frequency");
-                    string freqEnabStr = pulseGen.GetAttribute("FrequencyEnabled");
-                    string repeatForStr = pulseGen.GetAttribute("RepeatFor");
-                    string runOnceStr = pulseGen.GetAttribute("RunOnce");
+                    string modeStr = elem.GetAttribute("Mode");
+                    string freqStr = elem.GetAttribute("Frequency");
+                    string freqEnabStr = elem.GetAttribute("FrequencyEnabled");
+                    string repeatForStr = elem.GetAttribute("RepeatFor");
+                    string runOnceStr = elem.GetAttribute("RunOnce");
 
                     if (modeStr != null)
                     {
@@ -173,8 +173,7 @@ namespace Cyravia {
                     // case) throws.
                     if (freqEnabStr != null && freqEnabStr != "")
                     {
-                        bool newValue = Convert.ToBoolean(freqEnabStr);
-                        frequencyHighSpeedEnabled_ = newValue;
+                        frequencyHighSpeedEnabled_ = Convert.ToBoolean(freqEnabStr);
                     }
                     else
                     {
@@ -191,17 +190,15 @@ namespace Cyravia {
                     // eight entries is ignored entirely, and only indices 0 to 7 set a flag.
                     if (runOnceStr != null)
                     {
-                        string delim = ",";
-                        string[] runOnceArray = null;
-                        runOnceArray = runOnceStr.Split(delim.ToCharArray());
+                        string[] runOnceArray = runOnceStr.Split(",".ToCharArray());
 
                         if (runOnceArray != null)
                         {
-                            if (runOnceArray.Length <= 8)
+                            if (runOnceArray.Length <= Util.nChannels_)
                             {
                                 for (int i = 0; i < runOnceArray.Length; i++)
                                 {
-                                    uint chanIdx = UInt32.MaxValue;
+                                    uint chanIdx;
 
                                     if (runOnceArray[i] != null && !runOnceArray[i].Trim().Equals(""))
                                     {
@@ -209,7 +206,7 @@ namespace Cyravia {
                                         // all defaults.
                                         chanIdx = Convert.ToUInt32(runOnceArray[i]);
 
-                                        if (chanIdx < 8)
+                                        if (chanIdx < Util.nChannels_)
                                             runOnceFlags_[chanIdx] = true;
                                     }
                                 }
@@ -219,13 +216,13 @@ namespace Cyravia {
                 }
 
 
-                pulseGen = node.SelectSingleNode("//Trigger//Internal") as XmlElement;
+                elem = node.SelectSingleNode("//Trigger//Internal") as XmlElement;
 
-                if (pulseGen != null)
+                if (elem != null)
                 {
-                    string modeStr = pulseGen.GetAttribute("Mode");
-                    string freqStr = pulseGen.GetAttribute("Frequency");
-                    string stopStr = pulseGen.GetAttribute("StopAfter");
+                    string modeStr = elem.GetAttribute("Mode");
+                    string freqStr = elem.GetAttribute("Frequency");
+                    string stopStr = elem.GetAttribute("StopAfter");
 
                     // Any mode text other than Infinite, including an empty one, selects Repeat.
                     if (modeStr.Equals("Infinite"))
@@ -250,20 +247,18 @@ namespace Cyravia {
 
                     if (stopStr != null)
                     {
-                        uint newStopAfterValue = Convert.ToUInt32(stopStr);
-
-                        intRepeatStopAfter_ = newStopAfterValue;
+                        intRepeatStopAfter_ = Convert.ToUInt32(stopStr);
                     }
                 }
 
-                pulseGen = node.SelectSingleNode("//Trigger//External") as XmlElement;
+                elem = node.SelectSingleNode("//Trigger//External") as XmlElement;
 
-                if (pulseGen != null)
+                if (elem != null)
                 {
-                    string triggerTypeStr = pulseGen.GetAttribute("TriggerType");
-                    string modeStr = pulseGen.GetAttribute("Mode");
-                    string stopStr = pulseGen.GetAttribute("StopAfter");
-                    string delayStr = pulseGen.GetAttribute("TriggerDelay");
+                    string triggerTypeStr = elem.GetAttribute("TriggerType");
+                    string modeStr = elem.GetAttribute("Mode");
+                    string stopStr = elem.GetAttribute("StopAfter");
+                    string delayStr = elem.GetAttribute("TriggerDelay");
 
                     // The trigger mode itself is not stored in the file. SetExtTriggerType derives
                     // it: External for an edge type, Internal for None. Unrecognised text keeps
@@ -286,9 +281,7 @@ namespace Cyravia {
 
                     if (stopStr != null)
                     {
-                        uint newStopAfterValue = Convert.ToUInt32(stopStr);
-
-                        extContStopAfter_ = newStopAfterValue;
+                        extContStopAfter_ = Convert.ToUInt32(stopStr);
                     }
 
                     // Stored in microseconds as written, with no range check.
@@ -472,20 +465,20 @@ namespace Cyravia {
             // and going DOWN it must grow. Example: old and new both 1000000 Hz give about 100
             // ticks. UP makes it 99 and returns 100000000 / 99 = 1010101 Hz. NONE returns the new
             // value snapped to whole ticks.
-            int returnValue = (int)((1.0 / (double)newValue) * 100000000.0);
-            int currentValue = (int)Math.Round((1.0 / (double)oldValue) * 100000000.0, 0);
+            int newPeriodTicks = (int)((1.0 / newValue) * 100000000.0);
+            int oldPeriodTicks = (int)Math.Round((1.0 / oldValue) * 100000000.0, 0);
 
             if (going == Going.UP)
             {
-                if (currentValue <= returnValue)
-                    returnValue = currentValue - 1;
+                if (oldPeriodTicks <= newPeriodTicks)
+                    newPeriodTicks = oldPeriodTicks - 1;
             }
             else if (going == Going.DOWN)
             {
-                if (currentValue >= returnValue)
-                    returnValue = currentValue + 1;
+                if (oldPeriodTicks >= newPeriodTicks)
+                    newPeriodTicks = oldPeriodTicks + 1;
             }
-            return 100000000 / returnValue; // 100 MHz
+            return 100000000 / newPeriodTicks; // 100 MHz
         }
 
         public void SetInternalRepeatStopAfter(uint stopAfter)
@@ -590,8 +583,7 @@ namespace Cyravia {
         /// decimal's range.
         /// </summary>
         public decimal GetTriggerDelayUs(){
-            decimal value = new decimal(triggerDelayUs_);
-            return value;
+            return new decimal(triggerDelayUs_);
         }
 
         // ------------------------------------------------
@@ -604,14 +596,14 @@ namespace Cyravia {
             // starts at byte 18, and the flags sit at SETTINGS_BUFFER_SIZE - 1. Multi-byte values
             // are little-endian. A null buffer returns the default pattern and leaves the settings
             // unchanged.
-            PulsePattern pulses = PulsePattern.CreateDefault(8);
+            PulsePattern pulses = PulsePattern.CreateDefault(Util.nChannels_);
 
             if (buffer == null)
                 return pulses;
 
             // The flags are read first. The trigger branches below overwrite the modes that High
             // speed forces, and the INTERNAL_SETTINGS branch reads frequencyHighSpeedEnabled_.
-            byte flags = buffer[(int)Module1.SETTINGS_BUFFER_SIZE - 1];
+            byte flags = buffer[Module1.SETTINGS_BUFFER_SIZE - 1];
 
             // FLAG_HIGH_SPEED == 1
             if ((flags & 1) != 0)
@@ -628,10 +620,10 @@ namespace Cyravia {
             USBTrigger_Mode trigMode = (USBTrigger_Mode)buffer[0];
 
             // voltages
-            PulsePattern.SetVoltage(0, (byte)buffer[1]);
-            PulsePattern.SetVoltage(1, (byte)buffer[2]);
-            PulsePattern.SetVoltage(2, (byte)buffer[3]);
-            PulsePattern.SetVoltage(3, (byte)buffer[4]);
+            PulsePattern.SetVoltage(0, buffer[1]);
+            PulsePattern.SetVoltage(1, buffer[2]);
+            PulsePattern.SetVoltage(2, buffer[3]);
+            PulsePattern.SetVoltage(3, buffer[4]);
 
             byte extTrigSetting = buffer[5];
             // Example: bytes 6..9 = E8 03 00 00 give 1000.
@@ -640,7 +632,7 @@ namespace Cyravia {
                 buffer[8]) << 8) +
                 buffer[7]) << 8) +
                 buffer[6]);
-            UInt32 repeatForValue = (UInt32)((((((
+            UInt32 repeatCount = (UInt32)((((((
                 buffer[13] << 8) +
                 buffer[12]) << 8) +
                 buffer[11]) << 8) +
@@ -680,7 +672,7 @@ namespace Cyravia {
 
                 freqHighSpeed_ = hsFreqReturnValue;
 
-                intRepeatStopAfter_ = repeatForValue;
+                intRepeatStopAfter_ = repeatCount;
                 extContStopAfter_ = 1;
             }
             else if (trigMode == USBTrigger_Mode.NO_TRIGGER) {
@@ -717,7 +709,7 @@ namespace Cyravia {
                 intRepeatFreq_ = 1;
                 freqHighSpeed_ = 1;
                 intRepeatStopAfter_ = 1;
-                extContStopAfter_ = repeatForValue;
+                extContStopAfter_ = repeatCount;
             }else if (trigMode == USBTrigger_Mode.EXTERNAL_NO_REPEAT) {
                 triggerMode_ = TriggerMode.EXTERNAL;
                 extTriggerMode_ = ExtTriggerMode.INFINITE;
@@ -738,12 +730,12 @@ namespace Cyravia {
                 extTriggerMode_ = ExtTriggerMode.INTERNAL_SETTINGS;
 
                 // A repeat count of 0 means running without a stop count.
-                if (repeatForValue == 0) {
+                if (repeatCount == 0) {
                     intRepeatStopAfter_ = 1;
                     intTriggerMode_ = IntTriggerMode.INFINITE;
                 }
                 else {
-                    intRepeatStopAfter_ = repeatForValue;
+                    intRepeatStopAfter_ = repeatCount;
                     intTriggerMode_ = IntTriggerMode.REPEAT;
                 }
 
@@ -782,7 +774,7 @@ namespace Cyravia {
             // give 0.5 s, then SetRepeatForHighSpeedSeconds clamps it. freqHighSpeed_ is at least
             // 1 after every assignment in this class, so the division is finite. A trigger mode
             // byte matched by no branch keeps the previous rates and counts.
-            decimal repeatValue = (decimal)((1.0 / freqHighSpeed_) * repeatForValue);
+            decimal repeatValue = (decimal)((1.0 / freqHighSpeed_) * repeatCount);
             SetRepeatForHighSpeedSeconds(repeatValue);
 
             UInt32 triggerDelayValue = (UInt32)((((((
@@ -794,15 +786,14 @@ namespace Cyravia {
             // Pre-incremented below, so channel data starts at byte 18, right after the delay.
             int offs = 17;
             // The raw delay is divided by 1000 to give microseconds, e.g. 2500 gives 2.5 µs.
-            triggerDelayUs_ = (double)triggerDelayValue / 1000.0;
+            triggerDelayUs_ = triggerDelayValue / 1000.0;
 
             // pulses
-            byte[] channPulseBuf = new byte[(int)Module1.CHANNEL_DATA_SIZE];
+            byte[] channPulseBuf = new byte[Module1.CHANNEL_DATA_SIZE];
         
-            for (int chnIdx = 0; chnIdx < channPulseBuf.Length; chnIdx++)
+            for (int i = 0; i < channPulseBuf.Length; i++)
             {
-                byte val = buffer[++offs];
-                channPulseBuf[chnIdx] = val;
+                channPulseBuf[i] = buffer[++offs];
             }
 
             pulses.ImportBuffer(channPulseBuf);
@@ -940,10 +931,7 @@ namespace Cyravia {
                     }
                 case SpeedMode.HIGH:
                     {
-                        decimal repeatSecs = (decimal)repeatForHighSpeedSeconds_;
-                        double freq = freqHighSpeed_;
-                        double triggerDelayMicroSec = triggerDelayUs_;
-                        str = String.Format("Speed: High (repeat-for: {0}, freq: {1}, trigger-delay: {2}), ", repeatSecs, freq, triggerDelayMicroSec);
+                        str = String.Format("Speed: High (repeat-for: {0}, freq: {1}, trigger-delay: {2}), ", (decimal)repeatForHighSpeedSeconds_, freqHighSpeed_, triggerDelayUs_);
                         break;
                     }
                 default:
@@ -967,8 +955,7 @@ namespace Cyravia {
                             }
                         case IntTriggerMode.REPEAT:
                             {
-                                double freq = intRepeatFreq_;
-                                String freqStr = Convert.ToString(freq);
+                                String freqStr = Convert.ToString(intRepeatFreq_);
                                 String stopAfterStr = Convert.ToString(intRepeatStopAfter_);
 
                                 str += "Repeat, Trigger Frequency: " + freqStr + " Hz, ";
@@ -1037,12 +1024,12 @@ namespace Cyravia {
         {
             // Zero selects the default before the cap is applied, so the default is capped too.
             // The result never exceeds MAX_COOLING_TIME_SECONDS.
-            uint minValue = (uint)Module1.MAX_COOLING_TIME_SECONDS;
+            uint maxValue = Module1.MAX_COOLING_TIME_SECONDS;
 
             if (value == 0)
-                value = (uint)Module1.DEFAULT_COOLING_TIME_SECONDS;
+                value = Module1.DEFAULT_COOLING_TIME_SECONDS;
 
-            value = (value > minValue) ? minValue : value;
+            value = (value > maxValue) ? maxValue : value;
 
             coolingTime_ = value;
         }
@@ -1075,8 +1062,7 @@ namespace Cyravia {
             }
             else
             {
-                uint roundedOpt = (uint)Math.Ceiling(opt);
-                return roundedOpt;
+                return (uint)Math.Ceiling(opt);
             }
         }
 
@@ -1124,7 +1110,7 @@ namespace Cyravia {
         /// </summary>
         public bool CanOptimizeCoolingTime()
         {
-            bool hsMode = (speedMode_ == SpeedMode.HIGH) ? true : false;
+            bool hsMode = speedMode_ == SpeedMode.HIGH;
 
             bool trigModeOk;
 
@@ -1200,12 +1186,12 @@ namespace Cyravia {
             *bWasComputedOk = false;
 
             if (pulses == null || chnIdx >= pulses.GetChannelCount())
-                return coolingTime_ > 0 ? (double)coolingTime_ : (double) Module1.DEFAULT_COOLING_TIME_SECONDS;
+                return coolingTime_ > 0 ? coolingTime_ : Module1.DEFAULT_COOLING_TIME_SECONDS;
 
             if (!PulsePattern.GetChannelEnabled((int)chnIdx) ||
                 PulsePattern.GetChannelType((int)chnIdx) != ChannelType.Laser) {
                 // Unit: seconds
-                return coolingTime_ > 0 ? (double)coolingTime_ : (double)Module1.DEFAULT_COOLING_TIME_SECONDS;
+                return coolingTime_ > 0 ? coolingTime_ : Module1.DEFAULT_COOLING_TIME_SECONDS;
             }
 
             if (CanOptimizeCoolingTime())
@@ -1218,7 +1204,7 @@ namespace Cyravia {
                 // below, so the setting is used instead.
                 if (offTimeEqDc <= 0) {
                     // Unit: seconds
-                    return coolingTime_ > 0 ? (double)coolingTime_ : (double)Module1.DEFAULT_COOLING_TIME_SECONDS;
+                    return coolingTime_ > 0 ? coolingTime_ : Module1.DEFAULT_COOLING_TIME_SECONDS;
                 }
 
                 double freq;
@@ -1255,7 +1241,7 @@ namespace Cyravia {
             }
 
             // Unit: seconds
-            return coolingTime_ > 0 ? (double)coolingTime_ : (double)Module1.DEFAULT_COOLING_TIME_SECONDS;
+            return coolingTime_ > 0 ? coolingTime_ : Module1.DEFAULT_COOLING_TIME_SECONDS;
         }
     }
 }
