@@ -39,10 +39,9 @@ namespace Cyravia
 			GetFreqLabel(this.redColorMinIndex_).ForeColor = System.Drawing.Color.Black;
 		    redColorMinIndex_ = 0;
 			pulsePattern_ = pattern;
-			int cc = pattern.GetChannelCount();
 
             Control.ControlCollection controls = groupBoxPulsePattern.Controls;
-			bool ENABLED_PULSES_DISABLED = false;
+			bool pulsesDisabled = false;
 		    int panelX = 0;
 		    int channelMaxHeight = -1;
 		    for (int channelIndex = panelChannels_.Count-1; -1 < channelIndex; channelIndex--)
@@ -82,7 +81,7 @@ namespace Cyravia
 				int requiresHeight = 0;
 				bool res = UpdatePulsePanel(channelIndex, GetChannelPulsePatternPanel(channelIndex), ref requiresHeight);
 				if (res)
-					ENABLED_PULSES_DISABLED = true;
+					pulsesDisabled = true;
 			    if (requiresHeight > 0)
 			        channelMaxHeight = requiresHeight > channelMaxHeight ? requiresHeight : channelMaxHeight;
 			}
@@ -99,92 +98,83 @@ namespace Cyravia
 			UpdateVoltage(3, true);
 			panelPulsePattern.Show();
             AdjustFormSize();
-			if (!lastTwoDisabled && ENABLED_PULSES_DISABLED && showNotification && menuItemShowMessages.Checked)
+			if (!lastTwoDisabled && pulsesDisabled && showNotification && menuItemShowMessages.Checked)
 			{
 				MessageBox.Show(this, MSG_PULSES_DISABLED_EXT_TRIG, MSG_PULSES_DISABLED_EXT_TRIG_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
 			}
 		}
 
-		protected bool UpdatePulsePanel(int channelIndex, Panel panel, ref int requiresMinHeigth)
+		protected bool UpdatePulsePanel(int channelIndex, Panel panel, ref int requiredMinHeight)
 		{
-            bool NEED_MESSAGE = false;
-            requiresMinHeigth = -1;
+            bool needMessage = false;
+            requiredMinHeight = -1;
 			if (!this.remoteModeEnabled_)
 			{
-				int cc = pulsePattern_.GetPulseCount(channelIndex);
+				int pulseCount = pulsePattern_.GetPulseCount(channelIndex);
 				bool channelEnabled = PulsePattern.GetChannelEnabled(channelIndex);
 				Point p = panel.Location;
 				int x = p.X + 2;
 				int y = 4;
-                int yChannelHeigh = Int32.MinValue;
-				for (int i = 0; i < cc; i++)
+                int channelBottomY = Int32.MinValue;
+				for (int i = 0; i < pulseCount; i++)
 				{
-					ArrayList ps1 = pulseControls_[channelIndex];
-					if (ps1.Count <= i)
+					ArrayList stateLabels = pulseControls_[channelIndex];
+					if (stateLabels.Count <= i)
 					{
-						Label pcl = CreateLowHiLabel(pulsePattern_.GetPulseState(channelIndex, i));
-						pcl.Location = new Point(x, y + 4);
-						pulseControls_[channelIndex].Insert(i, pcl);
-						panel.Controls.Add(pcl);
+						Label newStateLabel = CreateLowHiLabel(pulsePattern_.GetPulseState(channelIndex, i));
+						newStateLabel.Location = new Point(x, y + 4);
+						pulseControls_[channelIndex].Insert(i, newStateLabel);
+						panel.Controls.Add(newStateLabel);
 					}
-					Label pc = (Label)ps1[i];
-					ArrayList ps2 = timeControls_[channelIndex];
-					if (ps2.Count <= i)
+					Label stateLabel = (Label)stateLabels[i];
+					ArrayList timeBoxes = timeControls_[channelIndex];
+					if (timeBoxes.Count <= i)
 					{
-                        decimal pTime = Convert.ToDecimal(pulsePattern_.GetPulseTime(channelIndex, i));
-                        NumericUpDown tc = CreateTimeBox(pTime);
-						tc.Location = new Point(pc.Width + x, y);
-                        decimal pMin = Convert.ToDecimal(pulsePattern_.GetPulseMin(channelIndex, i));
-						tc.Minimum = pMin;
-                        decimal pMax = Convert.ToDecimal(pulsePattern_.GetPulseMax(channelIndex, i));
-                        tc.Maximum = pMax;
-                        decimal pIncrement = Convert.ToDecimal(pulsePattern_.GetPulseIncrement(channelIndex, i));
-						tc.Increment = pIncrement;
-						tc.DecimalPlaces = pulsePattern_.GetPulseDecimals(channelIndex, i);
-						timeControls_[channelIndex].Insert(i, tc);
-						panel.Controls.Add(tc);
+                        NumericUpDown newTimeBox = CreateTimeBox(Convert.ToDecimal(pulsePattern_.GetPulseTime(channelIndex, i)));
+						newTimeBox.Location = new Point(stateLabel.Width + x, y);
+						newTimeBox.Minimum = Convert.ToDecimal(pulsePattern_.GetPulseMin(channelIndex, i));
+                        newTimeBox.Maximum = Convert.ToDecimal(pulsePattern_.GetPulseMax(channelIndex, i));
+						newTimeBox.Increment = Convert.ToDecimal(pulsePattern_.GetPulseIncrement(channelIndex, i));
+						newTimeBox.DecimalPlaces = pulsePattern_.GetPulseDecimals(channelIndex, i);
+						timeControls_[channelIndex].Insert(i, newTimeBox);
+						panel.Controls.Add(newTimeBox);
 					}
-					NumericUpDown timeBox = (NumericUpDown)ps2[i];
-                    decimal pTimeBox = Convert.ToDecimal(pulsePattern_.GetPulseTime(channelIndex, i));
-                    timeBox.Value = pTimeBox;
-                    ArrayList mc = multiplierControls_[channelIndex];
-					if (mc.Count <= i)
+					NumericUpDown timeBox = (NumericUpDown)timeBoxes[i];
+                    timeBox.Value = Convert.ToDecimal(pulsePattern_.GetPulseTime(channelIndex, i));
+                    ArrayList multBoxes = multiplierControls_[channelIndex];
+					if (multBoxes.Count <= i)
 					{
-						NumericUpDown mb = CreateMultiplierBox(pulsePattern_.GetPulseMultiplier(channelIndex, i));
-						mb.Location = new Point(pc.Width + x + timeBox.Width, y);
-						multiplierControls_[channelIndex].Insert(i, mb);
-						panel.Controls.Add(mb);
+						NumericUpDown newMultBox = CreateMultiplierBox(pulsePattern_.GetPulseMultiplier(channelIndex, i));
+						newMultBox.Location = new Point(stateLabel.Width + x + timeBox.Width, y);
+						multiplierControls_[channelIndex].Insert(i, newMultBox);
+						panel.Controls.Add(newMultBox);
 					}
-					NumericUpDown multBox = (NumericUpDown)mc[i];
+					NumericUpDown multBox = (NumericUpDown)multBoxes[i];
 				    if (menuItemShowMultipliers.Checked)
 				    {
-				        decimal pTmpl = (decimal)pulsePattern_.GetPulseMultiplier(channelIndex, i);
-				        multBox.Value = pTmpl;
+				        multBox.Value = pulsePattern_.GetPulseMultiplier(channelIndex, i);
 				    }
 				    else
 				    {
-				        decimal pTmpl = 1;
-                        multBox.Value = pTmpl;
+                        multBox.Value = 1;
                         pulsePattern_.SetPulseMultiplier(channelIndex, i, 1);
 				    }
 					int channelEnabledPulses = PulsePattern.GetChannelShowPulses(channelIndex);
 					if (channelEnabledPulses > i && channelEnabled)
 					{
-						pc.Visible = true;
+						stateLabel.Visible = true;
 						timeBox.Visible = true;
 				        multBox.Visible = menuItemShowMultipliers.Checked;
 					}
 					else
 					{
-                        decimal pTimeBox2 = 0;
-                        pulsePattern_.SetPulseTime(channelIndex, i, pTimeBox2);
+                        pulsePattern_.SetPulseTime(channelIndex, i, 0);
                         pulsePattern_.SetPulseMultiplier(channelIndex, i, 1);
-						pc.Visible = false;
+						stateLabel.Visible = false;
 						timeBox.Visible = false;
 					    multBox.Visible = false;
-                        decimal pTimeBox3 = 0;
-                        timeBox.Value = pTimeBox3;
+                        timeBox.Value = 0;
 					}
 					if (i < channelEnabledPulses)
 					{
@@ -192,18 +182,18 @@ namespace Cyravia
                         Padding margin = timeBox.Padding;
 						int bottom = margin.Bottom + timeBox.Height;
 						int bottomMargin = tmLoc.Y + bottom;
-						yChannelHeigh = bottomMargin <= yChannelHeigh ? yChannelHeigh : bottomMargin;
+						channelBottomY = bottomMargin <= channelBottomY ? channelBottomY : bottomMargin;
 					}
-					y = pc.Height + y;
+					y = stateLabel.Height + y;
 				}
-                if (yChannelHeigh != Int32.MinValue)
-                    requiresMinHeigth = yChannelHeigh + 16;
+                if (channelBottomY != Int32.MinValue)
+                    requiredMinHeight = channelBottomY + 16;
 			}
 			else
 			{
-				int cc = pulsePattern_.GetPulseCount(channelIndex);
+				int pulseCount = pulsePattern_.GetPulseCount(channelIndex);
                 bool channelEnabled = PulsePattern.GetChannelEnabled(channelIndex);
-				for (int i = 0; i < cc; i++)
+				for (int i = 0; i < pulseCount; i++)
 				{
 				    try
 				    {
@@ -211,35 +201,30 @@ namespace Cyravia
                         if (channelEnabledPulses <= i
                             || channelEnabled == false)
                         {
-                            decimal pTimeBox2 = 0;
-                            pulsePattern_.SetPulseTime(channelIndex, i, pTimeBox2);
+                            pulsePattern_.SetPulseTime(channelIndex, i, 0);
                             pulsePattern_.SetPulseMultiplier(channelIndex, i, 1);
                         }
 				        NumericUpDown timeBox = (NumericUpDown)timeControls_[channelIndex][i];
                         try
                         {
-                            decimal pTimeBox = Convert.ToDecimal(pulsePattern_.GetPulseTime(channelIndex, i));
-                            timeBox.Value = pTimeBox;                            
+                            timeBox.Value = Convert.ToDecimal(pulsePattern_.GetPulseTime(channelIndex, i));
                         }
 				        catch (Exception ex)
 				        {
 						    DebugForm.AppendText("Exception setting time on ch index " + Convert.ToString(channelIndex) + " pulse index " + Convert.ToString(i));
                             DebugForm.AppendText(ex.Message);
-                            decimal pTimeBox = timeBox.Minimum;
-				            timeBox.Value = pTimeBox;
+				            timeBox.Value = timeBox.Minimum;
 				        }
 						NumericUpDown multBox = (NumericUpDown)multiplierControls_[channelIndex][i];
 				        try
 				        {
-                            decimal pTimeBox = (decimal)pulsePattern_.GetPulseMultiplier(channelIndex, i);
-                            multBox.Value = pTimeBox;
+                            multBox.Value = pulsePattern_.GetPulseMultiplier(channelIndex, i);
 				        }
 						catch (Exception ex)
 						{
 							DebugForm.AppendText("Exception setting multiplier on ch index " + Convert.ToString(channelIndex) + " pulse index " + Convert.ToString(i));
 							DebugForm.AppendText(ex.Message);
-							decimal pTimeBox = multBox.Minimum;
-							multBox.Value = pTimeBox;
+							multBox.Value = multBox.Minimum;
 						}
 				    }
                     catch (Exception ex)
@@ -250,7 +235,7 @@ namespace Cyravia
 				}
 			}
 			UpdateAllChannelTimesAndFrequencies();
-			return NEED_MESSAGE;
+			return needMessage;
 		}
         #endregion FormUtils
         #region EventHandlers
@@ -366,8 +351,7 @@ namespace Cyravia
 			char[] chars = null;
 			string fileName = null;
             uint i;
-			uint headerBytes = 0;
-            Exception exceptone = null;
+			uint fileNameLength = 0;
 			tcpListener_ = new TcpListener(IPAddress.Any, (int) port_);
 			this.tcpListener_.Start();
 			while (this.remoteModeEnabled_)
@@ -459,38 +443,36 @@ namespace Cyravia
                         {
 							if (n == (int) RemotePacket.PACKET_OPEN_FILE)
 							{
-								headerBytes = 0;
+								fileNameLength = 0;
 								i = 0;
 								while (i < 4)
 								{
-									int _n_ = this.networkStream_.ReadByte();
-									if (_n_ == -1)
+									int readByte = this.networkStream_.ReadByte();
+									if (readByte == -1)
 									{
 										connectionBroken = true;
 										break;
 									}
-									uint w = 0;
-									w = (uint) _n_;
-									w = w << ((int) i << 3);
-									headerBytes = (uint) (headerBytes | w);
+									uint w = (uint) readByte << ((int) i << 3);
+									fileNameLength = fileNameLength | w;
 									i = i + 1;
 								}
 								if (connectionBroken)
 									break;
-								int toRead = (int) headerBytes;
+								int toRead = (int) fileNameLength;
 								fileName = "";
 								uint j = 0;
-								chars = new char[(int) headerBytes];
+								chars = new char[(int) fileNameLength];
 								while (toRead > 0)
 								{
-									int _n_ = this.networkStream_.ReadByte();
-                                    if (_n_ == -1)
+									int readByte = this.networkStream_.ReadByte();
+                                    if (readByte == -1)
                                     {
                                         connectionBroken = true;
                                         break;
                                     }
 									toRead--;
-									ushort w = Convert.ToUInt16(_n_);
+									ushort w = Convert.ToUInt16(readByte);
 									chars[(int) j] = Convert.ToChar(w);
 									j++;
 								}
@@ -543,8 +525,7 @@ namespace Cyravia
 				}
 				catch (Exception ex2)
 				{
-				    exceptone = ex2;
-				    DebugForm.AppendText(exceptone.Message);
+				    DebugForm.AppendText(ex2.Message);
 			    }
 				finally
 				{
@@ -559,8 +540,7 @@ namespace Cyravia
 				    }
 				    catch (Exception ex1)
 				    {
-				        exceptone = ex1;
-				        DebugForm.AppendText(exceptone.Message);
+				        DebugForm.AppendText(ex1.Message);
 				    }
 				}
 			}
@@ -586,9 +566,9 @@ namespace Cyravia
 		    int minValue = 0;
 
 			if (numericUpDownVoltage1.Value > maxValue)
-				numericUpDownVoltage1.Value = (decimal) maxValue;
+				numericUpDownVoltage1.Value = maxValue;
 			else if (numericUpDownVoltage1.Value < minValue)
-				numericUpDownVoltage1.Value = (decimal)minValue;
+				numericUpDownVoltage1.Value = minValue;
             if (!formsEventsDisabled_)
 				UpdateVoltage(0, false);
 		}
@@ -601,23 +581,20 @@ namespace Cyravia
                 AppConfig pAppCfg = AppConfig.GetAppConfig();
                 double percentsMin = pAppCfg.GetVoltageLimit((uint)index, false);
                 double percentsMax = pAppCfg.GetVoltageLimit((uint)index, true);
-                double percentsDif = percentsMax - percentsMin;
-                bool enabled = pAppCfg.GetVoltageEnabled((uint)index);
-                double percents = 0;
-                int tmpVValue = PulsePattern.GetVoltage(index);
+                int storedPercent = PulsePattern.GetVoltage(index);
                 if (percentsMin < 1.0)
                     percentsMin = 1.0;
                 if (percentsMax > 100.0)
                     percentsMax = 100.0;
                 if (percentsMax <= percentsMin)
                     percentsMax = percentsMin;
-                percentsDif = percentsMax - percentsMin;
+                double percentsDif = percentsMax - percentsMin;
                 double val = 0;
                 double volt = 0;
                 if (fromPod)
                 {
                     // A zero span (min equal to max) shows the bottom of the box.
-                    volt = percentsDif > 0 ? (tmpVValue - percentsMin) / percentsDif * 99.0 + 1.0 : 1.0;
+                    volt = percentsDif > 0 ? (storedPercent - percentsMin) / percentsDif * 99.0 + 1.0 : 1.0;
                     if (volt < 1.0)
                         volt = 1.0;
                     else if (volt > 100.0)
@@ -651,22 +628,22 @@ namespace Cyravia
                 {
                     case 0:
                         if (fromPod)
-                            numericUpDownVoltage1.Value = (decimal)AppConfig.Round(volt);
+                            numericUpDownVoltage1.Value = AppConfig.Round(volt);
                         numericUpDownVoltage1.Enabled = smartLaserPresentByChannel_[1];
                         break;
                     case 1:
                         if (fromPod)
-                            numericUpDownVoltage2.Value = (decimal)AppConfig.Round(volt);
+                            numericUpDownVoltage2.Value = AppConfig.Round(volt);
                         numericUpDownVoltage2.Enabled = smartLaserPresentByChannel_[3];
                         break;
                     case 2:
                         if (fromPod)
-                            numericUpDownVoltage3.Value = (decimal)AppConfig.Round(volt);
+                            numericUpDownVoltage3.Value = AppConfig.Round(volt);
                         numericUpDownVoltage3.Enabled = smartLaserPresentByChannel_[5];
                         break;
                     case 3:
                         if (fromPod)
-                            numericUpDownVoltage4.Value = (decimal)AppConfig.Round(volt);
+                            numericUpDownVoltage4.Value = AppConfig.Round(volt);
                         numericUpDownVoltage4.Enabled = smartLaserPresentByChannel_[7];
                         break;
                 }
@@ -681,39 +658,39 @@ namespace Cyravia
 
 		private void numericUpDownVoltage2_ValueChanged(object sender, System.EventArgs e)
 		{
-            int _percent_max_value = 100;
-            int _percent_min_value = 0;
+            int maxValue = 100;
+            int minValue = 0;
 
-            if (numericUpDownVoltage2.Value > _percent_max_value)
-				numericUpDownVoltage2.Value = (decimal) _percent_max_value;
-            else if (numericUpDownVoltage2.Value < _percent_min_value)
-				numericUpDownVoltage2.Value = (decimal)_percent_min_value;
+            if (numericUpDownVoltage2.Value > maxValue)
+				numericUpDownVoltage2.Value = maxValue;
+            else if (numericUpDownVoltage2.Value < minValue)
+				numericUpDownVoltage2.Value = minValue;
 			if (!formsEventsDisabled_)
 				UpdateVoltage(1, false);
 		}
 
 		private void numericUpDownVoltage3_ValueChanged(object sender, System.EventArgs e)
 		{
-            int _percent_max_value = 100;
-            int _percent_min_value = 0;
+            int maxValue = 100;
+            int minValue = 0;
 
-            if (numericUpDownVoltage3.Value > _percent_max_value)
-				numericUpDownVoltage3.Value = (decimal) _percent_max_value;
-            else if (numericUpDownVoltage3.Value < _percent_min_value)
-				numericUpDownVoltage3.Value = (decimal)_percent_min_value;
+            if (numericUpDownVoltage3.Value > maxValue)
+				numericUpDownVoltage3.Value = maxValue;
+            else if (numericUpDownVoltage3.Value < minValue)
+				numericUpDownVoltage3.Value = minValue;
 			if (!formsEventsDisabled_)
 				UpdateVoltage(2, false);
 		}
 
 		private void numericUpDownVoltage4_ValueChanged(object sender, System.EventArgs e)
 		{
-            int _percent_max_value = 100;
-            int _percent_min_value = 0;
+            int maxValue = 100;
+            int minValue = 0;
 
-            if (numericUpDownVoltage4.Value > _percent_max_value)
-				numericUpDownVoltage4.Value = (decimal) _percent_max_value;
-            else if (numericUpDownVoltage4.Value < _percent_min_value)
-				numericUpDownVoltage4.Value = (decimal)_percent_min_value;
+            if (numericUpDownVoltage4.Value > maxValue)
+				numericUpDownVoltage4.Value = maxValue;
+            else if (numericUpDownVoltage4.Value < minValue)
+				numericUpDownVoltage4.Value = minValue;
 			if (!formsEventsDisabled_)
 				UpdateVoltage(3, false);
 		}
@@ -764,13 +741,11 @@ namespace Cyravia
 		        }
 		        try
 		        {
-		            decimal _tmpFreq = frequency.Maximum;
-		            if (newValue > _tmpFreq)
+		            if (newValue > frequency.Maximum)
 		                newValue = Convert.ToInt32(frequency.Maximum);
 		            else
 		            {
-		                decimal _tmpFreq2 = frequency.Minimum;
-		                if (newValue < _tmpFreq2)
+		                if (newValue < frequency.Minimum)
 		                    newValue = Convert.ToInt32(frequency.Minimum);
 		            }
 
@@ -780,8 +755,7 @@ namespace Cyravia
 		                going = newValue < oldValue ? PulseGenerator.Going.DOWN : going;
 		            int res = signalGenerator_.ValidateRepeatFreq(newValue, oldValue, going);
 		            signalGenerator_.SetInternalRepeatFreq((double)res);
-		            decimal _tmp = res;
-		            frequency.Value = _tmp;
+		            frequency.Value = res;
 		        }
 		        catch (Exception ex)
 		        {
@@ -853,9 +827,9 @@ namespace Cyravia
             }
         }
 
-        private void SetLaserCoolingTimeMessageImpl(int secondRemaining, int progressPercents)
+        private void SetLaserCoolingTimeMessageImpl(int secondsRemaining, int progressPercents)
         {
-            if (secondRemaining > 0)
+            if (secondsRemaining > 0)
             {
                 if (this.toolStripProgressLaserCooling.Visible != true)
                 {
@@ -879,27 +853,26 @@ namespace Cyravia
                 statusStrip.Invalidate();
                 statusStrip.Update();
             }
-            if (secondRemaining > 0)
+            if (secondsRemaining > 0)
             {
-                string Msg = String.Format("Cooling: {0}s", secondRemaining);
-                this.toolStripStatusMessage.Text = Msg;
+                this.toolStripStatusMessage.Text = String.Format("Cooling: {0}s", secondsRemaining);
                 this.toolStripProgressLaserCooling.Value = progressPercents;
             }
         }
 
-        private void SetLaserCoolingTimeMessage(int secondRemaining, int progressPercents)
+        private void SetLaserCoolingTimeMessage(int secondsRemaining, int progressPercents)
         {
             // InvokeRequired required comapres the thread ID of the
             // calling thread to the thread ID of the creating thread.
             // If these threads are different, it returns true.
             if (this.statusStrip.InvokeRequired)
             {
-                object[] argsArr = { secondRemaining, progressPercents };
+                object[] argsArr = { secondsRemaining, progressPercents };
                 this.statusStrip.BeginInvoke(this.laserCoolingStateSetter_, argsArr);
             }
             else
             {
-                SetLaserCoolingTimeMessageImpl(secondRemaining, progressPercents);
+                SetLaserCoolingTimeMessageImpl(secondsRemaining, progressPercents);
             }
         }
 
