@@ -216,22 +216,16 @@ namespace Cyravia
 				}
 				catch (Exception ex)
 				{
-					if (ex != null)
+					if (logger_ != null)
 					{
-						string msgx = ex.Message;
-						if (logger_ != null)
-						{
-							logger_.Append(msgx);
-						}
+						logger_.Append(ex.Message);
 					}
 				}
 			}
 
-			string msg = "Stop";
-
 			if (logger_ != null)
 			{
-				logger_.Append(msg);
+				logger_.Append("Stop");
 			}
 			if (worker_ == null)
 			{
@@ -259,10 +253,9 @@ namespace Cyravia
 			}
 			catch (FTDIException ex)
 			{
-				string errMsg = ex.Message();
 				if (logger_ != null)
 				{
-					logger_.Append(errMsg);
+					logger_.Append(ex.Message());
 				}
 				running_ = false;
 				throw ex;
@@ -270,13 +263,9 @@ namespace Cyravia
 			catch (Exception ex)
 			{
 				running_ = false;
-				if (ex != null)
+				if (logger_ != null)
 				{
-					string msgx = ex.Message;
-					if (logger_ != null)
-					{
-						logger_.Append(msgx);
-					}
+					logger_.Append(ex.Message);
 				}
 			}
 		}
@@ -354,8 +343,8 @@ namespace Cyravia
 
 			if (bAllowRunningWorkerThread)
 			{
-				Thread rhythm = new Thread(new ThreadStart(DoGenerate));
-				worker_ = rhythm;
+				Thread newWorker = new Thread(new ThreadStart(DoGenerate));
+				worker_ = newWorker;
 				FTDIDevInfo tmp = lastDevice_;
 				if (tmp != null)
 				{
@@ -363,7 +352,7 @@ namespace Cyravia
 				}
 				else
 				{
-					rhythm.Name = "PodControl poller thread";
+					newWorker.Name = "PodControl poller thread";
 				}
 				// running_ is set before Start so the worker's polling loop does not exit straight
 				// away.
@@ -383,11 +372,9 @@ namespace Cyravia
 			{
 				switch (ex.Error())
 				{
-					//thrown by Byte related pod functions
 					case 0: break; //FT_OK
 					case 1: break; //FT_INVALID_HANDLE
 
-					//thrown by ftWrap functions
 					case 2: break; //FT_DEVICE_NOT_FOUND
 					case 3: break; //FT_DEVICE_NOT_OPENED
 					default:
@@ -410,8 +397,6 @@ namespace Cyravia
 			bool result = false;
 			try
 			{
-				result = false;
-
 				Monitor.Enter(mutex_);
 				{
 					if ((lastDevice_ != null) && usbConnectionLost_)
@@ -441,7 +426,6 @@ namespace Cyravia
 			try
 			{
 				Monitor.Enter(mutex_);
-				info = null;
 				FTDIDevInfo tmp = lastDevice_;
 				if (tmp != null)
 				{
@@ -527,7 +511,7 @@ namespace Cyravia
 			buffer[index] = 0xa5;
 			// The CRC covers every byte from the sync byte through the 0xA5 end marker and leaves
 			// out only its own two bytes.
-			uint crc = Crc.GetCrc().calculate_crc(buffer, 0, ((int)bufsize - 2));
+			uint crc = Crc.GetCrc().calculate_crc(buffer, 0, bufsize - 2);
 			index++;
 			buffer[index] = (byte)(crc); //CRC lower 8 bits
 			buffer[index + 1] = (byte)(crc >> 8); //CRC uper 8 bits
@@ -542,7 +526,7 @@ namespace Cyravia
 		{
 			podGenerating_ = false;
 			// 0xFE stays as the result only if the first state read throws.
-			int hr = 0xFE;
+			int answer = 0xFE;
 			//activate the device
 			try
 			{
@@ -550,34 +534,34 @@ namespace Cyravia
 				int state = (int)GetPodStateMx();
 				switch (state)
 				{
-					case 12: //Generating2 //PodPacket::POD_GENERATING2 = 12
-					case 13: //Generating3 //PodPacket::POD_GENERATING3 = 13
+					case (int)POD_RESPONSE.State_Response_Active:
+					case (int)POD_RESPONSE.State_Response_Pulsing:
 						{
 							podGenerating_ = true;
-							hr = 99; //default
+							answer = 99;
 							break;
 						}
 					default:
 						{
 							if (!podPollerStarted_)
 							{
-								hr = EnterActiveMx();
+								answer = EnterActiveMx();
 							}
 							else
 							{
-								hr = 99; //default
+								answer = 99;
 							}
 							break;
 						}
 				}
 				//---------------------------------------------------------------
 				starting_ = false;
-				if (hr == 99)
+				if (answer == 99)
 				{
 					podGenerating_ = true;
 					try
 					{
-						uint podState = 11; // PodPacket::POD_STOP = 11;
+						uint podState;
 						// Gives the unit time to enter a generating state before the first poll,
 						// so a start that is still settling is not taken for the unit stopping
 						// itself.
@@ -587,8 +571,8 @@ namespace Cyravia
 							try
 							{
 								podState = GetPodStateMx();
-								if (podState == 12 || //Generating2 //PodPacket::POD_GENERATING2 = 12
-									podState == 13)   //Generating3 //PodPacket::POD_GENERATING3 = 13
+								if (podState == (uint)POD_RESPONSE.State_Response_Active ||
+									podState == (uint)POD_RESPONSE.State_Response_Pulsing)
 								{
 									//pod is generating
 									Thread.Sleep(500);
@@ -603,18 +587,15 @@ namespace Cyravia
 							}
 							catch (FTDIException ex)
 							{
-								FTDIException errorCode = ex;
 								// An FTDI error ends the polling loop because running_ is cleared;
 								// unless the link is lost, the unit is then shut down by the block
 								// after the outer try.
-								bool bConnectionLost = usbConnectionLostEventExceptionFilter(errorCode);
+								bool bConnectionLost = usbConnectionLostEventExceptionFilter(ex);
 								running_ = false;
 								starting_ = false;
 								podGenerating_ = !bConnectionLost;
-								string pfx = "USB Error";
-								string msg = errorCode.Message();
-								logMsg(pfx + msg);
-								invokeUsbConnectionLostEvent(bConnectionLost, errorCode);
+								logMsg("USB Error" + ex.Message());
+								invokeUsbConnectionLostEvent(bConnectionLost, ex);
 							}
 						}
 					}
@@ -626,9 +607,9 @@ namespace Cyravia
 						{
 							if (podGenerating_)
 							{
-								int state_ta = (int)GetPodStateMx();
-								if (state_ta == 12 || //Generating2 //PodPacket::POD_GENERATING2 = 12
-									state_ta == 13)   //Generating3 //PodPacket::POD_GENERATING3 = 13
+								int stateOnAbort = (int)GetPodStateMx();
+								if (stateOnAbort == (int)POD_RESPONSE.State_Response_Active ||
+									stateOnAbort == (int)POD_RESPONSE.State_Response_Pulsing)
 								{
 									ExitActiveMx();
 									podGenerating_ = false;
@@ -636,18 +617,14 @@ namespace Cyravia
 								}
 							}
 						}
-						catch (FTDIException exx)
+						catch (FTDIException ftdiEx)
 						{
-							bool bConnectionLost = usbConnectionLostEventExceptionFilter(exx);
+							bool bConnectionLost = usbConnectionLostEventExceptionFilter(ftdiEx);
 							podGenerating_ = false;
-							string pfx_ta = "USB Error";
-							string msg_ta = exx.Message();
-							logMsg(pfx_ta + msg_ta);
-							invokeUsbConnectionLostEvent(bConnectionLost, exx);
+							logMsg("USB Error" + ftdiEx.Message());
+							invokeUsbConnectionLostEvent(bConnectionLost, ftdiEx);
 						}
-						string pfx1 = "ThreadAbortException";
-						string msg1 = ex.Message;
-						logMsg(pfx1 + msg1);
+						logMsg("ThreadAbortException" + ex.Message);
 						//send update if we stopped.
 						if (client_ != null)
 						{
@@ -658,16 +635,13 @@ namespace Cyravia
 				}
 				else
 				{
-					if (hr == 101) //PodPacket::POD_COOLING_DOWN = 101;
+					if (answer == 101) // unit is cooling down
 					{
 						logMsg("Pod is cooling down");
 					}
 					else
 					{
-						string msg = "DoGenerate failed, state response: ";
-						int bytesRead = hr;
-						string msg1 = bytesRead.ToString();
-						logMsg(msg + msg1);
+						logMsg("DoGenerate failed, state response: " + answer.ToString());
 					}
 				}
 			}
@@ -677,11 +651,9 @@ namespace Cyravia
 				running_ = false;
 				starting_ = false;
 				podGenerating_ = false;
-				string pfx = "USB Error";
-				string msg = ex.Message();
 				if (logger_ != null)
 				{
-					logger_.Append(pfx + msg);
+					logger_.Append("USB Error" + ex.Message());
 				}
 
 				//invoke USB_CRITICAL EVENT
@@ -704,8 +676,8 @@ namespace Cyravia
 				if (podGenerating_)
 				{
 					int state = (int)GetPodStateMx();
-					if (state == 12 || //Generating2 //PodPacket::POD_GENERATING2 = 12
-						state == 13)   //Generating3 //PodPacket::POD_GENERATING3 = 13
+					if (state == (int)POD_RESPONSE.State_Response_Active ||
+						state == (int)POD_RESPONSE.State_Response_Pulsing)
 					{
 						ExitActiveMx();
 						podGenerating_ = false;
@@ -717,11 +689,9 @@ namespace Cyravia
 			{
 				bool bConnectionLost = usbConnectionLostEventExceptionFilter(ex);
 				podGenerating_ = false;
-				string pfx = "USB Error";
-				string msg = ex.Message();
 				if (logger_ != null)
 				{
-					logger_.Append(pfx + msg);
+					logger_.Append("USB Error" + ex.Message());
 				}
 				//invoke USB_CRITICAL EVENT
 				//if is NOT generating the pod is already idle,
@@ -738,7 +708,7 @@ namespace Cyravia
 
 			if (client_ != null)
 			{
-				client_(hr);
+				client_(answer);
 			}
 
 			if (logger_ != null)

@@ -209,37 +209,37 @@ static void queue_answer(uint8_t type, const uint8_t *payload, size_t len)
 
 static void handle_request(uint8_t type, const uint8_t *payload, size_t len)
 {
-    uint8_t a;
+    uint8_t answer;
     load_state();
     switch (type) {
     case 0x01:                                  /* GET_STATE */
-        a = (uint8_t)unit_state();
+        answer = (uint8_t)unit_state();
         break;
     case 0x02:                                  /* ENTER_ACTIVE */
         start_generation();
-        a = ANSWER_OK;
+        answer = ANSWER_OK;
         break;
     case 0x03:                                  /* EXIT_ACTIVE */
         generating = 0;
         save_state();
-        a = ANSWER_OK;
+        answer = ANSWER_OK;
         break;
     case 0x04:                                  /* WRITE_SETTINGS */
-        a = 0;
+        answer = 0;
         if (len == SETTINGS_LEN) {
             memcpy(settings, payload, SETTINGS_LEN);
             save_state();
-            a = ANSWER_OK;
+            answer = ANSWER_OK;
         }
         break;
     case 0x05:                                  /* READ_SETTINGS */
         queue_answer(type, settings, SETTINGS_LEN);
         return;
     default:
-        a = 0;
+        answer = 0;
         break;
     }
-    queue_answer(type, &a, 1);
+    queue_answer(type, &answer, 1);
 }
 
 static void drop_input(size_t n)
