@@ -119,11 +119,11 @@ namespace Cyravia {
 				// Opens the address with the shell's default handler.
 				Process.Start("http://www.valvilor.example");
 			}
-			catch (Win32Exception w) {
+			catch (Win32Exception win32Exception) {
 				// Only this error code is shown to the user. Other Win32Exception errors are
 				// ignored silently.
-				if (w.ErrorCode == -2147467259) {
-					MessageBox.Show(w.Message);
+				if (win32Exception.ErrorCode == -2147467259) {
+					MessageBox.Show(win32Exception.Message);
 				}
 			}
 			catch (Exception exc) {

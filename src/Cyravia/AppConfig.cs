@@ -83,7 +83,7 @@ namespace Cyravia
 		public string GetDefaultLogFilePath() { return ReadPath("DefaultLogFile"); }
 
 		public uint GetRemotePort() { return (uint)ReadDouble("RemotePort", -1, null, 5025); }
-		public int GetCoolingTimeSeconds() { return (int)ReadDouble("CoolingTimeSeconds", -1, null, 10); }
+		public int GetCoolingTimeSeconds() { return (int)ReadDouble("CoolingTimeSeconds", -1, null, Module1.DEFAULT_COOLING_TIME_SECONDS); }
 		public double GetMaxHighSpeedRepeatTimeSeconds() { return ReadDouble("MaxHighSpeedRepeatTimeSeconds", -1, null, 10); }
 
 		public bool GetShowMessages() { return ReadBool("ShowMessages", -1, null, true); }
