@@ -250,18 +250,17 @@ namespace Cyravia
       Debug.Assert(null != pulsePattern);
 
       // Starts at Int32.MinValue so the first channel's count always wins the Max; the loop always
-      // runs 8 times, so the result is never left at MinValue.
+      // runs Util.nChannels_ times, so the result is never left at MinValue.
       int retVal = Int32.MinValue;
 
-      // Fixed count of 8 channels, matching the 8 element per-channel arrays; the show pulses
+      // Fixed count of Util.nChannels_ channels, matching the per-channel arrays; the show pulses
       // count is read through the static PulsePattern accessor, not through the pulsePattern
       // argument.
-      for (int i = 0; i < 8; ++i)
+      for (int i = 0; i < Util.nChannels_; ++i)
       {
         // Example: channels showing 1, 3, 2, 0, 0, 0, 0, 0 rows give 3, the number of rows the
         // pulse grid must show.
-        int showPulsesNum = PulsePattern.GetChannelShowPulses(i);
-        retVal = Math.Max(retVal, showPulsesNum);
+        retVal = Math.Max(retVal, PulsePattern.GetChannelShowPulses(i));
       }
 
       return retVal;
@@ -278,9 +277,9 @@ namespace Cyravia
     {
       Debug.Assert(null != pulsePattern);
 
-      // Writes the same count to all 8 channels through the static accessor; the pulsePattern
+      // Writes the same count to all channels through the static accessor; the pulsePattern
       // argument is only checked against null.
-      for (int i = 0; i < 8; ++i)
+      for (int i = 0; i < Util.nChannels_; ++i)
         PulsePattern.SetChannelShowPulses(i, numOfRowsVisible);
     }
 
@@ -321,16 +320,15 @@ namespace Cyravia
           // Hidden controls are not moved and take no part in the spacing.
           if (voltageControls[i].Visible)
           {
-            System.Windows.Forms.Panel p = GetChannelPanel(j);
+            System.Windows.Forms.Panel channelPanel = GetChannelPanel(j);
             // Example: a 120 wide panel and an 80 wide control give an offset of 20, which centres
             // the control under its channel.
-            int offs = (p.Width - voltageControls[i].Width) / 2;
+            int offs = (channelPanel.Width - voltageControls[i].Width) / 2;
             // A control wider than its panel would get a negative offset; clamping to 0 lines it
             // up with the panel's left edge instead.
             offs = Math.Max(offs, 0);
-            int left = p.Left + offs;
 
-            voltageControls[i].Left = left;
+            voltageControls[i].Left = channelPanel.Left + offs;
           }
         }
       }
@@ -354,12 +352,12 @@ namespace Cyravia
 
       bool atLeastOneConfiguredSmart = false;
 
-      // The array is made on first use and kept afterwards, so every call overwrites all 8 entries
+      // The array is made on first use and kept afterwards, so every call overwrites every entry
       // in place.
       if (null == smartLaserPresentByChannel_)
-        smartLaserPresentByChannel_ = new bool[8];
+        smartLaserPresentByChannel_ = new bool[Util.nChannels_];
 
-      for (int i = 0; i < 8; ++i)
+      for (int i = 0; i < Util.nChannels_; ++i)
       {
         // A channel counts as smart only when the configuration marks it smart and the channel is
         // enabled; a channel marked smart but disabled stays false. Enabled state is read through

@@ -16,8 +16,8 @@ namespace Cyravia
 	{
 		// Channel panel layout (createPulsePanel, CreateTimeBox and its siblings), in pixels.
 		private const int textHeight_ = 22;
-		private const int textBoxWidth = XConst.CHANNEL_PANEL_FULL_WIDTH - 16;
-		private const int f1ValueViewWidth = 60;
+		private const int channelPanelInnerWidth = XConst.CHANNEL_PANEL_FULL_WIDTH - 16;
+		private const int freqCaptionWidth = 60;
 		private const int channelLabelOffset = 4;
 
 		private DebugForm DebugForm = new DebugForm();
@@ -157,7 +157,7 @@ namespace Cyravia
 						if (state_ != ApplicationState.Running && !pod_.isWorkerAlive())
 						{
 							uint podState = pod_.GetPodStateMx();
-							if (podState == 12 || podState == 13)
+							if (podState == (uint)POD_RESPONSE.State_Response_Active || podState == (uint)POD_RESPONSE.State_Response_Pulsing)
 							{
 								podPattern = signalGenerator_.ImportPulsePattern(pod_.ReadSettingsMx());
 							}

@@ -177,7 +177,7 @@ namespace Cyravia
 								+ "Please, use other pulse duration or other laser channel (if available).";
 
 							// 20 ns written as 0.02 µs, the unit the time boxes use.
-							channelControlPanelHighlight = highlightPulseControlsWithValue(channelIndex, (double)20 * 1e-3);
+							channelControlPanelHighlight = highlightPulseControlsWithValue(channelIndex, 20 * 1e-3);
 							remoteState_ = (int)RemoteError.HW_BUG_LASER_0_DOES_NOT_SUPPORT_20NS;
 							break;
 						case ChannelConstraintException.ErrorCode.MIDDLE_STATE_TIME_ZERO:
@@ -189,7 +189,7 @@ namespace Cyravia
 						case ChannelConstraintException.ErrorCode.FIRST_1_STATE_TIME_ZERO:
 							caption = "Pulse pattern check failed";
 							message = "Channel: " + channelLabel + "\r\n" + "Error: First 1-state must be nonzero.";
-							channelControlPanelHighlight = highlightPulseControl(channelIndex, 1);
+							channelControlPanelHighlight = highlightPulseControl(channelIndex, Util.firstOneStatePulseIndex_);
 							remoteState_ = (int)RemoteError.HW_BUG_LASER_0_DOES_NOT_SUPPORT_20NS;
 							break;
 						default:
@@ -212,10 +212,9 @@ namespace Cyravia
 				catch (BufferConstraintException bcE)
 				{
 					string message = "", caption = "";
-					BufferConstraintException.ErrorCode error = bcE.Error();
 
 					// Any other buffer error code leaves the message empty and remoteState_ at OK.
-					switch (error)
+					switch (bcE.Error())
 					{
 						case BufferConstraintException.ErrorCode.BUFFER_SIZE_EXC:
 							caption = "Signal buffer too large.";
@@ -246,8 +245,6 @@ namespace Cyravia
 
 		private void buttonGenerate_Click(object sender, System.EventArgs e)
 		{
-			FTDIException exception = null;
-
 			if (podIdOk && podPollerThread_ != null)
 			{
 				// Handle repeated clicking.
@@ -296,7 +293,7 @@ namespace Cyravia
 							while (true)
 							{
 								uint podState = pod_.GetPodStateMx();
-								if (podState == 12 || podState == 13)
+								if (podState == (uint)POD_RESPONSE.State_Response_Active || podState == (uint)POD_RESPONSE.State_Response_Pulsing)
 									continue;
 
 								break;
@@ -304,11 +301,9 @@ namespace Cyravia
 						}
 						catch (FTDIException ftdiE)
 						{
-							exception = ftdiE;
-
 							// Handle FTDIException.
-							bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(exception);
-							string message = exception.Message(),
+							bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(ftdiE);
+							string message = ftdiE.Message(),
 								captionUSB = "USB Error";
 
 							this.Cursor = Cursors.Default; // Normal cursor.
@@ -316,7 +311,7 @@ namespace Cyravia
 							if (!remoteModeEnabled_)
 							{
 								if (tryReconnect)
-									this.podUsbConnectionLostEvent(exception);
+									this.podUsbConnectionLostEvent(ftdiE);
 								else
 									MessageBox.Show(this, message, captionUSB, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 							}
@@ -354,19 +349,17 @@ namespace Cyravia
 							}
 							catch (FTDIException ftdiE)
 							{
-								exception = ftdiE;
-
 								// Handle FTDIException.
-								bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(exception);
+								bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(ftdiE);
 								string caption = "USB Error",
-									message = exception.Message();
+									message = ftdiE.Message();
 
 								this.Cursor = Cursors.Default; // Normal cursor.
 
 								if (!remoteModeEnabled_)
 								{
 									if (tryReconnect)
-										this.podUsbConnectionLostEvent(exception);
+										this.podUsbConnectionLostEvent(ftdiE);
 									else
 										MessageBox.Show(this, message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 								}
@@ -439,8 +432,6 @@ namespace Cyravia
 		/// </summary>
 		int RemoteStart([MarshalAs(UnmanagedType.U1)] bool start)
 		{
-			FTDIException exception = null;
-
 			Monitor.Enter(monitor_); // !!! Important
 
 			switch (state_)
@@ -459,12 +450,8 @@ namespace Cyravia
 							}
 							catch (FTDIException ftdiE)
 							{
-								exception = ftdiE;
-
 								// Handle FTDIException.
-								bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(exception);
-								string message = exception.Message(),
-										captionUSB = "USB Error";
+								pod_.usbConnectionLostEventExceptionFilter(ftdiE);
 
 								this.Cursor = Cursors.Default; // Normal cursor.
 
@@ -490,10 +477,8 @@ namespace Cyravia
 							}
 							catch (FTDIException ftdiE)
 							{
-								exception = ftdiE;
-
 								// Handle FTDIException.
-								bool tryReconnect = pod_.usbConnectionLostEventExceptionFilter(exception);
+								pod_.usbConnectionLostEventExceptionFilter(ftdiE);
 
 								state_ = ApplicationState.Primed;
 								Monitor.Exit(monitor_); // !!! Important
@@ -548,7 +533,7 @@ namespace Cyravia
 							0,
 							131072});
 			box.Name = "numericUpDown1";
-			box.Size = new System.Drawing.Size(77, (int)textHeight_);
+			box.Size = new System.Drawing.Size(77, textHeight_);
 			box.TabIndex = 0;
 			box.TextAlign = HorizontalAlignment.Right;
 			try
@@ -557,10 +542,10 @@ namespace Cyravia
 				// back to the minimum and is logged.
 				box.Value = initialValue;
 			}
-			catch (Exception excepion)
+			catch (Exception exception)
 			{
 				DebugForm.AppendText("Exception creating TimeBox " + System.Convert.ToString(initialValue));
-				DebugForm.AppendText(excepion.Message);
+				DebugForm.AppendText(exception.Message);
 				box.Value = box.Minimum;
 			}
 			((System.ComponentModel.ISupportInitialize)(box)).EndInit();
@@ -573,17 +558,14 @@ namespace Cyravia
 
 		private System.Windows.Forms.Label CreateLowHiLabel(int initialValue)
 		{
-			System.Windows.Forms.Label labelTriggerDelay = new System.Windows.Forms.Label();
-			// 
-			// labelTriggerDelay
-			// 
-			labelTriggerDelay.Name = "labelTriggerDelay";
-			labelTriggerDelay.Size = new System.Drawing.Size(14, 22);
-			labelTriggerDelay.TabIndex = 46;
-			labelTriggerDelay.Text = Convert.ToString(initialValue);
-			labelTriggerDelay.Visible = true;
-			labelTriggerDelay.Location = new System.Drawing.Point(6, (int)textHeight_);
-			return labelTriggerDelay;
+			System.Windows.Forms.Label label = new System.Windows.Forms.Label();
+			label.Name = "labelTriggerDelay";
+			label.Size = new System.Drawing.Size(14, 22);
+			label.TabIndex = 46;
+			label.Text = Convert.ToString(initialValue);
+			label.Visible = true;
+			label.Location = new System.Drawing.Point(6, textHeight_);
+			return label;
 		}
 
 		private System.Windows.Forms.NumericUpDown CreateLowHiBox(int initialValue)
@@ -601,7 +583,7 @@ namespace Cyravia
 							0,
 							0});
 			box.Name = "numericUpDown1";
-			box.Size = new System.Drawing.Size(32, (int)textHeight_);
+			box.Size = new System.Drawing.Size(32, textHeight_);
 			box.TabIndex = 3;
 			box.TextAlign = HorizontalAlignment.Right;
 			// Unlike the other boxes, handlers are attached before the initial value is set, so
@@ -640,17 +622,17 @@ namespace Cyravia
 							0,
 							0});
 			box.Name = "numericUpDown3";
-			box.Size = new System.Drawing.Size(35, (int)textHeight_);
+			box.Size = new System.Drawing.Size(XConst.MULTIPLIER_BOX_WIDTH, textHeight_);
 			box.TabIndex = 4;
 			box.TextAlign = HorizontalAlignment.Right;
 			try
 			{
 				box.Value = initialValue;
 			}
-			catch (Exception excepion)
+			catch (Exception exception)
 			{
 				DebugForm.AppendText("Exception creating MultiplierBox " + System.Convert.ToString(initialValue));
-				DebugForm.AppendText(excepion.Message);
+				DebugForm.AppendText(exception.Message);
 				box.Value = box.Minimum;
 			}
 			((System.ComponentModel.ISupportInitialize)(box)).EndInit();
@@ -670,12 +652,12 @@ namespace Cyravia
 			System.Windows.Forms.Panel panelChannelPulsePattern = new System.Windows.Forms.Panel();
 			System.Windows.Forms.Panel panelChannelFreqInfo = new System.Windows.Forms.Panel();
 
-			System.Windows.Forms.GroupBox groupBox4 = new System.Windows.Forms.GroupBox();
-			System.Windows.Forms.Label labelChannel1FLabel = new System.Windows.Forms.Label();
-			System.Windows.Forms.Label labelChannel1FValue = new System.Windows.Forms.Label();
-			System.Windows.Forms.Label labelChannel1Label = new System.Windows.Forms.Label();
+			System.Windows.Forms.GroupBox holderGroupBox = new System.Windows.Forms.GroupBox();
+			System.Windows.Forms.Label labelFreqCaption = new System.Windows.Forms.Label();
+			System.Windows.Forms.Label labelFreqValue = new System.Windows.Forms.Label();
+			System.Windows.Forms.Label labelDcTimeValue = new System.Windows.Forms.Label();
 
-			groupBox4.Controls.Add(panelChannel);
+			holderGroupBox.Controls.Add(panelChannel);
 
 			//
 			// panelChannel
@@ -687,8 +669,6 @@ namespace Cyravia
             panelChannel.SuspendLayout();
 
 			
-
-			int dy = 0;
 
 			//
 			// panelChannelLabel
@@ -702,7 +682,7 @@ namespace Cyravia
 			panelChannelLabel.Dock = System.Windows.Forms.DockStyle.Top;
 			panelChannelLabel.Location = new System.Drawing.Point(0, 0);
 			panelChannelLabel.Name = "panelChannelLabel";
-			panelChannelLabel.Size = new System.Drawing.Size((int)textBoxWidth, dpiScaleHeight(45, -4));
+			panelChannelLabel.Size = new System.Drawing.Size(channelPanelInnerWidth, dpiScaleHeight(45, -4));
 			panelChannelLabel.TabIndex = 20;
 
 			//
@@ -716,18 +696,18 @@ namespace Cyravia
 			panelChannelPulsePattern.DockPadding.All = 0;
 			panelChannelPulsePattern.Location = new System.Drawing.Point(0, 0);
 			panelChannelPulsePattern.Name = "panelChannelPulsePattern";
-			panelChannelPulsePattern.Size = new System.Drawing.Size((int)textBoxWidth, 263);
+			panelChannelPulsePattern.Size = new System.Drawing.Size(channelPanelInnerWidth, 263);
 			panelChannelPulsePattern.TabIndex = 21;
 
 			//
 			// panelChannelFreqInfo
 			//
-			panelChannelFreqInfo.Controls.Add(labelChannel1FValue);
-			panelChannelFreqInfo.Controls.Add(labelChannel1FLabel);
+			panelChannelFreqInfo.Controls.Add(labelFreqValue);
+			panelChannelFreqInfo.Controls.Add(labelFreqCaption);
 			panelChannelFreqInfo.Dock = System.Windows.Forms.DockStyle.Bottom;
 			panelChannelFreqInfo.Location = new System.Drawing.Point(0, 193);
 			panelChannelFreqInfo.Name = "panelChannelFreqInfo";
-			panelChannelFreqInfo.Size = new System.Drawing.Size((int)textBoxWidth, 26);
+			panelChannelFreqInfo.Size = new System.Drawing.Size(channelPanelInnerWidth, 26);
 			panelChannelFreqInfo.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
 			panelChannelFreqInfo.TabIndex = 22;
 
@@ -745,18 +725,18 @@ namespace Cyravia
 				subtractWidth = 0;
 			}
 
-			labelChannel1FLabel.BackColor = System.Drawing.Color.White;
-			labelChannel1FLabel.BorderStyle = System.Windows.Forms.BorderStyle.None;
-			labelChannel1FLabel.Location = new System.Drawing.Point(0, 0);
-			labelChannel1FLabel.Name = "labelChannel1FLabel";
-			labelChannel1FLabel.Size = new System.Drawing.Size((int)f1ValueViewWidth - subtractWidth, 24);
-			labelChannel1FLabel.TabIndex = 34;
-			labelChannel1FLabel.Text = "F      (Hz)";
-			labelChannel1FLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-			labelChannel1FLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", fontSize, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			labelChannel1FLabel.Dock = System.Windows.Forms.DockStyle.Left;
-			labelChannel1FLabel.Padding = new System.Windows.Forms.Padding(0, 0, 0, 0);
-			labelChannel1FLabel.Margin = new Padding(0, 0, 0, 0);
+			labelFreqCaption.BackColor = System.Drawing.Color.White;
+			labelFreqCaption.BorderStyle = System.Windows.Forms.BorderStyle.None;
+			labelFreqCaption.Location = new System.Drawing.Point(0, 0);
+			labelFreqCaption.Name = "labelChannel1FLabel";
+			labelFreqCaption.Size = new System.Drawing.Size(freqCaptionWidth - subtractWidth, 24);
+			labelFreqCaption.TabIndex = 34;
+			labelFreqCaption.Text = "F      (Hz)";
+			labelFreqCaption.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			labelFreqCaption.Font = new System.Drawing.Font("Microsoft Sans Serif", fontSize, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			labelFreqCaption.Dock = System.Windows.Forms.DockStyle.Left;
+			labelFreqCaption.Padding = new System.Windows.Forms.Padding(0, 0, 0, 0);
+			labelFreqCaption.Margin = new Padding(0, 0, 0, 0);
 
 			//
 			// Frequency MAX label
@@ -771,49 +751,47 @@ namespace Cyravia
 			FMaxLabel.Text = "max";
 			FMaxLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			FMaxLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", fontSize - 0.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			labelChannel1FLabel.Controls.Add(FMaxLabel);
+			labelFreqCaption.Controls.Add(FMaxLabel);
 
 			//
 			// Frequency value label
 			//
-			labelChannel1FValue.BorderStyle = System.Windows.Forms.BorderStyle.None;
-			labelChannel1FValue.Name = "labelChannel1FValue";
-			labelChannel1FValue.RightToLeft = System.Windows.Forms.RightToLeft.No;
-			labelChannel1FValue.BackColor = System.Drawing.Color.White;
-			labelChannel1FValue.TabIndex = 35;
-			labelChannel1FValue.Text = "8966.6";
-			labelChannel1FValue.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-			labelChannel1FValue.Font = new System.Drawing.Font("Microsoft Sans Serif", fontSize, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			labelChannel1FValue.Padding = new System.Windows.Forms.Padding(0, 0, 0, 0);
-			labelChannel1FValue.Margin = new Padding(0, 0, 0, 0);
-			labelChannel1FValue.Dock = System.Windows.Forms.DockStyle.Fill;
+			labelFreqValue.BorderStyle = System.Windows.Forms.BorderStyle.None;
+			labelFreqValue.Name = "labelChannel1FValue";
+			labelFreqValue.RightToLeft = System.Windows.Forms.RightToLeft.No;
+			labelFreqValue.BackColor = System.Drawing.Color.White;
+			labelFreqValue.TabIndex = 35;
+			labelFreqValue.Text = "8966.6";
+			labelFreqValue.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			labelFreqValue.Font = new System.Drawing.Font("Microsoft Sans Serif", fontSize, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			labelFreqValue.Padding = new System.Windows.Forms.Padding(0, 0, 0, 0);
+			labelFreqValue.Margin = new Padding(0, 0, 0, 0);
+			labelFreqValue.Dock = System.Windows.Forms.DockStyle.Fill;
 
 			//
 			// panelChannel
 			//
 			panelChannel.Dock = System.Windows.Forms.DockStyle.Left;
-			// Channels are laid side by side, each textBoxWidth + 16 wide, offset by index; e.g.
-			// with width 120, channel 2 starts at x = 136 * 2 + 3 = 275.
-			panelChannel.Location = new System.Drawing.Point(((int)textBoxWidth + 16) * index + 3, 116);
+			// Channels are laid side by side, each XConst.CHANNEL_PANEL_FULL_WIDTH wide, offset by
+			// index; e.g. with width 166, channel 2 starts at x = 166 * 2 + 3 = 335.
+			panelChannel.Location = new System.Drawing.Point(XConst.CHANNEL_PANEL_FULL_WIDTH * index + 3, 116);
 			panelChannel.Name = "panelChannel";
-			panelChannel.Size = new System.Drawing.Size((int)textBoxWidth + 16, 276);
+			panelChannel.Size = new System.Drawing.Size(XConst.CHANNEL_PANEL_FULL_WIDTH, 276);
 			panelChannel.TabIndex = 56;
 
 			//
 			// Label Channel
 			//
-			dy = (int)channelLabelOffset;
-
 			labelChannel.Dock = System.Windows.Forms.DockStyle.None;
 			labelChannel.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
 			labelChannel.Location = new System.Drawing.Point(0, 0);
 			labelChannel.Name = "labelChannel";
-			labelChannel.Size = new System.Drawing.Size((int)textBoxWidth - dy, 22);
+			labelChannel.Size = new System.Drawing.Size(channelPanelInnerWidth - channelLabelOffset, 22);
 			labelChannel.TabIndex = 20;
 			labelChannel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			labelChannel.Text = String.Format("C {0}", index);
 			labelChannel.AutoSize = true;
-			labelChannel.MaximumSize = new Size((int)textBoxWidth - dy, 45);
+			labelChannel.MaximumSize = new Size(channelPanelInnerWidth - channelLabelOffset, 45);
 
 			//
 			// Label Multiplier
@@ -858,9 +836,9 @@ namespace Cyravia
 			panelChannelPulsePatterns_.Add(panelChannelPulsePattern);
 			panelChannelLabels_.Add(labelChannel);
 			panelChannels_.Add(panelChannel);
-			freqLabels_.Add(labelChannel1FValue);
-			// labelChannel1Label is added to no container, so this entry never appears on screen.
-			timeLabels_.Add(labelChannel1Label);
+			freqLabels_.Add(labelFreqValue);
+			// labelDcTimeValue is added to no container, so this entry never appears on screen.
+			timeLabels_.Add(labelDcTimeValue);
 
 			return panelChannel;
 		} // END CreatePulsePanel
