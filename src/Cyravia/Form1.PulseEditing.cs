@@ -53,8 +53,7 @@ namespace Cyravia
                 decimal scale = new decimal( 1e3 );
                 DebugForm.AppendText("Exception setting HS repeat time " + Convert.ToString(signalGenerator_.GetRepeatForHighSpeedSeconds() * scale));
                 DebugForm.AppendText(e.Message );
-                decimal minHRWTime = numericUpDownHighSpeedRepeatForTime.Minimum;
-                numericUpDownHighSpeedRepeatForTime.Value = minHRWTime; 
+                numericUpDownHighSpeedRepeatForTime.Value = numericUpDownHighSpeedRepeatForTime.Minimum; 
 
             }
 
@@ -64,22 +63,19 @@ namespace Cyravia
             {         
                 // The getter's value is converted to decimal. A value outside the control's range,
                 // or one the decimal constructor cannot represent, lands in the catch below.
-                decimal highSpeedFreqValue = new decimal( signalGenerator_.GetFrequencyHighSpeed() );
-                numericUpDownHighSpeedFreqHz.Value = highSpeedFreqValue;
+                numericUpDownHighSpeedFreqHz.Value = new decimal( signalGenerator_.GetFrequencyHighSpeed() );
             }
 
             catch (Exception e )
             {
                 DebugForm.AppendText("Exception setting HS freq " + Convert.ToString(signalGenerator_.GetFrequencyHighSpeed()));
                 DebugForm.AppendText(e.Message );
-                decimal minHS = numericUpDownHighSpeedFreqHz.Minimum;
-                numericUpDownHighSpeedFreqHz.Value = minHS; 
+                numericUpDownHighSpeedFreqHz.Value = numericUpDownHighSpeedFreqHz.Minimum; 
             }
 
             // trigger delay 
             try 
-            { decimal triggDelayValue = signalGenerator_.GetTriggerDelayUs();
-                numericUpDownTriggerDelayUs.Value = triggDelayValue; 
+            { numericUpDownTriggerDelayUs.Value = signalGenerator_.GetTriggerDelayUs(); 
             }
 
             catch (Exception e) 
@@ -87,14 +83,12 @@ namespace Cyravia
                 DebugForm.AppendText("Exception setting trigg delay " + 
                     Convert.ToString(signalGenerator_.GetTriggerDelayUs()));
                 DebugForm.AppendText(e.Message );
-                decimal minTD = numericUpDownTriggerDelayUs.Minimum;
-                numericUpDownTriggerDelayUs.Value = minTD; 
+                numericUpDownTriggerDelayUs.Value = numericUpDownTriggerDelayUs.Minimum; 
             }
 
             // internal repeat frequency 
             try 
-            { decimal internalFreqValue = new decimal( signalGenerator_.GetInternalRepeatFrequency() );
-                numericUpDownInternalFrequencyHz.Value = internalFreqValue; 
+            { numericUpDownInternalFrequencyHz.Value = new decimal( signalGenerator_.GetInternalRepeatFrequency() ); 
 
             }
             catch (Exception e ) 
@@ -102,14 +96,12 @@ namespace Cyravia
                 DebugForm.AppendText("Exception setting internal repeat freq " 
                     + Convert.ToString(signalGenerator_.GetInternalRepeatFrequency()));
                 DebugForm.AppendText(e.Message );
-                decimal minIRF = numericUpDownInternalFrequencyHz.Minimum;
-                numericUpDownInternalFrequencyHz.Value = minIRF; 
+                numericUpDownInternalFrequencyHz.Value = numericUpDownInternalFrequencyHz.Minimum; 
             }
 
             // internal repeat stop after 
             try 
-            { decimal externalSA = new decimal( (int)signalGenerator_.GetInternalRepeatStopAfter() ); 
-              numericUpDownStopAfter.Value = externalSA; 
+            { numericUpDownStopAfter.Value = new decimal( (int)signalGenerator_.GetInternalRepeatStopAfter() ); 
             }   
             catch (Exception e) 
             { 
@@ -137,8 +129,7 @@ namespace Cyravia
 
             try 
             {
-                decimal externalSA = new decimal( signalGenerator_.GetExtContStopAfter() ); 
-                numericUpDownTriggerExtStopAfter.Value = externalSA; 
+                numericUpDownTriggerExtStopAfter.Value = new decimal( signalGenerator_.GetExtContStopAfter() ); 
             }
 
             catch (Exception e ) 
@@ -146,8 +137,7 @@ namespace Cyravia
                 DebugForm.AppendText("Exception setting ext stop after " 
                     + Convert.ToString(signalGenerator_.GetExtContStopAfter()));
                 DebugForm.AppendText(e.Message );
-                decimal minES = numericUpDownTriggerExtStopAfter.Minimum;
-                numericUpDownTriggerExtStopAfter.Value = minES; 
+                numericUpDownTriggerExtStopAfter.Value = numericUpDownTriggerExtStopAfter.Minimum; 
             }
 
             formsEventsDisabled_ = false;
@@ -311,7 +301,6 @@ namespace Cyravia
                     else if (newVal == oldValInt) 
                     {
                         // Equal values keep NONE as the direction.
-                        pushedDir = pushedDir; 
                     }
                     else 
                     {
@@ -322,10 +311,9 @@ namespace Cyravia
 
                     signalGenerator_.SetFrequencyHighSpeed(validated);
 
-                    decimal returnBack = (decimal)validated;
                     // Writing the validated value back can fire ValueChanged again. The flag set
                     // above makes that event return at once.
-                    hsfChanged.Value = returnBack; 
+                    hsfChanged.Value = validated; 
 
                     UpdateHighSpeedFreq();
                 }
@@ -351,20 +339,19 @@ namespace Cyravia
         
         /// <summary>
         /// The control shows milliseconds, so the value is divided by 1000 to give the seconds the
-        /// generator stores. For example, 250 becomes 0.25. The local is named microSeconds, but
-        /// the value it holds is seconds.
+        /// generator stores. For example, 250 becomes 0.25.
         /// </summary>
         private void numericUpDownHighSpeedRepeatTime_ValueChanged(object sender, System.EventArgs e)
         {
             if(!formsEventsDisabled_)
             {
-                decimal microSeconds;
+                decimal seconds;
 
                 decimal scale = new decimal( 1e3 );
 
-                microSeconds = numericUpDownHighSpeedRepeatForTime.Value / scale; 
+                seconds = numericUpDownHighSpeedRepeatForTime.Value / scale; 
 
-                signalGenerator_.SetRepeatForHighSpeedSeconds( microSeconds );
+                signalGenerator_.SetRepeatForHighSpeedSeconds( seconds );
             }
         } 
 
@@ -376,25 +363,23 @@ namespace Cyravia
         /// </summary>
         private void PulseValueChanged(object sender, System.EventArgs e)
         {
-            NumericUpDown pVSender = (NumericUpDown)sender; 
+            NumericUpDown stateBox = (NumericUpDown)sender; 
 
-            if(pVSender.Parent != null)
+            if(stateBox.Parent != null)
             {
-                int e1;
-                System.Drawing.Point p;
-                int index;
-                int v;
+                int channelIndex;
+                int pulseIndex;
+                int state;
                 
-                Panel pan = (Panel)pVSender.Parent;
-                e1 = GetChannelIndex(pan);
-                index = pulseControls_[e1].IndexOf(pVSender);
-                v = decimal.ToInt32(pVSender.Value);
-                pulsePattern_.SetPulseState(e1, index, v);
+                Panel pan = (Panel)stateBox.Parent;
+                channelIndex = GetChannelIndex(pan);
+                pulseIndex = pulseControls_[channelIndex].IndexOf(stateBox);
+                state = decimal.ToInt32(stateBox.Value);
+                pulsePattern_.SetPulseState(channelIndex, pulseIndex, state);
                 UpdateAllChannelTimesAndFrequencies();
                 // A large Y offset scrolls the panel as far down as it goes, because
                 // AutoScrollPosition is clamped to the scrollable range.
-                p = new System.Drawing.Point(0, 65535);
-                pan.AutoScrollPosition = p;
+                pan.AutoScrollPosition = new System.Drawing.Point(0, 65535);
             }
         }
 
@@ -404,25 +389,24 @@ namespace Cyravia
         /// </summary>
         private void TimeValueChanged(object sender, System.EventArgs e)
         {
-            NumericUpDown pVSender = (NumericUpDown)sender; 
+            NumericUpDown timeBox = (NumericUpDown)sender; 
 
-            if(pVSender.Parent != null)
+            if(timeBox.Parent != null)
             {
-                decimal v;
-                int e1;
-                decimal min;
-                decimal nV;
-                int index;
+                decimal keptTime;
+                int channelIndex;
+                decimal requestedTime;
+                int pulseIndex;
                 
-                Panel pan = (Panel)(pVSender.Parent);
-                e1 = GetChannelIndex(pan);
-                index = timeControls_[e1].IndexOf(pVSender);
+                Panel pan = (Panel)(timeBox.Parent);
+                channelIndex = GetChannelIndex(pan);
+                pulseIndex = timeControls_[channelIndex].IndexOf(timeBox);
 
                 try 
                 {
-                    nV = pVSender.Value;
-                    v = Convert.ToDecimal( pulsePattern_.SetPulseTime(e1, index, nV) );  
-                    pVSender.Value = v; 
+                    requestedTime = timeBox.Value;
+                    keptTime = Convert.ToDecimal( pulsePattern_.SetPulseTime(channelIndex, pulseIndex, requestedTime) );  
+                    timeBox.Value = keptTime; 
                     
                 } 
                
@@ -430,11 +414,10 @@ namespace Cyravia
                 { 
                     DebugForm.AppendText("Exception setting pulse time");
                     DebugForm.AppendText(ex.Message);
-                    min = pVSender.Minimum;
                     // On failure, for example when the stored time lies outside the box's range,
                     // the box falls back to Minimum. This assignment re-enters this handler with
                     // the minimum value.
-                    pVSender.Value = min;
+                    timeBox.Value = timeBox.Minimum;
                 }
                 UpdateAllChannelTimesAndFrequencies();
                 
@@ -449,30 +432,27 @@ namespace Cyravia
         /// </summary>
         private void MultiplierValueChanged(object sender, System.EventArgs e)
         {
-            NumericUpDown pVSender = (NumericUpDown)sender; 
+            NumericUpDown multBox = (NumericUpDown)sender; 
 
-            if(pVSender.Parent != null)
+            if(multBox.Parent != null)
             {
-                Panel pan = (Panel)(pVSender.Parent);
-                int index1 = GetChannelIndex(pan);
-                int index = multiplierControls_[index1].IndexOf(pVSender);
-                int p = decimal.ToInt32(pVSender.Value);
-                pulsePattern_.SetPulseMultiplier(index1, index, p);
-                NumericUpDown e2 = (NumericUpDown)timeControls_[index1][index];
-                decimal em = e2.Value;
-                double e3 = pulsePattern_.SetPulseTime(index1, index, em);
+                Panel pan = (Panel)(multBox.Parent);
+                int channelIndex = GetChannelIndex(pan);
+                int pulseIndex = multiplierControls_[channelIndex].IndexOf(multBox);
+                int multiplier = decimal.ToInt32(multBox.Value);
+                pulsePattern_.SetPulseMultiplier(channelIndex, pulseIndex, multiplier);
+                NumericUpDown timeBox = (NumericUpDown)timeControls_[channelIndex][pulseIndex];
+                decimal time = timeBox.Value;
+                double keptTime = pulsePattern_.SetPulseTime(channelIndex, pulseIndex, time);
                 try 
                 {
-                    decimal nEm = new decimal(e3);
-                    e2.Value = nEm;
+                    timeBox.Value = new decimal(keptTime);
                 }
                 catch (Exception ex) 
                 {
-                    string[] param = new string[] { "Exception setting time value for ch index ", Convert.ToString(index1), " pulse index ", Convert.ToString(index), " Value ", Convert.ToString(e3) };
-                    DebugForm.AppendText(string.Concat(param));
+                    DebugForm.AppendText("Exception setting time value for ch index " + Convert.ToString(channelIndex) + " pulse index " + Convert.ToString(pulseIndex) + " Value " + Convert.ToString(keptTime));
                     DebugForm.AppendText(ex.Message);
-                    decimal min = e2.Minimum;
-                    e2.Value = min;
+                    timeBox.Value = timeBox.Minimum;
                 }
                 UpdateAllChannelTimesAndFrequencies();
                 
@@ -487,29 +467,24 @@ namespace Cyravia
         /// </summary>
         private void UpdateAllChannelTimesAndFrequencies()
         {
-            System.Drawing.Color lc;
             if (0 != pulsePattern_.GetChannelCount())
             {
-                int num = 0;
+                int channelIndex = 0;
                 // The do/while runs only when the count is non-zero, so an empty pattern skips the
                 // loop.
                 do
                 {
-                    UpdateChannelTimeAndFrequency(num);
-                    num++;
+                    UpdateChannelTimeAndFrequency(channelIndex);
+                    channelIndex++;
                 }
-                while (num != pulsePattern_.GetChannelCount());
+                while (channelIndex != pulsePattern_.GetChannelCount());
             }
-            System.Drawing.Color lc1 = System.Drawing.Color.Black;
-            GetTimeLabel(redColorMinIndex_).ForeColor = lc1;
-            lc = System.Drawing.Color.Black;
-            GetFreqLabel(redColorMinIndex_).ForeColor = lc;
+            GetTimeLabel(redColorMinIndex_).ForeColor = System.Drawing.Color.Black;
+            GetFreqLabel(redColorMinIndex_).ForeColor = System.Drawing.Color.Black;
             redColorMinIndex_ = (int)pulsePattern_.GetLimitingDCChannel(signalGenerator_.GetSpeedMode());
            
-            System.Drawing.Color red = System.Drawing.Color.Red;
-            GetTimeLabel(redColorMinIndex_).ForeColor = red;
-            System.Drawing.Color red1 = System.Drawing.Color.Red;
-            GetFreqLabel(redColorMinIndex_).ForeColor = red1;
+            GetTimeLabel(redColorMinIndex_).ForeColor = System.Drawing.Color.Red;
+            GetFreqLabel(redColorMinIndex_).ForeColor = System.Drawing.Color.Red;
             UpdateHighSpeedFreq();
         }
 
@@ -517,16 +492,14 @@ namespace Cyravia
         {
             try
             {
-                decimal nFHz = new decimal( signalGenerator_.GetFrequencyHighSpeed() );
-                numericUpDownHighSpeedFreqHz.Value = nFHz; 
+                numericUpDownHighSpeedFreqHz.Value = new decimal( signalGenerator_.GetFrequencyHighSpeed() ); 
 
             }
             catch (Exception e )
             {
                 DebugForm.AppendText("Exception hs freq " + Convert.ToString(signalGenerator_.GetFrequencyHighSpeed()));
                 DebugForm.AppendText(e.Message );
-                decimal minHS = numericUpDownHighSpeedFreqHz.Minimum;
-                numericUpDownHighSpeedFreqHz.Value = minHS; 
+                numericUpDownHighSpeedFreqHz.Value = numericUpDownHighSpeedFreqHz.Minimum; 
             }
         }
 
@@ -538,42 +511,28 @@ namespace Cyravia
         private void UpdateChannelTimeAndFrequency(int channelIndex)
         {
             
-            int z = 0;
-            int o = 1;
-            int hz = 1000;
-            
             decimal dcTime;
             int length;
             decimal freq;
-            bool nz;
-            decimal oH;
-            decimal oOne;
-            decimal oMHz; 
-            double t;
-            NumberFormatInfo userFormat = new NumberFormatInfo();
+            bool frequencyFinite;
             
-            t = pulsePattern_.GetChannelDCTimeInMicroSeconds(channelIndex, signalGenerator_.GetSpeedMode());
-            dcTime = Convert.ToDecimal( t, userFormat);
-            nz = true; 				
-            freq = z;
-            oH = z;
-            if (dcTime <= oH)
+            dcTime = Convert.ToDecimal(pulsePattern_.GetChannelDCTimeInMicroSeconds(channelIndex, signalGenerator_.GetSpeedMode()));
+            frequencyFinite = true; 				
+            freq = 0;
+            if (dcTime <= 0)
             {
-                nz = false; 
+                frequencyFinite = false; 
             }
             else
             {
-                freq = decimal.Divide(o, dcTime);
+                freq = decimal.Divide(1, dcTime);
             }
 
-            oOne = hz;
-            oMHz = hz;
-            freq = freq * oOne * oMHz; 
+            freq = freq * 1000 * 1000; 
 
-            oH = o; 
             // Frequencies of 1 Hz or below keep 6 decimals so slow rates stay readable. Higher
             // frequencies are rounded to whole hertz.
-            if (freq <= oH) 
+            if (freq <= 1) 
             {  
                 freq = decimal.Round(freq, 6);
             }
@@ -591,7 +550,7 @@ namespace Cyravia
             if (dcTime.ToString().Length < length)
                 length = dcTime.ToString().Length;
             GetTimeLabel(channelIndex).Text = dcTime.ToString().Substring(0, length);
-            if (!nz) 
+            if (!frequencyFinite) 
             {  
                 GetFreqLabel(channelIndex).Text = "Inf"; 
             }
@@ -626,86 +585,68 @@ namespace Cyravia
                 }
             }
 
-            Control p = pulseBox.Parent;
-            Panel panel = (Panel)p;
+            Panel panel = (Panel)pulseBox.Parent;
 
             int channelIndex;
-            int t;
+            int insertIndex;
             int pulseIndex;
 
             channelIndex = GetChannelIndex(panel);
             // The source box can be a state, time or multiplier box. All three lists are indexed
             // by pulse, so whichever one matches gives the pulse position.
-            t = pulseControls_[channelIndex].IndexOf(pulseBox);
-            if(t < 0)
+            insertIndex = pulseControls_[channelIndex].IndexOf(pulseBox);
+            if(insertIndex < 0)
             {
-                t = timeControls_[channelIndex].IndexOf(pulseBox);
-                if(t < 0)
+                insertIndex = timeControls_[channelIndex].IndexOf(pulseBox);
+                if(insertIndex < 0)
                 {
-                   t = multiplierControls_[channelIndex].IndexOf(pulseBox);
-                  if(t < 0)
+                   insertIndex = multiplierControls_[channelIndex].IndexOf(pulseBox);
+                  if(insertIndex < 0)
                         return;
                 }
             }
 
-            NumericUpDown newBox;
-            Label lb;
-            NumericUpDown tBox2;
+            NumericUpDown newTimeBox;
+            Label stateLabel;
+            NumericUpDown newMultBox;
             int lbLocX;
             int lbLocY;
-            int tLocX;
-            int tLocY;
-            int mbLocX;
-            int mbLocY;
             NumericUpDown multBox;
             Pulse pulse;
-            NumericUpDown thisBox = (NumericUpDown)pulseControls_[channelIndex][t];
-            // The pattern inserts at t first. The new label, time box and multiplier box take the
-            // clicked row's location, and the rows from t+1 onward move down by one box height.
-            pulse = pulsePattern_.InsertPulse(channelIndex, t);
+            NumericUpDown thisBox = (NumericUpDown)pulseControls_[channelIndex][insertIndex];
+            // The pattern inserts at insertIndex first. The new label, time box and multiplier box
+            // take the clicked row's location, and the rows from insertIndex+1 onward move down by
+            // one box height.
+            pulse = pulsePattern_.InsertPulse(channelIndex, insertIndex);
             lbLocX = thisBox.Location.X;
             lbLocY = thisBox.Location.Y;
-            lb = CreateLowHiLabel(pulse.state_);
-            System.Drawing.Point loc = new System.Drawing.Point();
-            loc.X = lbLocX;
-            loc.Y = lbLocY;
-            lb.Location = loc;
-            panel.Controls.Add(lb);
-            pulseControls_[channelIndex].Insert(t, lb);
-            decimal val_time = Convert.ToDecimal( pulse.time_ );
-            newBox = CreateTimeBox( val_time );
-            tLocX = lb.Width + lbLocX;
-            tLocY = lbLocY;
-            System.Drawing.Point loc2 = new System.Drawing.Point();
-            loc2.X = tLocX;
-            loc2.Y = tLocY;
-            newBox.Location = loc2;
-            panel.Controls.Add(newBox);
-            // timeControls_ and multiplierControls_ get the new box at t too, so the three lists
-            // stay parallel.
-            timeControls_[channelIndex].Insert(t, newBox);
-            tBox2 = CreateMultiplierBox(1);
-            mbLocX = lb.Width + (lbLocX + newBox.Width);
-            mbLocY = lbLocY;
-            System.Drawing.Point loc3 = new System.Drawing.Point();
-            loc3.X = mbLocX;
-            loc3.Y = mbLocY;
-            tBox2.Location = loc3;
-            panel.Controls.Add(tBox2);
-            multiplierControls_[channelIndex].Insert(t, tBox2);
-            pulseIndex = t + 1;
+            stateLabel = CreateLowHiLabel(pulse.state_);
+            stateLabel.Location = new System.Drawing.Point(lbLocX, lbLocY);
+            panel.Controls.Add(stateLabel);
+            pulseControls_[channelIndex].Insert(insertIndex, stateLabel);
+            newTimeBox = CreateTimeBox(Convert.ToDecimal(pulse.time_));
+            newTimeBox.Location = new System.Drawing.Point(stateLabel.Width + lbLocX, lbLocY);
+            panel.Controls.Add(newTimeBox);
+            // timeControls_ and multiplierControls_ get the new box at insertIndex too, so the
+            // three lists stay parallel.
+            timeControls_[channelIndex].Insert(insertIndex, newTimeBox);
+            newMultBox = CreateMultiplierBox(1);
+            newMultBox.Location = new System.Drawing.Point(stateLabel.Width + (lbLocX + newTimeBox.Width), lbLocY);
+            panel.Controls.Add(newMultBox);
+            multiplierControls_[channelIndex].Insert(insertIndex, newMultBox);
+            pulseIndex = insertIndex + 1;
             if(pulseIndex != pulseControls_[channelIndex].Count)
             {
                 do
                 {
                     
                     // move the pulse higher state box
-                    multBox = (NumericUpDown)pulseControls_[channelIndex][pulseIndex];
-                    multBox.Top = multBox.Top + multBox.Height;
+                    NumericUpDown stateBox = (NumericUpDown)pulseControls_[channelIndex][pulseIndex];
+                    stateBox.Top = stateBox.Top + stateBox.Height;
                     
                     // move the time box
-                    tBox2 = (NumericUpDown)timeControls_[channelIndex][pulseIndex];
-                    tBox2.Top = tBox2.Top + tBox2.Height;
+                    NumericUpDown timeBox = (NumericUpDown)timeControls_[channelIndex][pulseIndex];
+                    timeBox.Top = timeBox.Top + timeBox.Height;
                     
                     // move the multiplier box
                     multBox = (NumericUpDown)multiplierControls_[channelIndex][pulseIndex];
@@ -735,8 +676,7 @@ namespace Cyravia
             UpdateAllChannelTimesAndFrequencies();
 
 
-            System.Drawing.Point ns = new System.Drawing.Point(0, 65535);
-            panel.AutoScrollPosition = ns;
+            panel.AutoScrollPosition = new System.Drawing.Point(0, 65535);
         }
 
         /// <summary>
@@ -758,8 +698,7 @@ namespace Cyravia
                 pulseBox = (NumericUpDown) contextMenu1.SourceControl.Parent; 
             }
 
-            Control p = pulseBox.Parent;
-            Panel panel = (Panel)p;
+            Panel panel = (Panel)pulseBox.Parent;
 
             int channelIndex;
             int pulseIndex;
@@ -798,16 +737,16 @@ namespace Cyravia
                 do
                 {
                     // move the pulse higher state box
-                    NumericUpDown multBox = (NumericUpDown)pulseControls_[channelIndex][i];
-                    multBox.Top = multBox.Top - multBox.Height;
+                    NumericUpDown stateBox = (NumericUpDown)pulseControls_[channelIndex][i];
+                    stateBox.Top = stateBox.Top - stateBox.Height;
                     
                     // move the time box
-                    NumericUpDown tBox2 = (NumericUpDown)timeControls_[channelIndex][i];
-                    tBox2.Top = tBox2.Top - tBox2.Height;
+                    NumericUpDown timeBox = (NumericUpDown)timeControls_[channelIndex][i];
+                    timeBox.Top = timeBox.Top - timeBox.Height;
                     
                     // move the multiplier box
-                    NumericUpDown multBox2 = (NumericUpDown)multiplierControls_[channelIndex][i];
-                    multBox2.Top = multBox2.Top - multBox2.Height;
+                    NumericUpDown multBox = (NumericUpDown)multiplierControls_[channelIndex][i];
+                    multBox.Top = multBox.Top - multBox.Height;
 
                     i++;
 
@@ -822,8 +761,7 @@ namespace Cyravia
             
             UpdateAllChannelTimesAndFrequencies();
 
-            System.Drawing.Point ns = new System.Drawing.Point(0, 65535);
-            panel.AutoScrollPosition = ns;
+            panel.AutoScrollPosition = new System.Drawing.Point(0, 65535);
         }
 
         private void contextMenu1_Popup(object sender, System.EventArgs e)
@@ -841,8 +779,7 @@ namespace Cyravia
                     pulseBox = (NumericUpDown) contextMenu1.SourceControl.Parent; 
                 }
             }
-            Control p = pulseBox.Parent;
-            Panel panel = (Panel)p;
+            Panel panel = (Panel)pulseBox.Parent;
 
             int channelIndex;
             int pulseCount;
@@ -909,7 +846,6 @@ namespace Cyravia
 			int yMargins = dpiScaleHeight(90, 4d);
 
 			System.Drawing.Size sizeAll = new System.Drawing.Size(tableMainLayout.Size.Width + xMargins, tableMainLayout.Size.Height + yMargins);
-			System.Drawing.Size desiredFormSize = sizeAll;       
 			if(autoComputedFormSize_.IsEmpty)
 			{
 				this.Size = sizeAll;       
@@ -925,13 +861,13 @@ namespace Cyravia
 				}
 			}
 			// Remembered so the next call can tell an automatic size from one the user set.
-			autoComputedFormSize_ = desiredFormSize; 
+			autoComputedFormSize_ = sizeAll; 
 
 			// Status bar handling
-			int tempSBW = this.groupBoxPulsePattern.Right - this.toolStripProgressLaserCooling.Width;
+			int statusMessageWidth = this.groupBoxPulsePattern.Right - this.toolStripProgressLaserCooling.Width;
 
-			if (this.toolStripStatusMessage.Size.Width != tempSBW)
-				this.toolStripStatusMessage.Size = new System.Drawing.Size( tempSBW, this.toolStripStatusMessage.Size.Height );
+			if (this.toolStripStatusMessage.Size.Width != statusMessageWidth)
+				this.toolStripStatusMessage.Size = new System.Drawing.Size( statusMessageWidth, this.toolStripStatusMessage.Size.Height );
 
 
 			//Adjust settings box widths if needed 
@@ -975,7 +911,7 @@ namespace Cyravia
         protected Panel GetChannelPanel(int channelIndex)
         {
             System.Diagnostics.Debug.Assert(channelIndex >= 0);
-            System.Diagnostics.Debug.Assert(channelIndex < 8);
+            System.Diagnostics.Debug.Assert(channelIndex < Util.nChannels_);
             Panel result = ((Panel)(panelChannels_[channelIndex]));
             return result;
         }
@@ -983,7 +919,7 @@ namespace Cyravia
         protected Panel GetChannelPulsePatternPanel(int channelIndex)
         {
             System.Diagnostics.Debug.Assert(channelIndex >= 0);
-            System.Diagnostics.Debug.Assert(channelIndex < 8);
+            System.Diagnostics.Debug.Assert(channelIndex < Util.nChannels_);
             Panel result = ((Panel)(panelChannelPulsePatterns_[channelIndex]));
             return result;
 
@@ -992,7 +928,7 @@ namespace Cyravia
         protected System.Windows.Forms.Label GetTimeLabel(int channelIndex)
         {
             System.Diagnostics.Debug.Assert(channelIndex >= 0);
-            System.Diagnostics.Debug.Assert(channelIndex < 8);
+            System.Diagnostics.Debug.Assert(channelIndex < Util.nChannels_);
             Label result = ((Label)(timeLabels_[channelIndex]));
             return result;
         }
@@ -1000,7 +936,7 @@ namespace Cyravia
         protected System.Windows.Forms.Label GetFreqLabel(int channelIndex)
         {
             System.Diagnostics.Debug.Assert(channelIndex >= 0);
-            System.Diagnostics.Debug.Assert(channelIndex < 8);
+            System.Diagnostics.Debug.Assert(channelIndex < Util.nChannels_);
             Label result = ((Label)(freqLabels_[channelIndex]));
             return result;
         }
@@ -1010,11 +946,11 @@ namespace Cyravia
         {
             // An index of 8 or more returns a new, unattached label instead of indexing past the
             // array.
-            if (channelIndex >= 8)
+            if (channelIndex >= Util.nChannels_)
                 return new System.Windows.Forms.Label();
 
             System.Diagnostics.Debug.Assert(channelIndex >= 0);
-            System.Diagnostics.Debug.Assert(channelIndex < 8);
+            System.Diagnostics.Debug.Assert(channelIndex < Util.nChannels_);
             Label result = ((Label)(panelChannelLabels_[channelIndex]));
             return result;
         }
