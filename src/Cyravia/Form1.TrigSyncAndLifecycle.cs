@@ -91,75 +91,69 @@ namespace Cyravia
 		/// </summary>
 		private void DoWaitCooling()
 		{
-			// num3 is the starting countdown and num2 the percentage shown on the progress bar.
-			int num2;
-			int num3;
+			int progressPercents;
+			int totalSeconds;
 			PulseGenerator pulseGenerator;
-			System.Exception exception = null;
-			bool flag;
+			bool canReRun;
 			try
 			{
 				// Setting this flag lets onClosing and the loop below stop the countdown from
 				// another thread by clearing it.
 				Form1.coolingDown_ = true;
-				int num4 = 0;
+				int secondsRemaining;
 				pulseGenerator = this.signalGenerator_;
 				if (pulseGenerator == null)
 				{
 					// With no generator the configured time is used, and a non-positive setting
 					// falls back to the default cooling time.
-					num4 = AppConfig.GetAppConfig().GetCoolingTimeSeconds();
-					if (num4 <= 0)
+					secondsRemaining = AppConfig.GetAppConfig().GetCoolingTimeSeconds();
+					if (secondsRemaining <= 0)
 					{
-						num4 = (int)Module1.DEFAULT_COOLING_TIME_SECONDS;
+						secondsRemaining = (int)Module1.DEFAULT_COOLING_TIME_SECONDS;
 					}
 				}
 				else
 				{
-					num4 = (int)pulseGenerator.GetCurrentCoolingTimeInSeconds();
+					secondsRemaining = (int)pulseGenerator.GetCurrentCoolingTimeInSeconds();
 				}
 				// Clamps the wait to the maximum cooling time, so a large value reported by the device cannot
 				// make the countdown longer than that cap.
-				int num5 = (int)Module1.MAX_COOLING_TIME_SECONDS;
-				int num6 = (num4 > num5 ? num5 : num4);
-				num4 = num6;
-				num3 = num4;
+				int maxSeconds = (int)Module1.MAX_COOLING_TIME_SECONDS;
+				secondsRemaining = secondsRemaining > maxSeconds ? maxSeconds : secondsRemaining;
+				totalSeconds = secondsRemaining;
 				// Checked once per second. A shutdown request therefore takes effect within about
 				// one second.
 				while (Form1.coolingDownThreadRunAllowed_ && Form1.coolingDown_)
 				{
 					// Zero or a negative value ends the loop with no progress update; the 100%
 					// state is set after the loop.
-					if (num4 <= 0)
+					if (secondsRemaining <= 0)
 					{
 						Form1.coolingDown_ = false;
 					}
 					else
 					{
-						int num7 = num3 - num4;
-						// Elapsed share of the total. For example, num3 = 60 and num4 = 45 give
-						// 15/60*100 = 25%. num3 is never 0 here, because num4 > 0 implies num3 >
-						// 0.
-						double num8 = (double)num7 / (double)num3 * 100;
-						num2 = (int)Math.Floor(num8);
+						int elapsedSeconds = totalSeconds - secondsRemaining;
+						// Elapsed share of the total. For example, totalSeconds = 60 and secondsRemaining = 45
+						// give 15/60*100 = 25%. totalSeconds is never 0 here, because secondsRemaining > 0
+						// implies totalSeconds > 0.
+						progressPercents = (int)Math.Floor((double)elapsedSeconds / totalSeconds * 100);
 						// Clamped to 0..100 so the progress control never gets a value out of
 						// range.
-						num2 = Math.Max(0, Math.Min(100, num2));
-						this.SetLaserCoolingTimeMessage(num4, num2);
-						int num9 = num4 - 1;
-						num4 = num9;
+						progressPercents = Math.Max(0, Math.Min(100, progressPercents));
+						this.SetLaserCoolingTimeMessage(secondsRemaining, progressPercents);
+						secondsRemaining--;
 						Thread.Sleep(1000);
 					}
 				}
 			}
-			catch (System.Exception exception1)
+			catch (System.Exception ex)
 			{
 				// Any failure ends the cooling wait at once and shows it as complete, so the UI is
 				// not left stuck in the cooling state.
-				exception = exception1;
 				Form1.coolingDown_ = false;
 				this.SetLaserCoolingTimeMessage(0, 100);
-				this.DebugForm.AppendText(string.Concat("Pod poller error ", exception.Message));
+				this.DebugForm.AppendText(string.Concat("Pod poller error ", ex.Message));
 			}
 
 			// Skipped after the form starts closing, so no restart is attempted on a UI that is
@@ -169,8 +163,8 @@ namespace Cyravia
 				this.SetLaserCoolingTimeMessage(0, 100);
 				// The re-run needs three things: automatic re-run is allowed, the app is still in
 				// the Running state, and the pending check passes.
-				flag = this.CanDoReRunAfterCooling();
-				if (!this.doNotRestartAfterCooling_ && this.state_ == ApplicationState.Running && flag)
+				canReRun = this.CanDoReRunAfterCooling();
+				if (!this.doNotRestartAfterCooling_ && this.state_ == ApplicationState.Running && canReRun)
 				{
 					this.DoButtonGenerateClick();
 				}
@@ -220,24 +214,24 @@ namespace Cyravia
 		{
 			// The value is made from rand() plus a fixed offset for each state. Any state not
 			// listed returns -1.
-			int num = Module1.rand() % 256;
+			int value = Module1.rand() % 256;
 			switch (stateCont.State)
 			{
 				case ApplicationState.Idle:
 				{
-					num = num + 74;
+					value = value + 74;
 					break;
 				}
 				case ApplicationState.Running:
 				{
-					num = num + 33;
+					value = value + 33;
 					break;
 				}
 				case ApplicationState.Primed:
 				{
-					num = num + 11;
-					MessageBox.Show(string.Concat("MyTestDelegateImpl generated value ", num), "Delegate Debug");
-					return num;
+					value = value + 11;
+					MessageBox.Show(string.Concat("MyTestDelegateImpl generated value ", value), "Delegate Debug");
+					return value;
 				}
 				default:
 				{
@@ -245,22 +239,19 @@ namespace Cyravia
 				}
 			}
 
-			return num;
+			return value;
 		}
 
 		private int MyTestDelegateCaller()
 		{
-			Form1.AppStateCont item;
 			// The Invoke call only happens from a non-UI thread. On the UI thread this returns 0
 			// without calling the delegate.
 			if (this.buttonGenerate.InvokeRequired)
 			{
 				object[] objArray = new object[1];
-				item = new Form1.AppStateCont(ApplicationState.Primed);
-				objArray[0] = item;
+				objArray[0] = new Form1.AppStateCont(ApplicationState.Primed);
 				int num = (int)this.buttonGenerate.Invoke(this.myTestDelegate_, objArray);
-				string str = string.Concat("MyTestDelegateCaller rval= ", num);
-				MessageBox.Show(str, "Delegate Debug");
+				MessageBox.Show(string.Concat("MyTestDelegateCaller rval= ", num), "Delegate Debug");
 
 				return num;
 			}
@@ -287,15 +278,15 @@ namespace Cyravia
 					pod.UninitializeMx();
 				}
 				this.StopListen();
-				Thread thread = this.podPollerThread_;
-				if (thread != null && thread.IsAlive)
+				Thread pollerThread = this.podPollerThread_;
+				if (pollerThread != null && pollerThread.IsAlive)
 				{
 					// Waits at most 5 seconds for each thread, so a stuck worker cannot hold up
 					// closing the form forever.
 					this.podPollerThread_.Join(5000);
 				}
-				Thread thread1 = this.coolerThread_;
-				if (thread1 != null && thread1.IsAlive)
+				Thread coolerThread = this.coolerThread_;
+				if (coolerThread != null && coolerThread.IsAlive)
 				{
 					this.coolerThread_.Join(5000);
 				}
@@ -307,24 +298,23 @@ namespace Cyravia
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool showDocumentUsingSystemProcessStart(string strManualName)
 		{
-			string str;
-			string str1 = null;
+			string manualPath = null;
 			try
 			{
-				// If building the path fails, str1 stays null and Process.Start below throws,
+				// If building the path fails, manualPath stays null and Process.Start below throws,
 				// which then reports the manual as not opened.
-				str1 = Form1.getExeDirectory();
-				str1 = string.Concat(str1, strManualName);
+				manualPath = Form1.getExeDirectory();
+				manualPath = string.Concat(manualPath, strManualName);
 			}
 			catch (System.Exception exception)
 			{
 				MessageBox.Show(exception.Message);
 			}
-			byte num = 0;
+			bool opened = false;
 			try
 			{
-				Process.Start(str1);
-				num = 1;
+				Process.Start(manualPath);
+				opened = true;
 			}
 			catch (Win32Exception win32Exception)
 			{
@@ -332,23 +322,23 @@ namespace Cyravia
 				// ignored without a message and returns false.
 				if (win32Exception.ErrorCode == -2147467259)
 				{
-					string str2 = "Could not open manual '";
-					str2 = string.Concat(str2, str1);
-					str2 = string.Concat(str2, "'\r\n\r\nReason:\r\n\r\n");
-					str2 = string.Concat(str2, win32Exception.Message);
-					MessageBox.Show(str2);
+					string message = "Could not open manual '";
+					message = string.Concat(message, manualPath);
+					message = string.Concat(message, "'\r\n\r\nReason:\r\n\r\n");
+					message = string.Concat(message, win32Exception.Message);
+					MessageBox.Show(message);
 				}
 			}
 			catch (System.Exception exception1)
 			{
-				str = "Could not open manual '";
-				str = string.Concat(str, str1);
-				str = string.Concat(str, "'\r\n\r\nReason:\r\n\r\n");
-				str = string.Concat(str, exception1.Message);
-				MessageBox.Show(str);
+				string message = "Could not open manual '";
+				message = string.Concat(message, manualPath);
+				message = string.Concat(message, "'\r\n\r\nReason:\r\n\r\n");
+				message = string.Concat(message, exception1.Message);
+				MessageBox.Show(message);
 			}
 
-			return num != 0;
+			return opened;
 		}
 
 		private void menuItemHelpHelp_Click(object sender, EventArgs e)
@@ -394,7 +384,7 @@ namespace Cyravia
 
 		private void handlePodUsbConnectionLostEventImpl(FTDIException ex)
 		{
-			bool flag1 = false;
+			bool reconnected = false;
 			bool flag2 = false;
 			// The CompareExchange from 0 to 1 lets only one handler run. Later loss events are
 			// ignored until the counter is reset to 0.
@@ -413,8 +403,8 @@ namespace Cyravia
 					while (usbReConnectForm.ShowDialog() == DialogResult.Retry)
 					{
 						this.toolStripStatusMessage.Text = "Searching Control Unit...";
-						flag1 = this.pod_.reConnectAndReInitializeMx();
-						if (flag1)
+						reconnected = this.pod_.reConnectAndReInitializeMx();
+						if (reconnected)
 						{
 							break;
 						}
@@ -428,13 +418,13 @@ namespace Cyravia
 						}
 					}
 				}
-				flag2 = !flag1;
+				flag2 = !reconnected;
 				if (!flag2)
 				{
 					// The counter is reset only on success. After a failed reconnect it stays at
 					// 1, so later loss events are not handled.
 					Interlocked.Exchange(ref this.podUsbLostHandlerBusy_, 0);
-					if (flag1)
+					if (reconnected)
 					{
 						this.toolStripStatusMessage.Text = "USB connection restored!";
 						// The restart is queued rather than called directly, so it runs after this
@@ -447,10 +437,10 @@ namespace Cyravia
 					// Without a device the app falls back to Ready, and the controls are synced
 					// with the current pattern again.
 					this.state_ = ApplicationState.Idle;
-					PulsePattern pulsePattern1 = this.pulsePattern_;
-					if (pulsePattern1 != null)
+					PulsePattern pattern = this.pulsePattern_;
+					if (pattern != null)
 					{
-						this.SyncUiWithPulsePatternImpl(pulsePattern1);
+						this.SyncUiWithPulsePatternImpl(pattern);
 					}
 					this.EnableControlsAfterGeneration();
 				}
@@ -471,8 +461,7 @@ namespace Cyravia
 				this.signalGenerator_.SetTriggerMode(TriggerMode.INTERNAL);
 				// The high-speed frequency option follows the speed mode, since the internal sync
 				// modes support both speeds.
-				byte num = (byte)(speedMode == SpeedMode.HIGH ? 1 : 0);
-				this.signalGenerator_.SetFrequencyHighSpeedEnabled(num != 0);
+				this.signalGenerator_.SetFrequencyHighSpeedEnabled(speedMode == SpeedMode.HIGH);
 				if (!this.radioButtonRepeatContinuous.Checked)
 				{
 					this.signalGenerator_.SetIntTriggerMode(IntTriggerMode.REPEAT);
@@ -507,8 +496,7 @@ namespace Cyravia
 			if (sender != null)
 			{
 				this.signalGenerator_.SetExtTriggerMode(ExtTriggerMode.INTERNAL_SETTINGS);
-				byte num = (byte)(speedMode == SpeedMode.HIGH ? 1 : 0);
-				this.signalGenerator_.SetFrequencyHighSpeedEnabled(num != 0);
+				this.signalGenerator_.SetFrequencyHighSpeedEnabled(speedMode == SpeedMode.HIGH);
 				if (!this.radioButtonEdgeRising.Checked)
 				{
 					this.signalGenerator_.SetExtTriggerType(ExtTriggerType.FALLING_EDGE);
@@ -598,13 +586,13 @@ namespace Cyravia
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool intArrayContains(int valueKey, int[] values)
 		{
-			int num = 0;
-			int length = (int)values.Length;
-			while (num < length)
+			int index = 0;
+			int length = values.Length;
+			while (index < length)
 			{
-				if (values[num] != valueKey)
+				if (values[index] != valueKey)
 				{
-					num = num + 1;
+					index = index + 1;
 				}
 				else
 				{
@@ -615,7 +603,7 @@ namespace Cyravia
 			return false;
 		}
 
-		private void uiLayoutTableShowHideRows(int[] visibleRows, float[] visibleRowsHeigths, TableLayoutPanel panel, int rowIdxForcedToBeHidden)
+		private void uiLayoutTableShowHideRows(int[] visibleRows, float[] visibleRowsHeights, TableLayoutPanel panel, int rowIdxForcedToBeHidden)
 		{
 			panel.SuspendLayout();
 			int count = panel.RowStyles.Count;
@@ -626,7 +614,7 @@ namespace Cyravia
 				if (rowIdxForcedToBeHidden == i || !this.intArrayContains(i, visibleRows))
 				{
 					// Heights and controls are changed only when the visibility actually changes.
-					// visibleRowsHeigths must have an entry for every row index.
+					// visibleRowsHeights must have an entry for every row index.
 					if (panel.RowStyles[i].Height != 0)
 					{
 						panel.RowStyles[i].Height = 0;
@@ -635,10 +623,10 @@ namespace Cyravia
 				}
 				else
 				{
-					float single = visibleRowsHeigths[i];
+					float rowHeight = visibleRowsHeights[i];
 					if (panel.RowStyles[i].Height == 0)
 					{
-						panel.RowStyles[i].Height = single;
+						panel.RowStyles[i].Height = rowHeight;
 						this.uiLayoutTableShowHideRowControls(true, i, 2, panel);
 					}
 				}
@@ -649,65 +637,62 @@ namespace Cyravia
 		private void uiShowNormalModeInternalSyncPanel()
 		{
 			this.labelSelectedTrigger.Text = "Internal sync, no external trig";
-			int[] numArray = new int[] { 0, 2, 4, 6 };
-			int num = 6;
-			// Row 6 (stop after) is hidden unless Stop After is checked; -1 hides nothing extra.
-			int num1 = (!this.radioButtonStopAfter.Checked ? num : -1);
-			num = num1;
+			int[] visibleRows = new int[] { TRIG_TBL_ROW_DESC, TRIG_TBL_ROW_REPEAT_SELECT, TRIG_TBL_ROW_FREQ_INTERNAL_SET, TRIG_TBL_ROW_STOP_AFTER };
+			// TRIG_TBL_ROW_STOP_AFTER is hidden unless Stop After is checked; -1 hides nothing extra.
+			int hiddenRow = !this.radioButtonStopAfter.Checked ? TRIG_TBL_ROW_STOP_AFTER : -1;
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, num);
+			this.uiLayoutTableShowHideRows(visibleRows, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, hiddenRow);
 			this.ResumeLayout(true);
 		}
 
 		private void uiShowNormalModeInternalSyncExtTriggerPanel()
 		{
 			this.labelSelectedTrigger.Text = "Internal sync, external trig";
-			int[] numArray = new int[] { 0, 1, 2, 3, 4, 6 };
-			int num = 6;
-			int num1 = (!this.radioButtonStopAfter.Checked ? num : -1);
-			num = num1;
+			int[] visibleRows = new int[] { TRIG_TBL_ROW_DESC, TRIG_TBL_ROW_EDGE_SELECT, TRIG_TBL_ROW_REPEAT_SELECT,
+				TRIG_TBL_ROW_TRIGGER_DELAY, TRIG_TBL_ROW_FREQ_INTERNAL_SET, TRIG_TBL_ROW_STOP_AFTER };
+			int hiddenRow = !this.radioButtonStopAfter.Checked ? TRIG_TBL_ROW_STOP_AFTER : -1;
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, num);
+			this.uiLayoutTableShowHideRows(visibleRows, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, hiddenRow);
 			this.ResumeLayout(true);
 		}
 
 		private void uiShowNormalModeExternalSyncPanel()
 		{
 			this.labelSelectedTrigger.Text = "External sync";
-			int[] numArray = new int[] { 0, 1, 2, 3, 7 };
-			int num = 7;
-			// In external sync the same rule applies to row 7, the external stop-after row.
-			int num1 = (!this.radioButtonStopAfter.Checked ? num : -1);
-			num = num1;
+			int[] visibleRows = new int[] { TRIG_TBL_ROW_DESC, TRIG_TBL_ROW_EDGE_SELECT, TRIG_TBL_ROW_REPEAT_SELECT,
+				TRIG_TBL_ROW_TRIGGER_DELAY, TRIG_TBL_ROW_STOP_AFTER_EXT };
+			// In external sync the same rule applies to TRIG_TBL_ROW_STOP_AFTER_EXT, the external stop-after row.
+			int hiddenRow = !this.radioButtonStopAfter.Checked ? TRIG_TBL_ROW_STOP_AFTER_EXT : -1;
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, num);
+			this.uiLayoutTableShowHideRows(visibleRows, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, hiddenRow);
 			this.ResumeLayout(true);
 		}
 
 		private void uiShowHighSpeedInternalSyncPanel()
 		{
 			this.labelSelectedTrigger.Text = "Internal sync, no external trig";
-			int[] numArray = new int[] { 0, 5, 8 };
+			int[] visibleRows = new int[] { TRIG_TBL_ROW_DESC, TRIG_TBL_ROW_FREQ_HIGH_SPEED, TRIG_TBL_ROW_HIGH_SPEED_REPEAT_FOR };
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
+			this.uiLayoutTableShowHideRows(visibleRows, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
 			this.ResumeLayout(true);
 		}
 
 		private void uiShowHighSpeedInternalSyncExtTriggerPanel()
 		{
 			this.labelSelectedTrigger.Text = "Internal sync, external trig";
-			int[] numArray = new int[] { 0, 1, 3, 5, 8 };
+			int[] visibleRows = new int[] { TRIG_TBL_ROW_DESC, TRIG_TBL_ROW_EDGE_SELECT, TRIG_TBL_ROW_TRIGGER_DELAY,
+				TRIG_TBL_ROW_FREQ_HIGH_SPEED, TRIG_TBL_ROW_HIGH_SPEED_REPEAT_FOR };
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
+			this.uiLayoutTableShowHideRows(visibleRows, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
 			this.ResumeLayout(true);
 		}
 
 		private void uiShowHighSpeedExternalSyncPanel()
 		{
 			this.labelSelectedTrigger.Text = "External sync";
-			int[] numArray = new int[] { 0, 1, 3 };
+			int[] visibleRows = new int[] { TRIG_TBL_ROW_DESC, TRIG_TBL_ROW_EDGE_SELECT, TRIG_TBL_ROW_TRIGGER_DELAY };
 			this.SuspendLayout();
-			this.uiLayoutTableShowHideRows(numArray, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
+			this.uiLayoutTableShowHideRows(visibleRows, this.tableLayoutTrigSyncRowHeights_, this.tableLayoutTrigSync, -1);
 			this.ResumeLayout(true);
 		}
 
@@ -735,16 +720,16 @@ namespace Cyravia
 
 		private void radioButtonRepeatContinuous_CheckedChanged(object sender, EventArgs e)
 		{
-			MenuItem[] menuItemIntSyncNoTrig = new MenuItem[] { this.menuItemIntSyncNoTrig, this.menuItemIntSyncExtTrig, this.menuItemExtSync };
-			for (int i = 0; i < menuItemIntSyncNoTrig.Length; i++)
+			MenuItem[] syncMenuItems = new MenuItem[] { this.menuItemIntSyncNoTrig, this.menuItemIntSyncExtTrig, this.menuItemExtSync };
+			for (int i = 0; i < syncMenuItems.Length; i++)
 			{
-				if (!menuItemIntSyncNoTrig[i].Checked)
+				if (!syncMenuItems[i].Checked)
 				{
 					continue;
 				}
 				if (!this.formsEventsDisabled_ && this.signalGenerator_.GetSpeedMode() == SpeedMode.NORMAL)
 				{
-					MenuItem menuItem = menuItemIntSyncNoTrig[i];
+					MenuItem menuItem = syncMenuItems[i];
 					if (menuItem != this.menuItemIntSyncNoTrig && menuItem != this.menuItemIntSyncExtTrig)
 					{
 						if (menuItem == this.menuItemExtSync)
@@ -773,7 +758,7 @@ namespace Cyravia
 				// are synced from the generator, whose menu item may not be checked yet.
 				if (!this.formsEventsDisabled_ && this.signalGenerator_.GetSpeedMode() == SpeedMode.NORMAL)
 				{
-					menuItemIntSyncNoTrig[i].PerformClick();
+					syncMenuItems[i].PerformClick();
 					return;
 				}
 				else
@@ -785,7 +770,6 @@ namespace Cyravia
 
 		private void SyncAndUpdateTrigSyncSettingPanel()
 		{
-			int num;
 			// Suppresses the CheckedChanged handlers while the radio buttons are set to match the
 			// generator, so they do not write back to it.
 			this.formsEventsDisabled_ = true;
@@ -828,8 +812,7 @@ namespace Cyravia
 					{
 						this.radioButtonStopAfter.Checked = true;
 					}
-					num = (this.signalGenerator_.GetSpeedMode() == SpeedMode.HIGH ? 1 : 0);
-					this.signalGenerator_.SetFrequencyHighSpeedEnabled((byte)num != 0);
+					this.signalGenerator_.SetFrequencyHighSpeedEnabled(this.signalGenerator_.GetSpeedMode() == SpeedMode.HIGH);
 					// Passing a null sender refreshes the layout only and does not reapply the
 					// device settings just read.
 					this.menuItemIntSyncExtTrig_Click(null, null);
@@ -881,8 +864,7 @@ namespace Cyravia
 		{
 			if (!this.formsEventsDisabled_)
 			{
-				byte num = (byte)(!this.menuItemShowMultipliers.Checked ? 1 : 0);
-				this.menuItemShowMultipliers.Checked = num != 0;
+				this.menuItemShowMultipliers.Checked = !this.menuItemShowMultipliers.Checked;
 				AppConfig.GetAppConfig().SetRowDurationMultipliersChecked(this.menuItemShowMultipliers.Checked);
 				this.SwitchPulsePattern(this.pulsePattern_, true);
 				this.UpdateAllChannelTimesAndFrequencies();
@@ -921,12 +903,12 @@ namespace Cyravia
 		{
 			if (this.menuItemAutoStartAfterCooling.Visible)
 			{
-				bool flag = !this.menuItemAutoStartAfterCooling.Checked;
-				this.menuItemAutoStartAfterCooling.Checked = flag;
+				bool isChecked = !this.menuItemAutoStartAfterCooling.Checked;
+				this.menuItemAutoStartAfterCooling.Checked = isChecked;
 				AppConfig appConfig = AppConfig.GetAppConfig();
-				if (appConfig != null && flag != appConfig.GetRerunAfterCoolingBoxChecked())
+				if (appConfig != null && isChecked != appConfig.GetRerunAfterCoolingBoxChecked())
 				{
-					appConfig.SetRerunAfterCoolingBoxChecked(flag);
+					appConfig.SetRerunAfterCoolingBoxChecked(isChecked);
 					return;
 				}
 			}
@@ -950,32 +932,30 @@ namespace Cyravia
 
 		private int dpiScaleWidth(int xValue, double margin)
 		{
-			double num = this.xDpiScale_;
+			double scale = this.xDpiScale_;
 			// A scale of zero means it was never measured, and the value is returned unscaled.
-			if (num == 0)
+			if (scale == 0)
 			{
 				return xValue;
 			}
 			else
 			{
-				double num1 = xValue * num + margin;
 				// Rounded up so the scaled size is never smaller than needed. For example, 100 at
 				// scale 1.25 with margin 0.5 gives ceil(125.5) = 126.
-				return (int)Math.Ceiling(num1);
+				return (int)Math.Ceiling(xValue * scale + margin);
 			}
 		}
 
 		private int dpiScaleHeight(int yValue, double margin)
 		{
-			double num = this.yDpiScale_;
-			if (num == 0)
+			double scale = this.yDpiScale_;
+			if (scale == 0)
 			{
 				return yValue;
 			}
 			else
 			{
-				double num1 = yValue * num + margin;
-				return (int)Math.Ceiling(num1);
+				return (int)Math.Ceiling(yValue * scale + margin);
 			}
 		}
 
