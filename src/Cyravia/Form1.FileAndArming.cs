@@ -177,7 +177,6 @@ namespace Cyravia
       int retVal;
       XmlDocument xDoc;
       XmlNode appRootNode;
-      Exception caughtException;
 
       retVal = AppConfig.APP_CFG_ERROR_INVALID;
       pp = null;
@@ -224,10 +223,8 @@ namespace Cyravia
         }
       }
       catch ( Exception ex ) {
-        caughtException = ex;
-        string podMsg = caughtException.Message;
         DebugForm.AppendText( "" );
-        DebugForm.AppendText( podMsg );
+        DebugForm.AppendText( ex.Message );
         retVal = AppConfig.APP_CFG_ERROR_NOT_FOUND;
       }
 
@@ -236,7 +233,6 @@ namespace Cyravia
 
     void menuItemFileOpen_Click( object sender, System.EventArgs e )
     {
-        String fileName;
         int retVal;
         String errorMessage;
         String errorTitle;
@@ -291,7 +287,6 @@ namespace Cyravia
         void SaveFile(string filePath) {
 
             XmlDocument xDoc = new XmlDocument();
-            XmlDeclaration xDecl;
             string xStr;
 
             // The root element is written with the attribute "Version", while LoadFile reads
@@ -438,7 +433,6 @@ namespace Cyravia
         void podControl_Done(Int32 status)
         {
             Thread waitCoolingThread;
-            string msg = null;
 
             if ( uiRunning_ ) {
               // The two monitors are always entered in this order, monitor_ and then
@@ -456,8 +450,7 @@ namespace Cyravia
                   // Dialogs need to be shown before lock is released.
                   // Signal generation events must wait until dialogs are
                   // shown.
-                  msg = "Laser is cooling down! Wait a moment!";
-                  MessageBox.Show( null, msg,
+                  MessageBox.Show( null, "Laser is cooling down! Wait a moment!",
                                    "Cooling down!", MessageBoxButtons.OK,
                                    MessageBoxIcon.Exclamation );
 
@@ -595,26 +588,22 @@ namespace Cyravia
       // is present at the odd channel index 2n+1. For example, voltage 1 uses index 1 and voltage
       // 4 uses index 7.
       numericUpDownVoltage1.Visible =
-        ( cfg.GetVoltageEnabled(0) && smartLaserPresentByChannel_[1] )
-        ? true : false;
+        cfg.GetVoltageEnabled(0) && smartLaserPresentByChannel_[1];
           
       refreshVisibleControl( numericUpDownVoltage1 );
 
       numericUpDownVoltage2.Visible =
-        ( cfg.GetVoltageEnabled(1) && smartLaserPresentByChannel_[3] )
-        ? true : false;
+        cfg.GetVoltageEnabled(1) && smartLaserPresentByChannel_[3];
           
       refreshVisibleControl( numericUpDownVoltage2 );
 
       numericUpDownVoltage3.Visible =
-        ( cfg.GetVoltageEnabled(2) && smartLaserPresentByChannel_[5] )
-        ? true : false;
+        cfg.GetVoltageEnabled(2) && smartLaserPresentByChannel_[5];
           
       refreshVisibleControl( numericUpDownVoltage3 );
 
       numericUpDownVoltage4.Visible =
-        ( cfg.GetVoltageEnabled(3) && smartLaserPresentByChannel_[7] )
-        ? true : false;
+        cfg.GetVoltageEnabled(3) && smartLaserPresentByChannel_[7];
           
       refreshVisibleControl( numericUpDownVoltage4 );
 
@@ -888,34 +877,29 @@ namespace Cyravia
           }
           catch ( ChannelConstraintException safetyException ) {
 
-            int channelNum;
             int channelIdx;
             int highlightedIdx;
             string caption;
             string msg;
-            string strNum;
+            string channelLabel;
 
             highlightedIdx = -1;
 
             caption = "";
             msg     = caption;
 
-            strNum = caption;
-
             // The same exception channel index is used both for the label text and for the control
             // row to highlight.
-            channelNum = (int) safetyException.ChannelIndex();
-
-            strNum = GetChannelLabel(channelNum).Text;
-
             channelIdx = (int) safetyException.ChannelIndex();
+
+            channelLabel = GetChannelLabel(channelIdx).Text;
 
             switch ( safetyException.Error() )
             {
               case ChannelConstraintException.ErrorCode.ACTIVE_TIME_EXC:
                 caption = "Safety check failed: tm/tc.";
                 msg     = "Laser active time on channel \"" +
-                           strNum + "\"" + " during control time interval is too high.";
+                           channelLabel + "\"" + " during control time interval is too high.";
 
                 highlightedIdx = highlightPulseControls( channelIdx, Color.Orange );
 
@@ -927,7 +911,7 @@ namespace Cyravia
                 caption = "Safety check failed: tm/tc.";
                 msg     = "Laser active time on channel \""
                           + "the sequence on "
-                          + "\"" + strNum + "\"" + " during control time interval is " +
+                          + "\"" + channelLabel + "\"" + " during control time interval is " +
                           "too high when run continuously.";
 
                 highlightedIdx = highlightPulseControls( channelIdx, Color.Orange );
@@ -938,7 +922,7 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.DC:
                 caption = "Safety check failed: dc.";
-                msg     = "Laser duty cycle on channel \"" + strNum + "\"" +
+                msg     = "Laser duty cycle on channel \"" + channelLabel + "\"" +
                            " is too high. Maximum repeat frequency is {0} Hz.";
                 msg     = string.Format( msg, safetyException.Limit() );
 
@@ -950,7 +934,7 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.HS_ACTIVE_TIME_EXC:
                 caption = "Safety check failed: ttm.";
-                msg     = "Total laser active time on channel \"" + strNum + "\"" +
+                msg     = "Total laser active time on channel \"" + channelLabel + "\"" +
                           " is too high for this duty cycle. Ttm limit is {0}.";
                 msg     = string.Format( msg, safetyException.Limit() );
 
@@ -962,7 +946,7 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.HS_DC:
                 caption = "Safety check failed: hsdcm.";
-                msg     = "Laser duty cycle on channel \"" + strNum + "\"" +
+                msg     = "Laser duty cycle on channel \"" + channelLabel + "\"" +
                              " is too high. Maximum repeat frequency is {0} Hz.";
                 msg     = string.Format( msg, safetyException.Limit() );
 
@@ -974,7 +958,7 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.HS_FREQ:
                 caption = "Safety check failed: hsfreq.";
-                msg     = "The sequence on channel \"" + strNum + "\"" +
+                msg     = "The sequence on channel \"" + channelLabel + "\"" +
                           " limits repeat frequency to {0} Hz.";
                 msg     = string.Format( msg, safetyException.Limit() );
 
@@ -985,7 +969,7 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.HW_BUG_50NS:
                 caption = "Safety check failed";
-                msg     = "T of channel \"" + strNum + "\"" +
+                msg     = "T of channel \"" + channelLabel + "\"" +
                           " is too long. T should be at least 50ns shorter than " +
                           "T of repeat frequency (T={0}us).";
 
@@ -998,8 +982,8 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.HW_BUG_LASER_1_DOES_NOT_SUPPORT_20NS:
                 // Here the dialog caption and message are built from the channel label text.
-                caption = strNum + " pulse pattern check failed";
-                msg = strNum + " does not currently support 20 ns pulse duration.\r\n" +
+                caption = channelLabel + " pulse pattern check failed";
+                msg = channelLabel + " does not currently support 20 ns pulse duration.\r\n" +
                        "Please, use other pulse duration or other laser channel (if available).";
 
                 highlightedIdx = highlightPulseControlsWithValue( channelIdx, 0.020 );
@@ -1009,7 +993,7 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.MIDDLE_STATE_TIME_ZERO:
                 caption = "Pulse pattern check failed";
-                msg = "Error: Channel " + strNum + ": Pulses of zero duration are not supported between two\r\n" +
+                msg = "Error: Channel " + channelLabel + ": Pulses of zero duration are not supported between two\r\n" +
                        "pulses of nonzero duration.";
 
                 highlightedIdx = highlightMiddleZeroPulseControls( channelIdx );
@@ -1019,11 +1003,10 @@ namespace Cyravia
 
               case ChannelConstraintException.ErrorCode.FIRST_1_STATE_TIME_ZERO:
                 caption = "Pulse pattern check failed";
-                msg = "Channel: " + strNum + "\r\n" +
+                msg = "Channel: " + channelLabel + "\r\n" +
                        "Error: First 1-state must be nonzero.";
 
-                // Index 1 is the first 1-state control of the channel.
-                highlightedIdx = highlightPulseControl( channelIdx, 1 );
+                highlightedIdx = highlightPulseControl( channelIdx, Util.firstOneStatePulseIndex_ );
 
                 remoteState_ = Module1.GUI_CHANNEL_INVALID;
                 break;
@@ -1109,9 +1092,7 @@ namespace Cyravia
             new AppStateCont( state )
           };
 
-          var res = buttonGenerate.Invoke(
-            remoteChangeStateDelegate_, param);
-            return((int)res);
+          return (int)buttonGenerate.Invoke(remoteChangeStateDelegate_, param);
           }
           else {
             return RemoteChangeState( state );
